@@ -1,0 +1,9 @@
+namespace AutoBidBrareliaCli
+{
+
+    internal enum TemplateBlockType
+    {
+        Paragraph,
+        Table
+    }
+}

@@ -1,0 +1,8 @@
+namespace AutoBidBrareliaTemplateEngine
+{
+    internal enum TemplateBlockType
+    {
+        Paragraph,
+        Table
+    }
+}

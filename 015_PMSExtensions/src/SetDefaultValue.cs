@@ -1,0 +1,5 @@
+using System.Reflection;
+
+namespace PMSExtensions;
+
+public delegate void SetDefaultValue(FieldInfo fieldInfo, object obj);

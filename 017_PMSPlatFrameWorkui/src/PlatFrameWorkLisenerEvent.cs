@@ -1,0 +1,15 @@
+/*
+ * Lifecycle event codes one to six: installing, installed, starting, started, stopping, stopped.
+ */
+namespace PMSPlatFrameWork.ui
+{
+    public enum PlatFrameWorkLisenerEvent
+    {
+        INSTALLING = 1,
+        INSTALLED = 2,
+        STARTING = 3,
+        STARTED = 4,
+        STOPPING = 5,
+        STOPPED = 6
+    };
+}

@@ -1,0 +1,155 @@
+namespace ServiceContract.drarolia.InputChiZhou.Data {
+
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="", IsNullable=false)]
+    public partial class CbrgyclMxCef {
+        
+        private string xhField;
+        
+        private string rcjIdField;
+        
+        private string rcjBmField;
+        
+        private string mcField;
+        
+        private string ggxhField;
+        
+        private string dwField;
+        
+        private decimal slField;
+        
+        private decimal fxxsField;
+        
+        private decimal jzDjField;
+        
+        private decimal tbDjField;
+        
+        private string bzField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string Xh {
+            get {
+                return this.xhField;
+            }
+            set {
+                this.xhField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string RcjId {
+            get {
+                return this.rcjIdField;
+            }
+            set {
+                this.rcjIdField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string RcjBm {
+            get {
+                return this.rcjBmField;
+            }
+            set {
+                this.rcjBmField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string Mc {
+            get {
+                return this.mcField;
+            }
+            set {
+                this.mcField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string Ggxh {
+            get {
+                return this.ggxhField;
+            }
+            set {
+                this.ggxhField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string Dw {
+            get {
+                return this.dwField;
+            }
+            set {
+                this.dwField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal Sl {
+            get {
+                return this.slField;
+            }
+            set {
+                this.slField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal Fxxs {
+            get {
+                return this.fxxsField;
+            }
+            set {
+                this.fxxsField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal JzDj {
+            get {
+                return this.jzDjField;
+            }
+            set {
+                this.jzDjField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal TbDj {
+            get {
+                return this.tbDjField;
+            }
+            set {
+                this.tbDjField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string Bz {
+            get {
+                return this.bzField;
+            }
+            set {
+                this.bzField = value;
+            }
+        }
+    }
+
+}

@@ -1,0 +1,525 @@
+namespace ServiceContract.drarolia.InputSSWC.XmlHelper {
+    using System;
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="", IsNullable=false)]
+    public partial class 施工临时工程 {
+        
+        private System.Collections.Generic.List<施工临时工程分类表> 施工临时工程分类表Field;
+        
+        private string 序号Field;
+        
+        private string 名称Field;
+        
+        private decimal 合计Field;
+        
+        private string 备注Field;
+        
+        [System.Xml.Serialization.XmlElementAttribute("施工临时工程分类表")]
+        public System.Collections.Generic.List<施工临时工程分类表> 施工临时工程分类表 {
+            get {
+                return this.施工临时工程分类表Field;
+            }
+            set {
+                this.施工临时工程分类表Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 序号 {
+            get {
+                return this.序号Field;
+            }
+            set {
+                this.序号Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 名称 {
+            get {
+                return this.名称Field;
+            }
+            set {
+                this.名称Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 合计 {
+            get {
+                return this.合计Field;
+            }
+            set {
+                this.合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 备注 {
+            get {
+                return this.备注Field;
+            }
+            set {
+                this.备注Field = value;
+            }
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="", IsNullable=false)]
+    public partial class 施工临时工程分类表 {
+        
+        private System.Collections.Generic.List<object> itemsField;
+        
+        private string 序号Field;
+        
+        private string 名称Field;
+        
+        private decimal 合计Field;
+        
+        private decimal 合计下限Field;
+        
+        private decimal 合计上限Field;
+        
+        private string 备注Field;
+        
+        [System.Xml.Serialization.XmlElementAttribute("施工临时工程分类表", typeof(施工临时工程分类表))]
+        [System.Xml.Serialization.XmlElementAttribute("施工临时工程清单表", typeof(施工临时工程清单表))]
+        public System.Collections.Generic.List<object> Items {
+            get {
+                return this.itemsField;
+            }
+            set {
+                this.itemsField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 序号 {
+            get {
+                return this.序号Field;
+            }
+            set {
+                this.序号Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 名称 {
+            get {
+                return this.名称Field;
+            }
+            set {
+                this.名称Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 合计 {
+            get {
+                return this.合计Field;
+            }
+            set {
+                this.合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 合计下限 {
+            get {
+                return this.合计下限Field;
+            }
+            set {
+                this.合计下限Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 合计上限 {
+            get {
+                return this.合计上限Field;
+            }
+            set {
+                this.合计上限Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 备注 {
+            get {
+                return this.备注Field;
+            }
+            set {
+                this.备注Field = value;
+            }
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="", IsNullable=false)]
+    public partial class 施工临时工程清单表 {
+        
+        private System.Collections.Generic.List<施工临时工程定额表> 施工临时工程定额表Field;
+        
+        private string 序号Field;
+        
+        private string 项目编码Field;
+        
+        private int 项目分类Field;
+        
+        private int 费用类型Field;
+        
+        private string 项目名称Field;
+        
+        private string 项目特征Field;
+        
+        private string 计量单位Field;
+        
+        private decimal 工程量Field;
+        
+        private decimal 单价Field;
+        
+        private decimal 单价下限Field;
+        
+        private decimal 单价上限Field;
+        
+        private decimal 合价Field;
+        
+        private decimal 人工费Field;
+        
+        private decimal 材料费Field;
+        
+        private decimal 机械费Field;
+        
+        private decimal 其他费Field;
+        
+        private decimal 措施费Field;
+        
+        private decimal 规费Field;
+        
+        private decimal 管理费Field;
+        
+        private decimal 间接费Field;
+        
+        private decimal 利润Field;
+        
+        private decimal 材料补差Field;
+        
+        private decimal 装置性材料费Field;
+        
+        private decimal 税金Field;
+        
+        private int 评审清单Field;
+        
+        private string 备注Field;
+        
+        private string 主要技术条款编码Field;
+        
+        private string 单价组合Field;
+        
+        [System.Xml.Serialization.XmlElementAttribute("施工临时工程定额表")]
+        public System.Collections.Generic.List<施工临时工程定额表> 施工临时工程定额表 {
+            get {
+                return this.施工临时工程定额表Field;
+            }
+            set {
+                this.施工临时工程定额表Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 序号 {
+            get {
+                return this.序号Field;
+            }
+            set {
+                this.序号Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 项目编码 {
+            get {
+                return this.项目编码Field;
+            }
+            set {
+                this.项目编码Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int 项目分类 {
+            get {
+                return this.项目分类Field;
+            }
+            set {
+                this.项目分类Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int 费用类型 {
+            get {
+                return this.费用类型Field;
+            }
+            set {
+                this.费用类型Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 项目名称 {
+            get {
+                return this.项目名称Field;
+            }
+            set {
+                this.项目名称Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 项目特征 {
+            get {
+                return this.项目特征Field;
+            }
+            set {
+                this.项目特征Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 计量单位 {
+            get {
+                return this.计量单位Field;
+            }
+            set {
+                this.计量单位Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 工程量 {
+            get {
+                return this.工程量Field;
+            }
+            set {
+                this.工程量Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 单价 {
+            get {
+                return this.单价Field;
+            }
+            set {
+                this.单价Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 单价下限 {
+            get {
+                return this.单价下限Field;
+            }
+            set {
+                this.单价下限Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 单价上限 {
+            get {
+                return this.单价上限Field;
+            }
+            set {
+                this.单价上限Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 合价 {
+            get {
+                return this.合价Field;
+            }
+            set {
+                this.合价Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 人工费 {
+            get {
+                return this.人工费Field;
+            }
+            set {
+                this.人工费Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 材料费 {
+            get {
+                return this.材料费Field;
+            }
+            set {
+                this.材料费Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 机械费 {
+            get {
+                return this.机械费Field;
+            }
+            set {
+                this.机械费Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 其他费 {
+            get {
+                return this.其他费Field;
+            }
+            set {
+                this.其他费Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 措施费 {
+            get {
+                return this.措施费Field;
+            }
+            set {
+                this.措施费Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 规费 {
+            get {
+                return this.规费Field;
+            }
+            set {
+                this.规费Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 管理费 {
+            get {
+                return this.管理费Field;
+            }
+            set {
+                this.管理费Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 间接费 {
+            get {
+                return this.间接费Field;
+            }
+            set {
+                this.间接费Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 利润 {
+            get {
+                return this.利润Field;
+            }
+            set {
+                this.利润Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 材料补差 {
+            get {
+                return this.材料补差Field;
+            }
+            set {
+                this.材料补差Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 装置性材料费 {
+            get {
+                return this.装置性材料费Field;
+            }
+            set {
+                this.装置性材料费Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 税金 {
+            get {
+                return this.税金Field;
+            }
+            set {
+                this.税金Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int 评审清单 {
+            get {
+                return this.评审清单Field;
+            }
+            set {
+                this.评审清单Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 备注 {
+            get {
+                return this.备注Field;
+            }
+            set {
+                this.备注Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 主要技术条款编码 {
+            get {
+                return this.主要技术条款编码Field;
+            }
+            set {
+                this.主要技术条款编码Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 单价组合 {
+            get {
+                return this.单价组合Field;
+            }
+            set {
+                this.单价组合Field = value;
+            }
+        }
+    }
+}

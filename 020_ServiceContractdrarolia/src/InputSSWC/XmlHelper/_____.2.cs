@@ -1,0 +1,190 @@
+namespace ServiceContract.drarolia.InputSSWC.XmlHelper {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="", IsNullable=false)]
+    public partial class 其他项目表标题 {
+        
+        private System.Collections.Generic.List<其他项目表明细> itemsField;
+        
+        private string 序号Field;
+        
+        private string 项目名称Field;
+
+        private decimal 金额Field;
+        
+        private string 备注Field;
+        
+        [System.Xml.Serialization.XmlElementAttribute("其他项目表明细")]
+        public System.Collections.Generic.List<其他项目表明细> Items {
+            get {
+                return this.itemsField;
+            }
+            set {
+                this.itemsField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 序号 {
+            get {
+                return this.序号Field;
+            }
+            set {
+                this.序号Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 项目名称 {
+            get {
+                return this.项目名称Field;
+            }
+            set {
+                this.项目名称Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 金额 {
+            get {
+                return this.金额Field;
+            }
+            set {
+                this.金额Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 备注 {
+            get {
+                return this.备注Field;
+            }
+            set {
+                this.备注Field = value;
+            }
+        }
+    }
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="", IsNullable=false)]
+    public partial class 其他项目表明细 {
+        
+        private System.Collections.Generic.List<其他项目表明细> itemsField;
+        
+        private string 序号Field;
+        
+        private string 项目名称Field;
+        
+        private string 单位Field;
+
+        private decimal 计算基础或基数Field;
+
+        private decimal 单价或费率Field;
+
+        private decimal 合价Field;
+        
+        private string 备注Field;
+        
+        private int 类别Field;
+        
+        [System.Xml.Serialization.XmlElementAttribute("其他项目表明细")]
+        public System.Collections.Generic.List<其他项目表明细> Items {
+            get {
+                return this.itemsField;
+            }
+            set {
+                this.itemsField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 序号 {
+            get {
+                return this.序号Field;
+            }
+            set {
+                this.序号Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 项目名称 {
+            get {
+                return this.项目名称Field;
+            }
+            set {
+                this.项目名称Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 单位 {
+            get {
+                return this.单位Field;
+            }
+            set {
+                this.单位Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 计算基础或基数 {
+            get {
+                return this.计算基础或基数Field;
+            }
+            set {
+                this.计算基础或基数Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 单价或费率 {
+            get {
+                return this.单价或费率Field;
+            }
+            set {
+                this.单价或费率Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 合价 {
+            get {
+                return this.合价Field;
+            }
+            set {
+                this.合价Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string 备注 {
+            get {
+                return this.备注Field;
+            }
+            set {
+                this.备注Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int 类别 {
+            get {
+                return this.类别Field;
+            }
+            set {
+                this.类别Field = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace ServiceContract.drarolia.InputZheJiang.Build.Data {
+    public class SendMessageBtnCommand {
+        public string BtnName { get; set; }
+    }
+}

@@ -1,0 +1,229 @@
+namespace ServiceContract.drarolia.InputZheJiang.Build.Data
+{
+    using System.Collections.Generic;
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="", IsNullable=false)]
+    public partial class 整体工程信息表 {
+        
+        private List<单位工程信息表> 单位工程信息表Field;
+        
+        private decimal 分部分项工程费合计Field;
+        
+        private decimal 措施项目费合计Field;
+        
+        private decimal 组织措施费合计Field;
+        
+        private decimal 安全文明施工费合计Field;
+        
+        private decimal 技术措施费合计Field;
+        
+        private decimal 其他项目费合计Field;
+        
+        private decimal 暂列金额合计Field;
+        
+        private decimal 专业工程暂估价合计Field;
+        
+        private decimal 材料暂估价合计Field;
+        
+        private decimal 人工费合计Field;
+        
+        private decimal 材料费合计Field;
+        
+        private decimal 未计价材料费合计Field;
+        
+        private decimal 机械费合计Field;
+        
+        private decimal 管理费合计Field;
+        
+        private decimal 利润合计Field;
+        
+        private decimal 规费合计Field;
+        
+        private decimal 税金合计Field;
+        
+        [System.Xml.Serialization.XmlElementAttribute("单位工程信息表")]
+        public List<单位工程信息表> 单位工程信息表 {
+            get {
+                return this.单位工程信息表Field;
+            }
+            set {
+                this.单位工程信息表Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 分部分项工程费合计 {
+            get {
+                return this.分部分项工程费合计Field;
+            }
+            set {
+                this.分部分项工程费合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 措施项目费合计 {
+            get {
+                return this.措施项目费合计Field;
+            }
+            set {
+                this.措施项目费合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 组织措施费合计 {
+            get {
+                return this.组织措施费合计Field;
+            }
+            set {
+                this.组织措施费合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 安全文明施工费合计 {
+            get {
+                return this.安全文明施工费合计Field;
+            }
+            set {
+                this.安全文明施工费合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 技术措施费合计 {
+            get {
+                return this.技术措施费合计Field;
+            }
+            set {
+                this.技术措施费合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 其他项目费合计 {
+            get {
+                return this.其他项目费合计Field;
+            }
+            set {
+                this.其他项目费合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 暂列金额合计 {
+            get {
+                return this.暂列金额合计Field;
+            }
+            set {
+                this.暂列金额合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 专业工程暂估价合计 {
+            get {
+                return this.专业工程暂估价合计Field;
+            }
+            set {
+                this.专业工程暂估价合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 材料暂估价合计 {
+            get {
+                return this.材料暂估价合计Field;
+            }
+            set {
+                this.材料暂估价合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 人工费合计 {
+            get {
+                return this.人工费合计Field;
+            }
+            set {
+                this.人工费合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 材料费合计 {
+            get {
+                return this.材料费合计Field;
+            }
+            set {
+                this.材料费合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 未计价材料费合计 {
+            get {
+                return this.未计价材料费合计Field;
+            }
+            set {
+                this.未计价材料费合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 机械费合计 {
+            get {
+                return this.机械费合计Field;
+            }
+            set {
+                this.机械费合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 管理费合计 {
+            get {
+                return this.管理费合计Field;
+            }
+            set {
+                this.管理费合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 利润合计 {
+            get {
+                return this.利润合计Field;
+            }
+            set {
+                this.利润合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 规费合计 {
+            get {
+                return this.规费合计Field;
+            }
+            set {
+                this.规费合计Field = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal 税金合计 {
+            get {
+                return this.税金合计Field;
+            }
+            set {
+                this.税金合计Field = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,117 @@
+namespace ServiceContract.drarolia.InputZheJiang.Build.Data
+{
+  using System.Xml.Serialization;
+
+
+  [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+  [System.SerializableAttribute()]
+  [System.Diagnostics.DebuggerStepThroughAttribute()]
+  [System.ComponentModel.DesignerCategoryAttribute("code")]
+  [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+  [System.Xml.Serialization.XmlRootAttribute(Namespace="", IsNullable=false)]
+  public class 索赔与现场签证汇总表记录 {
+    private string 序号Field;
+
+    private string 索赔及签证项目名称Field;
+
+    private string 计量单位Field;
+
+    private decimal 数量Field;
+
+    private decimal 单价Field;
+
+    private decimal 合价Field;
+
+    private string 索赔及签证依据Field;
+    [System.Xml.Serialization.XmlAttributeAttribute()]
+    public string 序号
+    {
+      get
+      {
+        return this.序号Field;
+      }
+      set
+      {
+        this.序号Field = value;
+      }
+    }
+    
+    [System.Xml.Serialization.XmlAttributeAttribute()]
+    public string 索赔及签证项目名称
+    {
+      get
+      {
+        return this.索赔及签证项目名称Field;
+      }
+      set
+      {
+        this.索赔及签证项目名称Field = value;
+      }
+    }
+    
+    [System.Xml.Serialization.XmlAttributeAttribute()]
+    public string 计量单位
+    {
+      get
+      {
+        return this.计量单位Field;
+      }
+      set
+      {
+        this.计量单位Field = value;
+      }
+    }
+    
+    [System.Xml.Serialization.XmlAttributeAttribute()]
+    public decimal 数量
+    {
+      get
+      {
+        return this.数量Field;
+      }
+      set
+      {
+        this.数量Field = value;
+      }
+    }
+
+    [System.Xml.Serialization.XmlAttributeAttribute()]
+    public decimal 单价
+    {
+      get
+      {
+        return this.单价Field;
+      }
+      set
+      {
+        this.单价Field = value;
+      }
+    }
+    
+    [System.Xml.Serialization.XmlAttributeAttribute()]
+    public decimal 合价
+    {
+      get
+      {
+        return this.合价Field;
+      }
+      set
+      {
+        this.合价Field = value;
+      }
+    }
+    
+    [System.Xml.Serialization.XmlAttributeAttribute()]
+    public string 索赔及签证依据
+    {
+      get
+      {
+        return this.索赔及签证依据Field;
+      }
+      set
+      {
+        this.索赔及签证依据Field = value;
+      }
+    }
+  }
+}

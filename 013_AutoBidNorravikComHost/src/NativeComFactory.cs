@@ -22,6 +22,11 @@ namespace AutoBidNorravikComHost
 
         public static object Create(string dllPath, string classId)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return CreateManaged(dllPath, classId);
+            }
+
             if (Environment.Is64BitProcess)
             {
                 throw new InvalidOperationException("AutoBidNorravikComHost must run in a 32-bit process.");
@@ -99,6 +104,27 @@ namespace AutoBidNorravikComHost
                     Marshal.Release(classFactoryPointer);
                 }
             }
+        }
+
+        // Mono mend: no COM activation off Windows; the DLL at the same path is a managed stand-in whose class carries the CLSID.
+        private static object CreateManaged(string dllPath, string classId)
+        {
+            if (string.IsNullOrWhiteSpace(dllPath) || !File.Exists(dllPath))
+            {
+                throw new FileNotFoundException("Native COM DLL was not found.", dllPath);
+            }
+
+            var assembly = System.Reflection.Assembly.LoadFrom(Path.GetFullPath(dllPath));
+            Guid clsid = new Guid(classId);
+            foreach (var type in assembly.GetExportedTypes())
+            {
+                if (type.IsClass && type.GUID == clsid)
+                {
+                    return Activator.CreateInstance(type);
+                }
+            }
+
+            throw new COMException("Class not registered: " + classId, unchecked((int)0x80040154));
         }
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]

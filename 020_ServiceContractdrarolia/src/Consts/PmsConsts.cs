@@ -136,7 +136,7 @@ namespace ServiceContract.drarolia.Consts
         public static readonly string TecTypeMing = "明标";//技术
         public static readonly string TecTypeAn = "暗标";//技术
         public static readonly string Jsbdef = "Tec";
-        public static readonly Add TecSealedAdd = new Add
+        public static readonly zb.Review.Add TecSealedAdd = new zb.Review.Add
         {
             Text = "技术标密封",
             Key = TecsealedToken,

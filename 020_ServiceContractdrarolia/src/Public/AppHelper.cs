@@ -25,7 +25,6 @@ using Microsoft.Office.Interop.Word;
 using Word = Microsoft.Office.Interop.Word;
 using System.Management;
 using System.Text;
-using ServiceContract.drarolia.ca;
 
 namespace ServiceContract.drarolia.Public
 {

@@ -7,10 +7,9 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using log4net;
 using Newtonsoft.Json;
-using PMSPlatFrameWork.bll;
 using ServiceContract.drarolia.Consts;
 using ServiceContract.drarolia.zb;
 using XFIDE.ExtendMethod;
@@ -310,7 +309,7 @@ namespace ServiceContract.drarolia.Public
                 aStream.Position = 0;
                 while ((i = aStream.Read(aTestData, 0, aTestData.Length)) > 0)
                 {
-                    crc32.Update(aTestData, 0, i);
+                    crc32.Update(new ArraySegment<byte>(aTestData, 0, i));
                 }
                 uint aCrcValue = (uint)crc32.Value;
                 byte[] aCrcValueArr = BitConverter.GetBytes(aCrcValue);

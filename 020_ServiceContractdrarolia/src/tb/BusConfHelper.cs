@@ -2,7 +2,6 @@ using ServiceContract.drarolia.Public;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using ServiceContract.drarolia.tb.bean;
 using System.Xml.Serialization;
 using System.IO;
 

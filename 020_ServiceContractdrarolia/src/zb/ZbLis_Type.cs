@@ -25,7 +25,20 @@ namespace ServiceContract.drarolia.zb
         /// <summary>
         /// 范本项目
         /// </summary>
-        Bftkzjprj
+        Bftkzjprj,
+        // 其他版本使用的名称
+        ZbV3,
+        AddZb,
+        KzjPrjFile,
+        ZbFile,
+        PMSZB,
+        PMSTBS,
+        BcFile,
+        控制价,
+        控制价单位工程,
+        CreyptFile,
+        NoCreyptFile,
+        墙面与饰线
     }
 
     public enum WordEditMode{
@@ -53,14 +66,17 @@ namespace ServiceContract.drarolia.zb
         FtAddfile,
         FtAddprj,
         FtKzjprj,
-        FtKzjfile
+        FtKzjfile,
+        ZbGqptzb
     }
 
    
     public enum EditMode
     {        
         EmEdit,
-        EmBrowser
+        EmBrowser,
+        Exclusive,
+        Concurrent
     }
 
     public enum ReviewPart

@@ -1,4 +1,3 @@
-using ServiceContract.drarolia.zb.CommonHelper;
 namespace ServiceContract.drarolia.zb.Review
 {
     public class ZbReviewContentManager

@@ -1487,7 +1487,9 @@ namespace AutoBidService
         private static bool IsTimeout(IOException ex)
         {
             SocketException socketException = ex.InnerException as SocketException;
-            return (socketException != null && socketException.SocketErrorCode == SocketError.TimedOut) ||
+            // Mono mend: a read timeout surfaces as WouldBlock (EAGAIN) under Mono on Linux.
+            return (socketException != null && (socketException.SocketErrorCode == SocketError.TimedOut
+                       || socketException.SocketErrorCode == SocketError.WouldBlock)) ||
                    ex.InnerException is TimeoutException;
         }
 

@@ -152,7 +152,9 @@ namespace AutoBidService
 
         private bool ShouldRunAsInteractiveUser()
         {
-            return _config.WorkerRunAsInteractiveUser && !System.Environment.UserInteractive;
+            // Mono mend: UserInteractive is always false under Mono and there is no session 0 to leave.
+            return _config.WorkerRunAsInteractiveUser && !System.Environment.UserInteractive
+                && System.Environment.OSVersion.Platform == System.PlatformID.Win32NT;
         }
 
         private void ScheduleStartRetryLocked()

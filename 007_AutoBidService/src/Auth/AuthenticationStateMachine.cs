@@ -11,6 +11,7 @@ namespace AutoBidService.Auth
         Active,
         Recovering,
         Faulted,
+        Unavailable,
     }
 
     internal interface IAuthenticationClock

@@ -341,8 +341,9 @@ namespace AutoBidService.Auth
         private readonly bool _enforceMachineAcl;
         private readonly object _sync = new object();
 
+        // Mono mend: file ACLs and owners are Windows-only (PlatformNotSupportedException off Windows).
         public AuthenticationStateStore()
-            : this(GetDefaultDirectory(), true)
+            : this(GetDefaultDirectory(), Environment.OSVersion.Platform == PlatformID.Win32NT)
         {
         }
 
@@ -652,6 +653,10 @@ namespace AutoBidService.Auth
 
         private static string GetDefaultDirectory()
         {
+            // The auth folder is <CommonAppData>\AutoBid\auth, the machine-wide data folder's; it follows
+            // that folder when AUTOBID_DATA_DIR moves it (runs and tests here).
+            if (!string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable(AutoBidShared.RuntimePaths.DataDirectoryVariable)))
+                return Path.Combine(AutoBidShared.RuntimePaths.DefaultDataDirectory, "auth");
             string common = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             if (string.IsNullOrWhiteSpace(common))
             {

@@ -844,6 +844,11 @@ namespace AutoBidService.Auth
             if (pipeName.Length == 0 || pipeName.IndexOf('\\') >= 0 || pipeName.IndexOf('/') >= 0)
                 throw new ArgumentException("A simple pipe name is required.", "pipeName");
             if (security == null) throw new ArgumentNullException("security");
+            // Mono mend: kernel32 CreateNamedPipe does not exist off Windows; the managed pipe
+            // (a Unix socket under the same name) serves the launcher there.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return new NamedPipeServerStream(pipeName, PipeDirection.InOut, MaximumServerInstances,
+                    PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
             GCHandle descriptorHandle = GCHandle.Alloc(
                 security.GetSecurityDescriptorBinaryForm(), GCHandleType.Pinned);

@@ -1,5 +1,5 @@
 /*
- * Lifecycle event codes one to six: installing, installed, starting, started, stopping, stopped.
+ * Lifecycle event codes one to six: installing, installed, starting, started, stopping, stopped; seven and eight: plug-in application and its configuration.
  */
 namespace PMSPlatFrameWork.ui
 {
@@ -10,6 +10,8 @@ namespace PMSPlatFrameWork.ui
         STARTING = 3,
         STARTED = 4,
         STOPPING = 5,
-        STOPPED = 6
+        STOPPED = 6,
+        PLUGIN_APPLICATION = 7,
+        PLUGIN_APPLICATION_CONFIGURATION = 8
     };
 }

@@ -7,9 +7,6 @@
 using System.Collections.Generic;
 using PMSActons.ViewModel;
 using System.Windows;
-using PMSPlatFrameWork.ui.project;
-using PMSActons.ViewModel.documental;
-using PMSPlatFrameWork.ButtonCommandUpdate_Defualt;
 
 namespace PMSPlatFrameWork.ui.defaultview
 {

@@ -6,7 +6,6 @@
  */
 using System;
 using System.Collections.Generic;
-using PMSPlatFrameWork.ui.project.command;
 using System.Windows;
 using System.Windows.Media;
 

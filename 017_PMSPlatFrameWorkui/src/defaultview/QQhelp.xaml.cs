@@ -1,0 +1,13 @@
+namespace PMSPlatFrameWork.ui.defaultview
+{
+    /// <summary>
+    /// Support-contact dialog opened from the toolbar.
+    /// </summary>
+    public partial class QQhelp
+    {
+        public QQhelp()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -4,13 +4,9 @@ namespace IxraDor
     using PMSExtensions;
     using PMSFramework.Utils;
     using PMSPDFHelperByITextSharp;
-    using IxraDor.DocGenerate;
-    using IxraDor.DocGenerate.Xml;
-    using IxraDor.InputSSWC;
     using PMZip;
     using ServiceContract.drarolia;
     using ServiceContract.drarolia.Consts;
-    using ServiceContract.drarolia.gsgf.Events.Action;
     using ServiceContract.drarolia.InputSSWC;
     using ServiceContract.drarolia.Public;
     using ServiceContract.drarolia.tb;
@@ -24,6 +20,7 @@ namespace IxraDor
     using System.Text;
     using System.Xml.Linq;
     using WPF.PMSUI.views;
+    using Add = ServiceContract.drarolia.Add;
 
     /// <summary>
     /// 投标数据模板

@@ -6,13 +6,14 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
 using log4net;
-using DORLELIOCommonApi.CA;
-using DORLELIOExtensions.Crypto.Hash;
+using PMSCommonApi.CA;
+using PMSExtensions.Crypto.Hash;
 using PMZip;
 using ServiceContract.drarolia;
 using ServiceContract.drarolia.Consts;
 using ServiceContract.drarolia.Public;
 using ServiceContract.drarolia.tb;
+using ServiceContract.drarolia.zb;
 using WPF.PMSUI.WaitControl;
 
 namespace IxraDor
@@ -29,9 +30,9 @@ namespace IxraDor
 				return false;
 			}
 			string extension = Path.GetExtension(tbDataContext.SaveProjectName);
-			if (extension != null && extension.Equals(DorlelioConsts.ExtTbprj))
+			if (extension != null && extension.Equals(PmsConsts.ExtTbprj))
 			{
-				tbDataContext.SaveProjectName += DorlelioConsts.ExtTbprjEx;
+				tbDataContext.SaveProjectName += PmsConsts.ExtTbprjEx;
 			}
 			bool saved = tbDataContext.Save();
 			bool result;
@@ -129,9 +130,9 @@ namespace IxraDor
 				return false;
 			}
 			string extension = Path.GetExtension(tbDataContext.FileName);
-			if (extension != null && extension.Equals(DorlelioConsts.ExtTbprj))
+			if (extension != null && extension.Equals(PmsConsts.ExtTbprj))
 			{
-				tbDataContext.FileName += DorlelioConsts.ExtTbprjEx;
+				tbDataContext.FileName += PmsConsts.ExtTbprjEx;
 			}
 			TbDataContextHelper.ComputeAttachmentFileHash(tbDataContext);
 			bool saved = tbDataContext.Save();
@@ -239,7 +240,7 @@ namespace IxraDor
 							TbDataContextHelper.Tip.Close();
 							return false;
 						}
-						if ((bidInfo.FileStatus == FileStatus.fs_bid_encryption || bidInfo.FileStatus == FileStatus.fs_single_qualified_pkg_and_sign) && !caSvr.DecryptString(enCoder, out decryptKey))
+						if ((bidInfo.FileStatus == FileStatus.fs_bid_encryption || bidInfo.FileStatus == FileStatus.fs_bid_encryption_and_sign || bidInfo.FileStatus == FileStatus.fs_single_qualified_pkg_and_sign) && !caSvr.DecryptString(enCoder, out decryptKey))
 						{
 							BundleActivator.Log.Error("解密失败encoder=" + enCoder + "!");
 							TbDataContextHelper.Tip.Close();
@@ -399,7 +400,7 @@ namespace IxraDor
 
 		public static PackFileType GetFileType(string file)
 		{
-			return FileDoc.GetFileFileType(file);
+			return (PackFileType)FileDoc.GetFileFileType(file);
 		}
 
 		private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);

@@ -13,11 +13,6 @@ namespace PMSZBService
            
             switch (platFrameWorkLisenerEvent)
             {
-                    
-                case PlatFrameWorkLisenerEvent.PLUGIN_APPLICATION:
-                    break;
-                case PlatFrameWorkLisenerEvent.PLUGIN_APPLICATION_CONFIGURATION:
-                    break;
             }
         }
     }

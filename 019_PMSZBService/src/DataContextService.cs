@@ -1,5 +1,4 @@
 using log4net;
-using PMS.Libraries.ExtendMethod.Extend;
 using PMSFramework.Utils;
 using ServiceContract.drarolia;
 using ServiceContract.drarolia.Consts;
@@ -17,6 +16,9 @@ using System.Threading.Tasks;
 using System.Windows;
 using WPF.PMSUI.views;
 using WPF.PMSUI.WaitControl;
+using Adds = ServiceContract.drarolia.zb.Review.Adds;
+using AddCategory = ServiceContract.drarolia.zb.Review.AddCategory;
+using AddCategorys = ServiceContract.drarolia.zb.Review.AddCategorys;
 
 
 namespace PMSZBService

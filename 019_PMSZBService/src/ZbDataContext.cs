@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using log4net;
+using PMSFramework.Utils;
 using ServiceContract.drarolia;
 using ServiceContract.drarolia.Consts;
 using ServiceContract.drarolia.Public;

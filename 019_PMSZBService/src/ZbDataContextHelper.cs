@@ -3,8 +3,6 @@ using PMZipEx;
 using WPF.PMSUI.WaitControl;
 using PMSFramework.Utils;
 using ServiceContract.drarolia.Consts;
-using ServiceContract.drarolia.File;
-using ServiceContract.drarolia.FlowInterface;
 using ServiceContract.drarolia.Public;
 using ServiceContract.drarolia.zb;
 using System;
@@ -22,7 +20,10 @@ namespace PMSZBService
     class ZbDataContextHelper
     {
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-        private const string Key = "AES_KEY_PLACEHOLDER";
+        // the AES key of random-password tender files comes from the app settings (ZbAesKey)
+        private static string Key => ConfigurationManager.AppSettings["ZbAesKey"] ?? "AES_KEY_PLACEHOLDER";
+        // the fixed password of tender files: app settings (ZbKey), else PmsConsts.ZbKey as the host set it
+        private static string ZbKey => ConfigurationManager.AppSettings["ZbKey"] ?? PmsConsts.ZbKey;
         private static LoadingPage Tip { get; set; }
 
         public static bool SaveProject(IZbDataContext zbDataContext)
@@ -170,7 +171,7 @@ namespace PMSZBService
                     if (zbneedjm.Equals("1"))
                     {
                         BundleActivator.Log.Info("招标文件设置固定密码");
-                        passwd = PmsConsts.ZbKey;
+                        passwd = ZbKey;
                         clss = PmsConsts.ZbJmClass1;
                     }
 
@@ -289,7 +290,7 @@ namespace PMSZBService
                 if (FileDoc.VerifyFileCrc(zbDataContext.FileName))
                 {
                     bool unPackResult =
-                        FileDoc.UnPackFile(zbDataContext.FileName, "", packFileType);
+                        FileDoc.UnPackFile(zbDataContext.FileName, "", (FileType)packFileType);
                     if (!unPackResult)
                     {
                         Log.Error("unpack file error..");
@@ -300,7 +301,7 @@ namespace PMSZBService
                     string class1 = AppHelper.ZbFileJmClass.Substring(1, 6);
                     if (class1.Equals(PmsConsts.ZbJmClass1))
                     {
-                        pass = PmsConsts.ZbKey;
+                        pass = ZbKey;
                     }
                     else if (class1.Equals(PmsConsts.ZbJmClass2))
                     {
@@ -313,7 +314,7 @@ namespace PMSZBService
                         Log.Error("Un7Z file error..");
                         return false;
                     }
-                    bool packResult = FileDoc.PackFile(zbDataContext.FileName, "", packFileType,
+                    bool packResult = FileDoc.PackFile(zbDataContext.FileName, "", (FileType)packFileType,
                         zbDataContext.MajVer, zbDataContext.MinVer, 2, zbDataContext, passwd,class1);
                     if (!packResult)
                     {
@@ -327,7 +328,7 @@ namespace PMSZBService
 
         public static PackFileType GetFileType(string file)
         {
-            return FileDoc.GetFileFileType(file);
+            return (PackFileType)FileDoc.GetFileFileType(file);
         }
     }
 }

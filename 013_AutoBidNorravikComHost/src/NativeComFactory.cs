@@ -127,6 +127,29 @@ namespace AutoBidNorravikComHost
             throw new COMException("Class not registered: " + classId, unchecked((int)0x80040154));
         }
 
+        // Mono mend: ProgID/CLSID lookup among the managed stand-ins installed under the Timevale folder.
+        public static Type FindManagedType(string progId, string classId)
+        {
+            string timevale = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "timevale");
+            if (Directory.Exists(timevale))
+            {
+                foreach (var file in Directory.EnumerateFiles(timevale, "TG*.dll", SearchOption.AllDirectories))
+                {
+                    Type[] types;
+                    try { types = System.Reflection.Assembly.LoadFrom(Path.GetFullPath(file)).GetExportedTypes(); }
+                    catch (BadImageFormatException) { continue; }
+                    foreach (var type in types)
+                    {
+                        var attribute = (ProgIdAttribute)Attribute.GetCustomAttribute(type, typeof(ProgIdAttribute));
+                        if (progId != null && attribute != null && string.Equals(attribute.Value, progId, StringComparison.OrdinalIgnoreCase)) return type;
+                        if (classId != null && type.IsClass && type.GUID == new Guid(classId)) return type;
+                    }
+                }
+            }
+
+            throw new COMException("Class not registered: " + (progId ?? classId), unchecked((int)0x80040154));
+        }
+
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         private delegate int DllGetClassObjectDelegate(
             [In] ref Guid clsid,

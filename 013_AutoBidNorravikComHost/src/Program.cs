@@ -200,6 +200,11 @@ namespace AutoBidNorravikComHost {
             private readonly object _pdf;
 
             public WatermarkHost() {
+                // Mono mend: no ActiveX hosting off Windows; the managed stand-in control is created directly.
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT) {
+                    _pdf = Activator.CreateInstance(NativeComFactory.FindManagedType(null, "{EAFFB28E-B6AD-4657-904D-51CD7941A3A4}"));
+                    return;
+                }
                 _form = new System.Windows.Forms.Form {
                     ShowInTaskbar = false,
                     WindowState = System.Windows.Forms.FormWindowState.Minimized,
@@ -231,6 +236,7 @@ namespace AutoBidNorravikComHost {
             }
 
             public void Dispose() {
+                if (_form == null) return;
                 PumpMessages(100);
                 try { _form.Close(); } catch { }
                 PumpMessages(100);
@@ -239,6 +245,7 @@ namespace AutoBidNorravikComHost {
             }
 
             private static void PumpMessages(int milliseconds) {
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT) return; // Mono mend: no ActiveX window, no message loop.
                 var timer = System.Diagnostics.Stopwatch.StartNew();
                 do {
                     System.Windows.Forms.Application.DoEvents();
@@ -264,7 +271,9 @@ namespace AutoBidNorravikComHost {
         }
 
         private static object CreateRegisteredCom(string progId) {
-            object instance = Activator.CreateInstance(Type.GetTypeFromProgID(progId, true));
+            // Mono mend: no ProgID registry off Windows; the managed stand-in carries the ProgID.
+            Type type = Environment.OSVersion.Platform == PlatformID.Win32NT ? Type.GetTypeFromProgID(progId, true) : NativeComFactory.FindManagedType(progId, null);
+            object instance = Activator.CreateInstance(type);
             if (instance == null) throw new InvalidOperationException("COM component could not be created: " + progId);
             return instance;
         }

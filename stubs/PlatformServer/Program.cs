@@ -57,7 +57,8 @@ namespace PlatformServer
         {
             return new List<IPlatformSite>
             {
-                new CloudApiSite(options, baseUrl)
+                new CloudApiSite(options, baseUrl),
+                new TimevaleSealSite()
             };
         }
 

@@ -24,7 +24,7 @@ namespace TGSOFSignApi
         private short _signMethod = 2;
         private string _error = string.Empty;
         private string _server;
-        private short _port;
+        private int _port;
 
         public int SOF_SetSignWayAndDll(int way, string dll) { return 0; }
 
@@ -56,8 +56,9 @@ namespace TGSOFSignApi
 
         public int SOF_SetServer(string server, short port)
         {
-            if (string.IsNullOrWhiteSpace(server) || port <= 0) { _error = "invalid server"; return 1; }
-            _server = server; _port = port;
+            // The port arrives as a 16-bit value; ports above 32767 wrap negative.
+            if (string.IsNullOrWhiteSpace(server) || port == 0) { _error = "invalid server"; return 1; }
+            _server = server; _port = (ushort)port;
             return 0;
         }
 
@@ -95,7 +96,7 @@ namespace TGSOFSignApi
                 generator.AddSigner(_device.SignKey, _device.SignCert, _signMethod == 3 ? CmsSignedGenerator.DigestSha256 : CmsSignedGenerator.DigestSha1);
                 generator.AddCertificates(CollectionUtilities.CreateStore(new List<X509Certificate> { _device.SignCert }));
                 CmsSignedData signed = generator.Generate(new CmsProcessableByteArray(Convert.FromBase64String(dataB64)), mode == 0);
-                return Convert.ToBase64String(signed.GetEncoded());
+                return Convert.ToBase64String(signed.GetEncoded("DER"));
             }
             catch (Exception ex) { _error = ex.Message; return "ERROR:" + ex.Message; }
         }

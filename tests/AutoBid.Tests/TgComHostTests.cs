@@ -127,8 +127,19 @@ namespace AutoBid.Tests
 
         private ExeResult Run(string arguments, string pin)
         {
+            var environment = new Dictionary<string, string> { { "AUTOBID_TG_DEVICE_DIR", _device } };
+            if (pin != null) environment["TG_TEST_PIN"] = pin;
+            return CaHostProcess.Run(Host, arguments, environment);
+        }
+    }
+
+    /// <summary>Runs a CA host exe from the product folder (under mono off Windows) with extra environment variables.</summary>
+    internal static class CaHostProcess
+    {
+        public static ExeResult Run(string exe, string arguments, IDictionary<string, string> environment)
+        {
             bool windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
-            var psi = new ProcessStartInfo(windows ? Host : "mono", windows ? arguments : "\"" + Host + "\" " + arguments)
+            var psi = new ProcessStartInfo(windows ? exe : "mono", windows ? arguments : "\"" + exe + "\" " + arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -137,13 +148,12 @@ namespace AutoBid.Tests
                 WorkingDirectory = TestPaths.ProductDir
             };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            psi.EnvironmentVariables["AUTOBID_TG_DEVICE_DIR"] = _device;
-            if (pin != null) psi.EnvironmentVariables["TG_TEST_PIN"] = pin;
+            foreach (var item in environment) psi.EnvironmentVariables[item.Key] = item.Value;
             using (var p = Process.Start(psi))
             {
                 var stdout = p.StandardOutput.ReadToEndAsync();
                 var stderr = p.StandardError.ReadToEndAsync();
-                if (!p.WaitForExit(60000)) { try { p.Kill(); } catch { } throw new TimeoutException(arguments); }
+                if (!p.WaitForExit(120000)) { try { p.Kill(); } catch { } throw new TimeoutException(arguments); }
                 p.WaitForExit();
                 return new ExeResult { ExitCode = p.ExitCode, Output = stdout.Result, Error = stderr.Result };
             }

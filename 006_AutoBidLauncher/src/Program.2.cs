@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.IO.Pipes;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
@@ -76,15 +78,22 @@ namespace AutoBidLauncher
                     authenticatedUsers,
                     EventWaitHandleRights.Synchronize,
                     AccessControlType.Allow));
-                using (WindowsIdentity current = WindowsIdentity.GetCurrent())
+                try
                 {
-                    if (current.User != null)
+                    using (WindowsIdentity current = WindowsIdentity.GetCurrent())
                     {
-                        security.AddAccessRule(new EventWaitHandleAccessRule(
-                            current.User,
-                            EventWaitHandleRights.Modify | EventWaitHandleRights.Synchronize,
-                            AccessControlType.Allow));
+                        if (current.User != null)
+                        {
+                            security.AddAccessRule(new EventWaitHandleAccessRule(
+                                current.User,
+                                EventWaitHandleRights.Modify | EventWaitHandleRights.Synchronize,
+                                AccessControlType.Allow));
+                        }
                     }
+                }
+                catch (NotImplementedException)
+                {
+                    // Mono has no WindowsIdentity.User: the current user's entry is left out there.
                 }
                 security.AddAccessRule(new EventWaitHandleAccessRule(
                     new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null),
@@ -94,12 +103,14 @@ namespace AutoBidLauncher
                     new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null),
                     EventWaitHandleRights.FullControl,
                     AccessControlType.Allow));
-                return new EventWaitHandle(
+                EventWaitHandle exitEvent = new EventWaitHandle(
                     false,
                     EventResetMode.ManualReset,
                     GlobalExitEventName,
                     out created,
                     security);
+                ListenForExitPipe(exitEvent);
+                return exitEvent;
             }
             catch (UnauthorizedAccessException)
             {
@@ -137,6 +148,15 @@ namespace AutoBidLauncher
             {
                 try
                 {
+                    if (ExitEventIsProcessLocal)
+                    {
+                        if (!TrySignalExitPipe())
+                        {
+                            throw new WaitHandleCannotBeOpenedException();
+                        }
+                        signaled = true;
+                        break;
+                    }
                     using (EventWaitHandle exitEvent = EventWaitHandle.OpenExisting(
                         GlobalExitEventName,
                         EventWaitHandleRights.Modify | EventWaitHandleRights.Synchronize))
@@ -193,6 +213,62 @@ namespace AutoBidLauncher
             }
 
             return CountOtherLauncherProcesses(currentPid) == 0 ? 0 : 2;
+        }
+
+        // Mono mend: named events are not shared between processes under Mono, so there the exit
+        // signal of --exit reaches the running launcher over a local pipe that sets its exit event.
+        private const string ExitPipeName = "AutoBid.Launcher.Exit.v1";
+
+        private static bool ExitEventIsProcessLocal
+        {
+            get { return Environment.OSVersion.Platform != PlatformID.Win32NT; }
+        }
+
+        private static void ListenForExitPipe(EventWaitHandle exitEvent)
+        {
+            if (!ExitEventIsProcessLocal)
+            {
+                return;
+            }
+            Thread listener = new Thread(delegate()
+            {
+                try
+                {
+                    using (NamedPipeServerStream pipe = new NamedPipeServerStream(ExitPipeName, PipeDirection.InOut, 1))
+                    {
+                        pipe.WaitForConnection();
+                        exitEvent.Set();
+                    }
+                }
+                catch (IOException)
+                {
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+            });
+            listener.IsBackground = true;
+            listener.Start();
+        }
+
+        private static bool TrySignalExitPipe()
+        {
+            try
+            {
+                using (NamedPipeClientStream pipe = new NamedPipeClientStream(".", ExitPipeName, PipeDirection.InOut))
+                {
+                    pipe.Connect(500);
+                    return true;
+                }
+            }
+            catch (TimeoutException)
+            {
+                return false;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
         }
 
         private static int CountOtherLauncherProcesses(int currentProcessId)

@@ -14,7 +14,7 @@ namespace PMSCAService
         /// <summary>
         /// CA服务
         /// </summary>
-        private static Dictionary<String, ICaService> caLists = new Dictionary<string, ICaService>();
+        private Dictionary<String, ICaService> caLists = new Dictionary<string, ICaService>();
         public CAServiceFactory()
         {
             caLists.Add(ServiceToken.SvrTokenPmca, new Pmca());

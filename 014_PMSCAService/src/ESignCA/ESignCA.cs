@@ -7,12 +7,11 @@ using System;
 using System.Text;
 using System.Net;
 using ServiceContract.drarolia.Public;
-using ServiceContract.drarolia.Data;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
 using System.IO;
 using log4net;
-using ESignRequestData;
+using static PMSCAService.ESignCA.ESignRequestData;
 
 
 

@@ -38,7 +38,7 @@ namespace PMSCAService.GDHRCA
         /// <returns></returns>
         public String GetSignCertSn()
         {
-            return Ca.Qzh_GetSignCertSN();
+            return Ca.Ralviren_GetSignCertSN();
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace PMSCAService.GDHRCA
         /// <returns></returns>
         public string GetSignCertPubKey()
         {
-            return Ca.Qzh_GetSignCert();
+            return Ca.Ralviren_GetSignCert();
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace PMSCAService.GDHRCA
         /// <returns></returns>
         public string GetEncCertPubKey()
         {
-            return Ca.Qzh_GetEnrcCert();
+            return Ca.Ralviren_GetEnrcCert();
 
         }
 
@@ -72,23 +72,23 @@ namespace PMSCAService.GDHRCA
                 BundleActivator.log.Info("实例化锁信息");
                 Ca = new MelnoNo.CaToolClass();
                 BundleActivator.log.Info("开始读取证书内容");
-                bool loadCaResult = Ca.Qzh_LoadCa(0);
+                bool loadCaResult = Ca.Ralviren_LoadCa(0);
                 BundleActivator.log.Info(string.Format("初始化证书内容:{0}", loadCaResult.ToString()));
                 if (!loadCaResult)
                 {
                     ErrorMsg = "证书初始化失败!";
-                    Log.Error("EncryptString.error = " + Ca.Qzh_GetErrorMsg(Ca.Qzh_GetErrorCode()));
-                    BundleActivator.log.Error("EncryptString.error = " + Ca.Qzh_GetErrorMsg(Ca.Qzh_GetErrorCode()));
+                    Log.Error("EncryptString.error = " + Ca.Ralviren_GetErrorMsg(Ca.Ralviren_GetErrorCode()));
+                    BundleActivator.log.Error("EncryptString.error = " + Ca.Ralviren_GetErrorMsg(Ca.Ralviren_GetErrorCode()));
                     return false;
                 }
-                string CertSerialNo = Ca.Qzh_GetSignCertSN();
+                string CertSerialNo = Ca.Ralviren_GetSignCertSN();
                 if (string.IsNullOrEmpty(CertSerialNo))
                 {
                     ErrorMsg = "CA证书读取异常,请先插好CA锁!";
                     BundleActivator.log.Error(ErrorMsg);
                     return false;
                 }
-                PmsConsts.CaType = Ca.Qzh_GetCaType();
+                PmsConsts.CaType = Ca.Ralviren_GetCaType();
                 return true;
             }
 
@@ -108,10 +108,10 @@ namespace PMSCAService.GDHRCA
 
         public bool EncryptString(string aSourceStr, out string encryptStr,string encCert="")
         {
-            encryptStr = Ca.Qzh_EncryptData(aSourceStr, Ca.Qzh_GetEnrcCert());
+            encryptStr = Ca.Ralviren_EncryptData(aSourceStr, Ca.Ralviren_GetEnrcCert());
             if (String.Empty == encryptStr)
             {
-                Log.Error(String.Format("EncryptString.error = {0}-----{1}", Ca.Qzh_GetErrorMsg(Ca.Qzh_GetErrorCode()), Ca.Qzh_GetErrorCode()));
+                Log.Error(String.Format("EncryptString.error = {0}-----{1}", Ca.Ralviren_GetErrorMsg(Ca.Ralviren_GetErrorCode()), Ca.Ralviren_GetErrorCode()));
                 return false;
             }
             return true;
@@ -119,11 +119,11 @@ namespace PMSCAService.GDHRCA
 
         public bool DecryptString(string aSourceStr, out string decryptStr)
         {
-            decryptStr = Ca.Qzh_DecryptData(aSourceStr);
+            decryptStr = Ca.Ralviren_DecryptData(aSourceStr);
             Log.Info("DecryptString.info.aSourceStr=" + aSourceStr);
             if (String.IsNullOrEmpty(decryptStr))
             {
-                Log.Error(String.Format("DecryptString.error.aSourceStr={0},error = {1}-----{2}", aSourceStr,Ca.Qzh_GetErrorMsg(Ca.Qzh_GetErrorCode()),Ca.Qzh_GetErrorCode()));
+                Log.Error(String.Format("DecryptString.error.aSourceStr={0},error = {1}-----{2}", aSourceStr,Ca.Ralviren_GetErrorMsg(Ca.Ralviren_GetErrorCode()),Ca.Ralviren_GetErrorCode()));
                 return false;
             }
             return true;
@@ -132,14 +132,14 @@ namespace PMSCAService.GDHRCA
         public bool SignString(string aSourceStr, out string signStr)
         {
             BundleActivator.log.Info(String.Format("字符串签名开始时间：{0},原始数据：{1}", DateTime.Now.ToString() ,aSourceStr));
-            signStr = Ca.Qzh_EncryptSignData(aSourceStr);
-            BundleActivator.log.Info(String.Format("字符串签名结束时间：{0},Qzh_EncryptSignData：{1}", DateTime.Now.ToString(), signStr));
+            signStr = Ca.Ralviren_EncryptSignData(aSourceStr);
+            BundleActivator.log.Info(String.Format("字符串签名结束时间：{0},Ralviren_EncryptSignData：{1}", DateTime.Now.ToString(), signStr));
             if (String.Empty == signStr)
             {
-                signStr = Ca.Qzh_EncryptData(aSourceStr, Ca.Qzh_GetEnrcCert());
+                signStr = Ca.Ralviren_EncryptData(aSourceStr, Ca.Ralviren_GetEnrcCert());
                 if (String.Empty == signStr)
                 {
-                    Log.Error("SignString.error.aSourceStr=" + aSourceStr + ",error = " + Ca.Qzh_GetErrorMsg(Ca.Qzh_GetErrorCode()));
+                    Log.Error("SignString.error.aSourceStr=" + aSourceStr + ",error = " + Ca.Ralviren_GetErrorMsg(Ca.Ralviren_GetErrorCode()));
                     return false;
                 }
             }
@@ -148,13 +148,13 @@ namespace PMSCAService.GDHRCA
 
         public bool VerifyString(string aSourceStr, string signStr)
         {
-            int iRet = Ca.Qzh_DecryptSignData(aSourceStr, signStr, Ca.Qzh_GetEnrcCert());
+            int iRet = Ca.Ralviren_DecryptSignData(aSourceStr, signStr, Ca.Ralviren_GetEnrcCert());
             return true;
         }
 
         public string GetCertificateName()
         {
-            return Ca.Qzh_GetSignCertCoName();
+            return Ca.Ralviren_GetSignCertCoName();
         }
 
         public string GetLastErrorText()
@@ -181,10 +181,10 @@ namespace PMSCAService.GDHRCA
         public bool GetValidPeriodTo(out string validPeriodTo)
         {
 
-            validPeriodTo = Ca.Qzh_GetSignCertEndTime();
+            validPeriodTo = Ca.Ralviren_GetSignCertEndTime();
             if (String.Empty == validPeriodTo)
             {
-                Log.Error("SignString.error = " + Ca.Qzh_GetErrorMsg(Ca.Qzh_GetErrorCode()));
+                Log.Error("SignString.error = " + Ca.Ralviren_GetErrorMsg(Ca.Ralviren_GetErrorCode()));
                 return false;
             }
             return true;
@@ -202,7 +202,7 @@ namespace PMSCAService.GDHRCA
 
         public string GetCertSerialNumber()
         {
-            return Ca.Qzh_GetSignCertSN();
+            return Ca.Ralviren_GetSignCertSN();
         }
     }
 }

@@ -210,7 +210,7 @@ namespace PMSCAService.ZJHRMobileCA
         }
         public bool GetValidPeriodTo(out string validPeriodTo)
         {
-            if (string.IsNullOrEmpty(CaValidPeriodTo))
+            if (!string.IsNullOrEmpty(CaValidPeriodTo))
             {
                 validPeriodTo = CaValidPeriodTo;
                 return true;

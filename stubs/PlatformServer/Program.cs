@@ -58,7 +58,8 @@ namespace PlatformServer
             return new List<IPlatformSite>
             {
                 new CloudApiSite(options, baseUrl),
-                new TimevaleSealSite()
+                new TimevaleSealSite(),
+                new CommkeyLockPeriodSite()
             };
         }
 

@@ -83,6 +83,9 @@ namespace CaStandIn
 
         public bool CheckPin(string pin) => pin != null && pin == _pin;
 
+        /// <summary>The sign key, for a signature the key computes itself (PDF signatures).</summary>
+        internal AsymmetricKeyParameter SignKey => _signKey;
+
         /// <summary>Serial of the sign certificate, upper-case hex.</summary>
         public string Serial => SignCert.SerialNumber.ToString(16).ToUpperInvariant();
         public string SignCertB64 => Convert.ToBase64String(SignCert.GetEncoded());

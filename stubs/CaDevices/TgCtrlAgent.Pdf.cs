@@ -20,14 +20,66 @@ namespace CaStandIn
             return new Dictionary<string, object> { { "sealName", name }, { "sealType", type }, { "sealData", Convert.ToBase64String(Encoding.UTF8.GetBytes(xml)) } };
         }
 
+        /// <summary>Signs the PDF with the key's sign certificate: a visible signature (the seal's name) on the first page of the range.</summary>
         private static void SignPdf(TestKey key, IDictionary<string, object> args)
         {
-            throw new AgentError(10002, "SignPDF");
+            Own(key, Text(args, "certSN"));
+            string source = Text(args, "srcFilePath"), target = Text(args, "despFilePath");
+            if (!File.Exists(source)) throw new AgentError(10060, "PDF文件不存在：" + source);
+            string sealName = "";
+            try
+            {
+                var seal = System.Xml.Linq.XElement.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(Text(args, "sealData"))));
+                foreach (var element in seal.Descendants("name")) sealName = element.Value;
+            }
+            catch (Exception) { throw new AgentError(10061, "印章数据无效"); }
+            int page = int.Parse(Text(args, "posPage").Split('-')[0]);
+            float x = float.Parse(Text(args, "posX"), System.Globalization.CultureInfo.InvariantCulture);
+            float y = float.Parse(Text(args, "posY"), System.Globalization.CultureInfo.InvariantCulture);
+            string temp = target + "." + Guid.NewGuid().ToString("N");
+            var reader = new iTextSharp.text.pdf.PdfReader(source);
+            try
+            {
+                using (var output = File.Create(temp))
+                {
+                    var stamper = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, output, '\0', null, true);
+                    var appearance = stamper.SignatureAppearance;
+                    appearance.SetCrypto(key.SignKey, new[] { key.SignCert }, null, iTextSharp.text.pdf.PdfSignatureAppearance.WincerSigned);
+                    appearance.Reason = sealName;
+                    appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(x, y, x + 100, y + 100), page, null);
+                    stamper.Close();
+                }
+            }
+            finally
+            {
+                reader.Close();
+            }
+            if (File.Exists(target)) File.Delete(target);
+            File.Move(temp, target);
         }
 
+        /// <summary>The PDF's signatures: one &lt;signInfo&gt; each, with the signer's certificate serial and whether it verifies.</summary>
         private static string PdfSignInfo(string path)
         {
-            throw new AgentError(10002, "GetPDFSignInfo");
+            if (!File.Exists(path)) throw new AgentError(10060, "PDF文件不存在：" + path);
+            var text = new StringBuilder("<signInfos>");
+            var reader = new iTextSharp.text.pdf.PdfReader(path);
+            try
+            {
+                var fields = reader.AcroFields;
+                foreach (string name in fields.GetSignatureNames())
+                {
+                    var signature = fields.VerifySignature(name);
+                    text.Append("<signInfo><name>" + System.Security.SecurityElement.Escape(name) + "</name><certsn>" +
+                        signature.SigningCertificate.SerialNumber.ToString(16).ToUpperInvariant() + "</certsn><verify>" +
+                        (signature.Verify() ? "1" : "0") + "</verify></signInfo>");
+                }
+            }
+            finally
+            {
+                reader.Close();
+            }
+            return text.Append("</signInfos>").ToString();
         }
     }
 }

@@ -86,7 +86,7 @@ namespace CaStandIn
         private static byte[] Make()
         {
             AsymmetricCipherKeyPair rootPair = NewPair(), pair = NewPair();
-            var rootName = new X509Name("CN=AutoBid Test CA Agent Root,O=AutoBid Test CA Agent");
+            var rootName = new X509Name("CN=AutoBid Test CA Agent Root " + Guid.NewGuid().ToString("N").Substring(0, 8) + ",O=AutoBid Test CA Agent");
             var root = Builder(rootName, rootName, rootPair.Public);
             root.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(true));
             root.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(KeyUsage.KeyCertSign | KeyUsage.CrlSign));

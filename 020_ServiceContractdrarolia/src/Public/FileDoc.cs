@@ -154,7 +154,7 @@ namespace ServiceContract.drarolia.Public
             s.Position = pos;
             byte[] aBytes = new byte[len];
             s.Read(aBytes, 0, len);
-            int rt = BitConverter.ToInt16(aBytes, 0);
+            int rt = BitConverter.ToInt32(aBytes, 0);
             return rt;
         }
 
@@ -279,9 +279,10 @@ namespace ServiceContract.drarolia.Public
                 //投标单位处理
                 string bidderData = DESEncrypt.DesEncryptHex(_bidder);
                 byte[] bidderBytes = Encoding.Default.GetBytes(bidderData);
+                //没有投标单位时也定位在签名串之后，CRC 和文件尾由此定位
+                _fileHead.BidderInfo_v3.Position = _fileHead.SignInfo_v1.Position + _fileHead.SignInfo_v1.Size;
                 if (this._bidder.Length > 0)
                 {
-                    _fileHead.BidderInfo_v3.Position = _fileHead.SignInfo_v1.Position + _fileHead.SignInfo_v1.Size;
                     _fileHead.BidderInfo_v3.Size = bidderBytes.Length;
                 }
 

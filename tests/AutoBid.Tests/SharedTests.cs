@@ -42,6 +42,14 @@ namespace AutoBid.Tests
             JobDatabase.CompleteExecution(data, other, "{}", true, null);
             Assert.Equal(other, JobDatabase.TryClaimArtifactPersistence(data).Id);
 
+            // The read-only projection the launcher's project grid shows.
+            IList<ProjectQueueItem> projects = ProjectDatabase.Read(data);
+            Assert.Equal(new[] { "11", "12", "13" }, projects.Select(p => p.TaskId).OrderBy(x => x));
+            ProjectQueueItem done = projects.Single(p => p.TaskId == "12");
+            Assert.Equal("项目12", done.ProjectName);
+            Assert.Equal("P-12", done.TransactionCode);
+            Assert.Equal("done", done.Status);
+
             // A second schedule with the same dedupe key moves the one row instead of adding another.
             Assert.Equal(later, JobDatabase.Schedule(data, "clarification_check", "澄清文件检查", Payload("11", "YHXEJY"),
                 DateTime.Now.AddSeconds(-1), "", "clar:11"));

@@ -324,12 +324,12 @@ namespace AutoBidBrareliaCli
         public static System.Collections.Generic.List<SignRule> Parse(string[] args)
         {
             System.Collections.Generic.List<SignRule> rules = new System.Collections.Generic.List<SignRule>();
-            string[] rawRules = ArgReader.GetArgs(args, "--sign-rule");
+            string[] rawRules = System.Linq.Enumerable.ToArray(ArgReader.GetArgs(args, "--sign-rule"));
             foreach (string rawRule in rawRules)
             {
                 rules.Add(ParseSignRule(rawRule));
             }
-            string[] positions = ArgReader.GetArgs(args, "--sign-position");
+            string[] positions = System.Linq.Enumerable.ToArray(ArgReader.GetArgs(args, "--sign-position"));
             foreach (string position in positions)
             {
                 rules.Add(ParsePositionRule(position));

@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Text;
+using DocumentFormat.OpenXml.Packaging;
+using Xunit;
+
+namespace AutoBid.Tests
+{
+    /// <summary>B1-B5: AutoBidBrareliaCli.exe run as its user runs it.</summary>
+    public sealed class BrareliaCliTests : IDisposable
+    {
+        private readonly string _dir = TestPaths.NewTempDir("brcli");
+        private static string Cli => Path.Combine(TestPaths.ProductDir, "AutoBidBrareliaCli.exe");
+
+        public void Dispose() { try { Directory.Delete(_dir, true); } catch { } }
+
+        private ExeResult Run(string arguments) => TestPaths.RunExe(Cli, arguments, 120000, _dir);
+
+        /// <summary>A bid-letter template as a user saves it: two styles, a line grid, a bordered table.</summary>
+        private string MakeTemplateDocx()
+        {
+            const string w = "xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"";
+            string cell(string text) => "<w:tc><w:tcPr><w:tcW w:w=\"4000\" w:type=\"dxa\"/></w:tcPr><w:p><w:r><w:t>" + text + "</w:t></w:r></w:p></w:tc>";
+            string border(string side) => "<w:" + side + " w:val=\"single\" w:sz=\"4\" w:space=\"0\" w:color=\"000000\"/>";
+            string document = "<w:document " + w + "><w:body>" +
+                "<w:p><w:pPr><w:pStyle w:val=\"Title1\"/></w:pPr><w:r><w:t>投标函</w:t></w:r></w:p>" +
+                "<w:p><w:pPr><w:spacing w:line=\"360\" w:lineRule=\"auto\"/><w:ind w:firstLine=\"480\"/></w:pPr><w:r><w:t xml:space=\"preserve\">致：</w:t></w:r>" +
+                "<w:r><w:rPr><w:b/><w:u w:val=\"single\"/></w:rPr><w:t>{{tenderer}}</w:t></w:r></w:p>" +
+                "<w:tbl><w:tblPr><w:tblW w:w=\"8000\" w:type=\"dxa\"/><w:tblBorders>" + border("top") + border("left") + border("bottom") + border("right") + border("insideH") + border("insideV") +
+                "</w:tblBorders></w:tblPr><w:tblGrid><w:gridCol w:w=\"4000\"/><w:gridCol w:w=\"4000\"/></w:tblGrid>" +
+                "<w:tr>" + cell("项目名称") + cell("{{project_name}}") + "</w:tr><w:tr>" + cell("投标报价") + cell("{{price}}") + "</w:tr></w:tbl>" +
+                "<w:p><w:r><w:t>日期：{{date}}</w:t></w:r></w:p>" +
+                "<w:sectPr><w:pgSz w:w=\"11906\" w:h=\"16838\"/><w:pgMar w:top=\"1440\" w:right=\"1800\" w:bottom=\"1440\" w:left=\"1800\" w:header=\"851\" w:footer=\"992\" w:gutter=\"0\"/>" +
+                "<w:docGrid w:type=\"lines\" w:linePitch=\"312\"/></w:sectPr></w:body></w:document>";
+            string styles = "<w:styles " + w + ">" +
+                "<w:style w:type=\"paragraph\" w:default=\"1\" w:styleId=\"Normal\"><w:name w:val=\"Normal\"/><w:rPr><w:rFonts w:ascii=\"SimSun\" w:eastAsia=\"SimSun\"/><w:sz w:val=\"24\"/></w:rPr></w:style>" +
+                "<w:style w:type=\"paragraph\" w:styleId=\"Title1\"><w:name w:val=\"Title 1\"/><w:basedOn w:val=\"Normal\"/><w:pPr><w:jc w:val=\"center\"/></w:pPr><w:rPr><w:b/><w:sz w:val=\"32\"/></w:rPr></w:style>" +
+                "<w:style w:type=\"table\" w:default=\"1\" w:styleId=\"TableNormal\"><w:name w:val=\"Normal Table\"/></w:style></w:styles>";
+            string path = Path.Combine(_dir, "bid-letter.docx");
+            using (var package = WordprocessingDocument.Create(path, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+            {
+                MainDocumentPart main = package.AddMainDocumentPart();
+                main.FeedData(new MemoryStream(Encoding.UTF8.GetBytes(document)));
+                main.AddNewPart<StyleDefinitionsPart>().FeedData(new MemoryStream(Encoding.UTF8.GetBytes(styles)));
+            }
+            return path;
+        }
+
+        private string Export(string docx, string json)
+        {
+            var result = Run("--export-template --docx-in \"" + docx + "\" --template-json-out \"" + json + "\" --template-id bid-letter --overwrite");
+            Assert.True(result.ExitCode == 0, result.Output + result.Error);
+            return File.ReadAllText(json);
+        }
+
+        [Fact]
+        public void ExportTemplate_DescribesStylesSectionsAndTable()
+        {
+            var result = Run("--export-template --docx-in \"" + MakeTemplateDocx() + "\" --template-json-out out.json --template-id bid-letter");
+            Assert.Equal(0, result.ExitCode);
+            Assert.Contains("Paragraphs: 7", result.Output);
+            Assert.Contains("Tables   : 1", result.Output);
+            string json = File.ReadAllText(Path.Combine(_dir, "out.json"));
+            Assert.Contains("\"templateId\": \"bid-letter\"", json);
+            Assert.Contains("\"layoutMode\": \"LineGrid\"", json);
+            Assert.Contains("\"linePitch\": 15.6", json);
+            Assert.Contains("\"baseStyle\": \"Normal\"", json);
+            Assert.Contains("{{project_name}}", json);
+        }
+
+        [Fact]
+        public void GenerateTemplate_RebuildsTheSameDocumentWithoutPersonalMetadata()
+        {
+            string first = Export(MakeTemplateDocx(), Path.Combine(_dir, "first.json"));
+            var result = Run("--generate-template --template-json first.json --docx-out generated.docx");
+            Assert.True(result.ExitCode == 0, result.Output + result.Error);
+            string generated = Path.Combine(_dir, "generated.docx");
+            Assert.Equal(first, Export(generated, Path.Combine(_dir, "second.json")));
+            using (var package = WordprocessingDocument.Open(generated, false))
+                Assert.True(string.IsNullOrEmpty(package.PackageProperties.Creator));
+
+            var again = Run("--generate-template --template-json first.json --docx-out generated.docx");
+            Assert.NotEqual(0, again.ExitCode);
+            Assert.Contains("--overwrite", again.Error);
+        }
+
+        [Fact]
+        public void MissingArguments_PrintUsage()
+        {
+            var result = Run("--generate-template");
+            Assert.Equal(2, result.ExitCode);
+            Assert.Contains("Usage:", result.Output);
+        }
+
+        [Theory]
+        [InlineData("\"AdjustLineHeightInTable\": false,", "", "Missing compatibility option: AdjustLineHeightInTable")]
+        [InlineData("\"style\": \"Title 1\"", "\"style\": \"Heading 9\"", "Unknown paragraph style: Heading 9")]
+        [InlineData("\"layoutMode\": \"LineGrid\"", "\"layoutMode\": \"Default\"", "linePitch must be zero when layoutMode is Default")]
+        [InlineData("\"scaling\": 100", "\"scaling\": 0", "font.scaling must be between 1 and 600")]
+        public void GenerateTemplate_RejectsAnInvalidDescription(string from, string to, string error)
+        {
+            string json = Export(MakeTemplateDocx(), Path.Combine(_dir, "valid.json"));
+            Assert.Contains(from, json);
+            File.WriteAllText(Path.Combine(_dir, "broken.json"), json.Replace(from, to));
+            var result = Run("--generate-template --template-json broken.json --docx-out broken.docx");
+            Assert.Equal(1, result.ExitCode);
+            Assert.Contains(error, result.Error);
+            Assert.False(File.Exists(Path.Combine(_dir, "broken.docx")));
+        }
+    }
+}

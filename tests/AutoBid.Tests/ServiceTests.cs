@@ -286,6 +286,25 @@ namespace AutoBid.Tests
             }
         }
 
+        // S2: a refresh token that ran out while the service was down asks for a new login, without a refresh call.
+        [Fact]
+        public void S2_ExpiredRefreshTokenAtStartAsksForLogin()
+        {
+            using (var rig = new ServiceRig())
+            {
+                rig.StartCloud("--access-token-seconds 120 --refresh-token-seconds 2");
+                rig.StartService();
+                Assert.Equal("Active", rig.Login()["state"]);
+                rig.StopService();
+                Thread.Sleep(2500);
+
+                rig.StartService();
+                ServiceRig.WaitUntil(() => rig.State() == "AuthRequired", 20000, "expired session");
+                Assert.Equal("登录状态已过期，请重新登录。", rig.Pipe("GetStatus")["message"]);
+                Assert.False(rig.CloudLogContains("/api/client/auth/refresh"));
+            }
+        }
+
         // S4 + S5 + S11: a task-ready message becomes a job row (seen by GetProjects); a wrong company is
         // rejected with a FAILED status on the broker; a status file dropped in the outbox is published and deleted.
         [Fact]

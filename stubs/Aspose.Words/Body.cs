@@ -1,7 +1,7 @@
 // Stand-in for Aspose.Words.Body: the main text of a section (paragraphs and tables).
 namespace Aspose.Words
 {
-    public class Body : CompositeNode
+    public partial class Body : CompositeNode
     {
         public Body(Document document) : base(document)
         {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Aspose.Words
 {
-    public abstract class CompositeNode : Node
+    public abstract partial class CompositeNode : Node
     {
         internal readonly List<Node> Children = new List<Node>();
 

@@ -1,6 +1,6 @@
 // Stand-in for Aspose.Words.Document: the document tree with its styles, settings and properties.
 // A document read from a file or stream is saved from its own package (edits to its model are not
-// written back); a document built in code is written from the model. PDF goes through LibreOffice.
+// written back unless the document was edited through the editing members); a document built in code is written from the model. PDF goes through LibreOffice.
 using System;
 using System.IO;
 using Aspose.Words.Properties;
@@ -8,7 +8,7 @@ using Aspose.Words.Settings;
 
 namespace Aspose.Words
 {
-    public class Document : CompositeNode
+    public partial class Document : CompositeNode
     {
         private readonly byte[] _package;
 
@@ -96,7 +96,7 @@ namespace Aspose.Words
 
         private byte[] ToDocx()
         {
-            if (_package != null)
+            if (_package != null && !Modified)
                 return _package;
             using (MemoryStream output = new MemoryStream())
             {

@@ -13,7 +13,7 @@ using static Aspose.Words.WordNames;
 
 namespace Aspose.Words
 {
-    internal sealed class DocxReader
+    internal sealed partial class DocxReader
     {
         private readonly Document _document;
         private readonly Dictionary<string, string> _styleNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -33,6 +33,7 @@ namespace Aspose.Words
                 if (main == null)
                     throw new InvalidDataException("The package has no main document part.");
                 DocxReader reader = new DocxReader(document);
+                reader._main = main;
                 if (main.StyleDefinitionsPart != null)
                     reader.ReadStyles(Load(main.StyleDefinitionsPart));
                 bool evenAndOdd = false;
@@ -244,7 +245,7 @@ namespace Aspose.Words
                     case "pict":
                     case "object":
                         flush();
-                        paragraph.AppendChild(new InlineNode(_document, NodeType.Shape));
+                        paragraph.AppendChild(ReadDrawing(child) ?? new InlineNode(_document, NodeType.Shape));
                         break;
                     case "fldChar":
                         flush();

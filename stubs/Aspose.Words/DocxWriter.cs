@@ -14,7 +14,7 @@ using static Aspose.Words.WordNames;
 
 namespace Aspose.Words
 {
-    internal sealed class DocxWriter
+    internal sealed partial class DocxWriter
     {
         private readonly Document _document;
         private readonly Dictionary<string, string> _styleIds = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -49,6 +49,7 @@ namespace Aspose.Words
             using (WordprocessingDocument package = WordprocessingDocument.Create(output, WordprocessingDocumentType.Document))
             {
                 MainDocumentPart main = package.AddMainDocumentPart();
+                _main = main;
                 Feed(main, new XElement(W + "document", new XAttribute(XNamespace.Xmlns + "w", W.NamespaceName), BuildBody()));
                 Feed(main.AddNewPart<StyleDefinitionsPart>(), BuildStyles());
                 Feed(main.AddNewPart<DocumentSettingsPart>(), BuildSettings());
@@ -123,8 +124,16 @@ namespace Aspose.Words
             if (mark != null)
                 pPr.Add(mark);
             XElement result = new XElement(W + "p", pPr);
-            foreach (Run run in paragraph.Runs)
+            foreach (Node child in paragraph.Children)
             {
+                Run run = child as Run;
+                if (run == null)
+                {
+                    XElement drawing = BuildDrawing(child);
+                    if (drawing != null)
+                        result.Add(drawing);
+                    continue;
+                }
                 XElement r = new XElement(W + "r", BuildRunProperties(run.Font));
                 AddText(r, run.Text ?? string.Empty);
                 result.Add(r);

@@ -1,7 +1,7 @@
 // Stand-in for Aspose.Words.Node: one node of the document tree the stand-in reads from and writes to DOCX.
 namespace Aspose.Words
 {
-    public abstract class Node
+    public abstract partial class Node
     {
         protected Node(Document document)
         {

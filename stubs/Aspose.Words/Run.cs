@@ -5,7 +5,7 @@ namespace Aspose.Words
     {
         public Run(Document document, string text) : base(document)
         {
-            Text = text;
+            _text = text;
             Font = new Font(() =>
             {
                 Paragraph paragraph = ParentNode as Paragraph;
@@ -22,7 +22,18 @@ namespace Aspose.Words
             get { return NodeType.Run; }
         }
 
-        public string Text { get; set; }
+        private string _text;
+
+        /// <summary>Setting the text of a read document's run marks the document as edited (saved from the model).</summary>
+        public string Text
+        {
+            get { return _text; }
+            set
+            {
+                _text = value;
+                if (Document != null) Document.Modified = true;
+            }
+        }
 
         public Font Font { get; private set; }
     }

@@ -307,7 +307,7 @@ namespace AutoBidTool.Norravik
                 ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
                 var json = new JavaScriptSerializer { MaxJsonLength = 1024 * 1024 };
                 var body = Encoding.UTF8.GetBytes(NorravikValues.Json(payload));
-                var request = (HttpWebRequest)WebRequest.Create(url);
+                var request = (HttpWebRequest)WebRequest.Create(NorravikEndpoints.Resolve(url));
                 request.Method = "POST";
                 AutoBidShared.Net.ChromeHttpProfile.Apply(request);
                 request.ContentType = "application/json; charset=utf-8";
@@ -363,7 +363,7 @@ namespace AutoBidTool.Norravik
             try
             {
                 ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
-                var request = (HttpWebRequest)WebRequest.Create(url);
+                var request = (HttpWebRequest)WebRequest.Create(NorravikEndpoints.Resolve(url));
                 request.Method = "GET";
                 AutoBidShared.Net.ChromeHttpProfile.Apply(request);
                 request.Accept = "*/*";

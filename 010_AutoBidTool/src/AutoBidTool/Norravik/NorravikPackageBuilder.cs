@@ -15,7 +15,7 @@ using System.Web.Script.Serialization;
 
 namespace AutoBidTool.Norravik
 {
-    internal sealed class NorravikPackageBuilder
+    internal sealed partial class NorravikPackageBuilder
     {
         private static readonly IDictionary<string, string> PhysicalPdfBasenames = new Dictionary<string, string>(StringComparer.Ordinal)
         {
@@ -597,7 +597,7 @@ namespace AutoBidTool.Norravik
         {
             try
             {
-                IDictionary<string, string> values = CollectHardware(QueryHardwareWmi);
+                IDictionary<string, string> values = CollectHardware(Environment.OSVersion.Platform == PlatformID.Win32NT ? (Func<string, IList<IDictionary<string, object>>>)QueryHardwareWmi : QueryHardwareMono);
                 EnsureHardwareValues(values);
                 return values;
             }

@@ -489,7 +489,10 @@ namespace AutoBidLauncher
 
             try
             {
-                Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
+                // Mono mend: Mono's shell execute opens no URL here; xdg-open hands it to the browser.
+                Process.Start(Environment.OSVersion.Platform == PlatformID.Win32NT
+                    ? new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true }
+                    : new ProcessStartInfo("xdg-open", uri.AbsoluteUri) { UseShellExecute = false });
             }
             catch (Exception exception)
             {

@@ -102,8 +102,9 @@ namespace AutoBidService
                 dueAt = requestedDue;
             }
 
-            string dedupeKey = "mqtt_task:" + taskId + ":" + jobType;
+            // Follow-ups share the key the worker gives the ones it plans: mqtt_task:<task_id>:<planned step>.
             string plannedTask = IsFollowUp(jobType) ? statusStep : "";
+            string dedupeKey = "mqtt_task:" + taskId + ":" + (plannedTask.Length > 0 ? plannedTask : jobType);
             string body = payloadText.Trim().TrimStart('\uFEFF');
             string jobId;
             if (JobDatabase.RequiresCompanyOperationGate(jobType, body))

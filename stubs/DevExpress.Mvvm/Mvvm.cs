@@ -60,15 +60,26 @@ namespace DevExpress.Mvvm
         {
             public WeakReference Recipient;
             public Type MessageType;
+            // a handler on the recipient itself is held by its method only, so the recipient can be collected
+            public System.Reflection.MethodInfo Method;
             public Delegate Action;
+
+            public Action<TMessage> Resolve<TMessage>()
+            {
+                if (Action != null) return (Action<TMessage>)Action;
+                var target = Recipient.Target;
+                return target == null ? null : (Action<TMessage>)Delegate.CreateDelegate(typeof(Action<TMessage>), target, Method);
+            }
         }
 
         private readonly List<Subscription> _subscriptions = new List<Subscription>();
 
         public void Register<TMessage>(object recipient, Action<TMessage> action)
         {
-            lock (_subscriptions)
-                _subscriptions.Add(new Subscription { Recipient = new WeakReference(recipient), MessageType = typeof(TMessage), Action = action });
+            var s = new Subscription { Recipient = new WeakReference(recipient), MessageType = typeof(TMessage) };
+            if (recipient != null && ReferenceEquals(action.Target, recipient)) s.Method = action.Method;
+            else s.Action = action;
+            lock (_subscriptions) _subscriptions.Add(s);
         }
 
         public void Send<TMessage>(TMessage message)
@@ -78,7 +89,11 @@ namespace DevExpress.Mvvm
             {
                 _subscriptions.RemoveAll(s => !s.Recipient.IsAlive);
                 foreach (var s in _subscriptions)
-                    if (s.MessageType == typeof(TMessage)) targets.Add((Action<TMessage>)s.Action);
+                {
+                    if (s.MessageType != typeof(TMessage)) continue;
+                    var action = s.Resolve<TMessage>();
+                    if (action != null) targets.Add(action);
+                }
             }
             foreach (var action in targets) action(message);
         }

@@ -42,7 +42,13 @@ namespace CaStandIn
         {
             lock (SharedLock)
             {
-                if (_sharedUsers++ == 0) _shared = Start();
+                if (_sharedUsers == 0)
+                {
+                    // An agent another process runs (TgCtrlAgent.exe) on the port serves the callers as well.
+                    try { _shared = Start(); }
+                    catch (SocketException error) when (error.SocketErrorCode == SocketError.AddressAlreadyInUse) { _shared = null; }
+                }
+                _sharedUsers++;
                 return new Release();
             }
         }
@@ -55,7 +61,7 @@ namespace CaStandIn
                 if (Interlocked.Exchange(ref _done, 1) != 0) return;
                 lock (SharedLock)
                 {
-                    if (--_sharedUsers == 0) { _shared.Dispose(); _shared = null; }
+                    if (--_sharedUsers == 0 && _shared != null) { _shared.Dispose(); _shared = null; }
                 }
             }
         }
@@ -63,6 +69,7 @@ namespace CaStandIn
         private void Listen(IPAddress address)
         {
             var listener = new TcpListener(address, Port);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
             _listeners.Add(listener);
             new Thread(() => Accept(listener)) { IsBackground = true, Name = "TgCtrlAgent " + address }.Start();

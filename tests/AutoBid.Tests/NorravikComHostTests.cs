@@ -48,7 +48,7 @@ namespace AutoBid.Tests
             var result = Run(Manifest("测试水印", one, three), "123456");
 
             Assert.True(result.ExitCode == 0, result.Error);
-            Assert.EndsWith("YH_SIGN_ALL|DONE|files=2", result.Output.Trim());
+            Assert.Contains("\nYH_SIGN_ALL|DONE|files=2\n", result.Output.Replace("\r", ""));
             Assert.Contains("HEADLESS|PDF_OK|one.pdf|pages=1", result.Output);
             Assert.Contains("HEADLESS|PDF_OK|three.pdf|pages=3", result.Output);
             foreach (string path in new[] { one, three })

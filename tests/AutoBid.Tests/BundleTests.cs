@@ -31,10 +31,7 @@ namespace AutoBid.Tests
                     {
                         AppDir = TestPaths.NewTempDir("bundles-app");
                         File.WriteAllText(Path.Combine(AppDir, "version.ini"), VersionIni);
-                        AppHelper.AppDir = AppDir + Path.DirectorySeparatorChar;
-                        AppHelper.AppversionPath = Path.Combine(AppDir, "version.ini");
-                        AppHelper.AppTemporaryDir = Directory.CreateDirectory(Path.Combine(AppDir, "temporary")).FullName;
-                        AppHelper.AppTempCopeDir = Directory.CreateDirectory(Path.Combine(AppDir, "temporary", "tempfile")).FullName;
+                        Directory.CreateDirectory(Path.Combine(AppDir, "temporary", "tempfile"));
                         PmsConsts.ZbKey = "test-tender-key";
                         var context = new FrameworkFactory().CreateFramework().GetBundleContext();
                         new PMSCAService.BundleActivator().Start(context);
@@ -42,6 +39,11 @@ namespace AutoBid.Tests
                         new IxraDor.BundleActivator().Start(context);
                         _context = context;
                     }
+                    // the host's folders (other tests may point these statics elsewhere)
+                    AppHelper.AppDir = AppDir + Path.DirectorySeparatorChar;
+                    AppHelper.AppversionPath = Path.Combine(AppDir, "version.ini");
+                    AppHelper.AppTemporaryDir = Path.Combine(AppDir, "temporary");
+                    AppHelper.AppTempCopeDir = Path.Combine(AppDir, "temporary", "tempfile");
                     return _context;
                 }
             }

@@ -20,6 +20,7 @@ namespace CaStandIn
     {
         public const int DefaultPort = 7688;
         private readonly List<TcpListener> _listeners = new List<TcpListener>();
+        private Func<string, string> _handler;
         private readonly JavaScriptSerializer _json = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
         private System.Security.Cryptography.X509Certificates.X509Certificate2 _tls;
         private volatile bool _stopped;
@@ -32,6 +33,8 @@ namespace CaStandIn
         public static TgCtrlAgent Start(int port = DefaultPort)
         {
             var agent = new TgCtrlAgent { Port = port, _tls = TlsCertificate.LoadOrMake() };
+            agent._handler = agent.Handle;
+            TestKey.Open();
             agent.Listen(IPAddress.Loopback);
             try { agent.Listen(IPAddress.IPv6Loopback); } catch (SocketException) { }
             return agent;
@@ -112,7 +115,7 @@ namespace CaStandIn
                         n = ssl.Read(body, read, length - read);
                         if (n <= 0) return;
                     }
-                    byte[] reply = Encoding.UTF8.GetBytes(Handle(Encoding.UTF8.GetString(body)));
+                    byte[] reply = Encoding.UTF8.GetBytes(_handler(Encoding.UTF8.GetString(body)));
                     Write(ssl, "HTTP/1.1 200 OK\r\nContent-Type: application/json; charset=utf-8\r\nContent-Length: " + reply.Length + "\r\nConnection: close\r\n\r\n");
                     ssl.Write(reply, 0, reply.Length);
                     ssl.Flush();

@@ -76,6 +76,25 @@ namespace AutoBid.Tests
         }
 
         [Fact]
+        public void ZjhrcaiWebPort_encrypts_signs_and_verifies_through_the_iweb_agent()
+        {
+            using (CaStandIn.TgCtrlAgent.StartIWeb(21346))
+            {
+                ICaService iweb = StartBundle().CreateCaService(ServiceToken.SvrTokenIPassCAHR);
+                iweb.GetType().GetField("PostUrl").SetValue(null, "https://localhost:21346");
+                Assert.True(iweb.Init());
+                Assert.Equal(CaStandIn.TestKey.Open().Company, iweb.GetCertificateName());
+                string encrypted, decrypted, signature;
+                Assert.True(iweb.EncryptString("ABCDEF0123456789", out encrypted, ""));
+                Assert.True(iweb.DecryptString(encrypted, out decrypted));
+                Assert.Equal("ABCDEF0123456789", decrypted);
+                Assert.True(iweb.SignString("ABCDEF0123456789", out signature));
+                Assert.True(iweb.VerifyString("ABCDEF0123456789", signature));
+                Assert.False(iweb.VerifyString("ABCDEF0123456780", signature));
+            }
+        }
+
+        [Fact]
         public void Agent_refuses_a_wrong_pin()
         {
             using (CaStandIn.TgCtrlAgent.Acquire())

@@ -73,13 +73,13 @@ namespace AutoBid.Tests
         }
 
         /// <summary>A bid project file: the 7z archive of a bid project folder.</summary>
-        public static string BidProjectFile(string bidder)
+        public static string BidProjectFile(string bidder, string jmClass = "PMCA")
         {
             string dir = TestPaths.NewTempDir("tb-project");
             File.WriteAllText(Path.Combine(dir, "Configuration.xml"),
                 "<Configuration version=\"1.0\" addversion=\"0\" prjguid=\"{" + Guid.NewGuid() + "}\"><Summarys><SummaryTitle Token=\"tb\" Text=\"投标信息\"><SummaryItems>" +
                 "<SummaryItem Token=\"TB_Prj_Tbr\" Text=\"投标人\" Value=\"" + bidder + "\" /></SummaryItems></SummaryTitle></Summarys>" +
-                "<Adds><Add Token=\"JM_Class\" Value=\"PMCA\" /></Adds></Configuration>");
+                "<Adds><Add Token=\"JM_Class\" Value=\"" + jmClass + "\" /></Adds></Configuration>");
             string file = Path.Combine(TestPaths.NewTempDir("tb-file"), "测试工程.投标项目");
             Assert.True(PMZip.PmZipUtils.Zip7Z(dir, file, "", 3));
             return file;
@@ -109,11 +109,11 @@ namespace AutoBid.Tests
             Assert.Equal(Bidder, tbr.Value);
         }
 
-        /// <summary>Releases a bid: the build folder sealed with the PMCA service and signed.</summary>
-        private static string Release(out byte[] bidPdf)
+        /// <summary>Releases a bid: the build folder sealed with the PMCA service (or the CA key) and signed.</summary>
+        private static string Release(out byte[] bidPdf, string bidder = Bidder, string jmClass = "PMCA", bool released = true)
         {
-            var context = Builder.CreateDataContext("", BundleHost.BidProjectFile(Bidder));
-            Assert.Equal("PMCA", context.Configuration.Adds.AddList.Single(a => a.Token == "JM_Class").Value);
+            var context = Builder.CreateDataContext("", BundleHost.BidProjectFile(bidder, jmClass));
+            Assert.Equal(jmClass, context.Configuration.Adds.AddList.Single(a => a.Token == "JM_Class").Value);
             context.CopyConfiguration();
             bidPdf = new byte[16 * 1024];
             new Random(7).NextBytes(bidPdf);
@@ -121,7 +121,7 @@ namespace AutoBid.Tests
             context.BulidConfiguration.Attachments.AttachmentList.Add(new ServiceContract.drarolia.Attachment { Token = "投标文件", Value = "投标文件.pdf" });
             string output = Path.Combine(TestPaths.NewTempDir("tb-release"), "测试工程.投标文件");
 
-            Assert.True(Builder.ReleaseBidFile(context, output));
+            Assert.Equal(released, Builder.ReleaseBidFile(context, output));
             return output;
         }
 
@@ -135,6 +135,21 @@ namespace AutoBid.Tests
             Assert.NotNull(reopened);
             Assert.Equal(BidFileType.CreyptFile, reopened.BidFileType);
             Assert.Equal(bidPdf, File.ReadAllBytes(Path.Combine(reopened.TemporaryPath, "投标文件.pdf")));
+        }
+
+        [Fact]
+        public void X2_with_the_CA_key_the_bidder_must_be_the_certificate_company()
+        {
+            using (CaStandIn.TgCtrlAgent.Acquire())
+            {
+                string company = CaStandIn.TestKey.Open().Company;
+                Release(out _, "另一家建设有限公司", "ESignCA", released: false);
+
+                string sealedFile = Release(out var bidPdf, company, "ESignCA");
+                var reopened = Builder.CreateDataContext("", sealedFile);
+                Assert.NotNull(reopened);
+                Assert.Equal(bidPdf, File.ReadAllBytes(Path.Combine(reopened.TemporaryPath, "投标文件.pdf")));
+            }
         }
 
         [Fact]

@@ -59,7 +59,8 @@ namespace PlatformServer
             {
                 new CloudApiSite(options, baseUrl),
                 new TimevaleSealSite(),
-                new CommkeyLockPeriodSite()
+                new CommkeyLockPeriodSite(),
+                new NorravikSite(options)
             };
         }
 

@@ -110,7 +110,7 @@ namespace AutoBidTool.Norravik
             // Only the Tianyin timevale TGSOF path uses the bridge.
             var bridge = Path.Combine(_baseDir, "AutoBidTgComHost.exe");
             var sof = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86),
-                @"timevale\天印签章PDF版\TGSOFSignApi.dll");
+                "timevale", "天印签章PDF版", "TGSOFSignApi.dll");
             var pinVariable = "AUTOBID_TG_PIN_" + Guid.NewGuid().ToString("N").ToUpperInvariant();
             var arguments = BuildVerifyPinArguments(sof, certificate.OptionId, pinVariable);
             NorravikLogger.Info("CA PIN verification started. option=" + NorravikLogger.MaskIdentifier(certificate.OptionId));

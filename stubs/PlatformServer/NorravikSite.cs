@@ -1,0 +1,345 @@
+// Stand-in for the Norravik (YHXEJY) trading site (xejy.norravik.gov.cn:18088), its opening hall
+// (xekb.norravik.gov.cn:18082) and the CA center it trusts (ca.zhaotx.cn), served under /<host>/... (the client's
+// AUTOBID_PLATFORM_BASE_URL setting maps each host there). Registry from --norravik FILE (JSON: certificates
+// [{ca_no, company, org_code}], projects [{project_number, project_name, section_id, section_code, tender_file,
+// clarifications[{title, file}], opening_at}], managers [{org_code, id, xm, zjh, zt}]). State in memory: CA sessions,
+// participation, each company's process node, chunked uploads, response-file records, receipts.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace PlatformServer
+{
+    internal sealed class NorravikSite : IPlatformSite
+    {
+        private const string Trading = "/xejy.norravik.gov.cn", Opening = "/xekb.norravik.gov.cn", CaCenter = "/ca.zhaotx.cn";
+        private static readonly string[] Nodes = { "/jy/zbgghzbwj/zbgghzbwjTbrView", "/jy/zbwjcqxg/tbrZbwjTyhzList", "/jy/tbwj/tbwjForm" };
+        private readonly object _sync = new object();
+        private readonly List<IDictionary<string, object>> _certificates = new List<IDictionary<string, object>>();
+        private readonly List<Project> _projects = new List<Project>();
+        private readonly List<IDictionary<string, object>> _managers = new List<IDictionary<string, object>>();
+        private readonly Dictionary<string, Session> _sessions = new Dictionary<string, Session>();
+        private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, string> _names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, SortedDictionary<int, byte[]>> _chunks = new Dictionary<string, SortedDictionary<int, byte[]>>(StringComparer.OrdinalIgnoreCase);
+
+        private sealed class Session { public string Id, Csrf, CaNo, OrgCode, Company; public Project Current; }
+        private sealed class Record { public string Id, AttachmentId, Name, Md5, Org; public bool Valid; }
+        private sealed class Project
+        {
+            public string Number, Name, AnnouncementId, ProjectId, SectionId, SectionCode, TenderFile, TenderAttachment, OpeningAt;
+            public List<string> Clarifications = new List<string>();
+            public HashSet<string> Participants = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            public Dictionary<string, int> NodeByOrg = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+            public List<Record> Records = new List<Record>();
+        }
+
+        public NorravikSite(ServerOptions options)
+        {
+            string path = options.Get("norravik", "");
+            if (path.Length == 0) return;
+            var root = (IDictionary<string, object>)Http.Json.DeserializeObject(File.ReadAllText(path, Encoding.UTF8));
+            foreach (var item in List(root, "certificates")) _certificates.Add(item);
+            foreach (var item in List(root, "managers")) _managers.Add(item);
+            foreach (var item in List(root, "projects"))
+            {
+                var project = new Project
+                {
+                    Number = Http.GetString(item, "project_number"), Name = Http.GetString(item, "project_name"),
+                    SectionId = Http.GetString(item, "section_id").ToUpperInvariant(), SectionCode = Http.GetString(item, "section_code"),
+                    TenderFile = Http.GetString(item, "tender_file"), OpeningAt = Http.GetString(item, "opening_at")
+                };
+                project.AnnouncementId = Id("announcement", project.Number);
+                project.ProjectId = Id("project", project.Number);
+                project.TenderAttachment = Id("tender", project.Number);
+                foreach (var clarification in List(item, "clarifications"))
+                    project.Clarifications.Add("<tr><td>" + WebUtility.HtmlEncode(Http.GetString(clarification, "title")) + "</td><td><a onclick=\"downloadfjFile('" +
+                        Id("clarification", Http.GetString(clarification, "file")) + "')\">" + WebUtility.HtmlEncode(Http.GetString(clarification, "file")) + "</a></td></tr>");
+                _projects.Add(project);
+            }
+        }
+
+        public bool TryHandle(HttpListenerContext context)
+        {
+            string path = context.Request.Url.AbsolutePath;
+            string site = new[] { Trading, Opening, CaCenter }.FirstOrDefault(prefix => path.StartsWith(prefix + "/", StringComparison.Ordinal));
+            if (site == null) return false;
+            path = path.Substring(site.Length);
+            var form = Form(context.Request);
+            lock (_sync)
+            {
+                Session session = SessionOf(context);
+                if (site == CaCenter) return CaCenterRequest(context, path, form);
+                if (site == Opening) return OpeningRequest(context, path, form, session);
+                return TradingRequest(context, path, form, session);
+            }
+        }
+
+        private bool CaCenterRequest(HttpListenerContext context, string path, IDictionary<string, string> form)
+        {
+            if (path == "/api/v1/ca-center/verify/ca")
+            {
+                var allowed = (context.Request.QueryString["caNo"] ?? "").Split(',').Where(no => Certificate(no) != null).ToArray();
+                string callback = context.Request.QueryString["callback"] ?? "callback";
+                Http.WriteText(context, 200, "application/javascript", callback + "(" + Http.Json.Serialize(new Dictionary<string, object> { { "code", "200" }, { "data", allowed } }) + ")");
+                return true;
+            }
+            var body = Http.Json.DeserializeObject(form.ContainsKey("") ? form[""] : "{}") as IDictionary<string, object> ?? new Dictionary<string, object>();
+            var certificate = Certificate(Http.GetString(body, "caNo"));
+            var project = _projects.FirstOrDefault(item => item.SectionId == Http.GetString(body, "blockId").ToUpperInvariant());
+            bool ok = certificate != null && project != null;
+            Http.WriteJson(context, 200, ok ? new Dictionary<string, object> { { "code", "200" }, { "message", "ok" } }
+                : new Dictionary<string, object> { { "code", "500" }, { "message", certificate == null ? "证书未登记" : "标段不存在" } });
+            return true;
+        }
+
+        private bool TradingRequest(HttpListenerContext context, string path, IDictionary<string, string> form, Session session)
+        {
+            Project project;
+            Match match;
+            if (path == "/login" || path == "/toplogin" || path == "/index") return Html(context, "<html><script>var CSRFToken = '" + session.Csrf + "';</script></html>");
+            if (path == "/check/login")
+                return Json(context, new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "canLogin", Certificate(Value(form, "caNo")) != null } } } });
+            if (path == "/submitCAlogin") return Text(context, Login(session, form) ? "success" : "fail");
+            if (session.CaNo == null) return Text(context, "请先登录", 401);
+            if (Value(form, "CSRFToken") != session.Csrf && context.Request.HttpMethod == "POST" && path != "/upload/uploadFile")
+                return Text(context, "CSRF", 403);
+            if (path == "/jy/zbgg/zbggdata")
+            {
+                string term = context.Request.QueryString["search_gjz"] ?? "";
+                var rows = _projects.Where(item => item.Number.Contains(term)).Select(item => "<row id=\"" + item.AnnouncementId + "\"><cell>1</cell><cell>施工</cell><cell>" +
+                    Escape(item.Name) + "</cell><cell>公告</cell><cell>" + Escape(item.Number) + "</cell></row>");
+                return Text(context, "<rows>" + string.Concat(rows) + "</rows>", 200, "text/xml");
+            }
+            if ((match = Regex.Match(path, "^/jy/zbgg/zbggBm/([A-F0-9]{32})$")).Success && (project = _projects.FirstOrDefault(item => item.AnnouncementId == match.Groups[1].Value)) != null)
+                return Html(context, "<script>var zbxmId = '" + project.ProjectId + "';</script><a onclick=\"seeBd('" + project.SectionId + "')\">标段</a>" +
+                    (project.Participants.Contains(session.OrgCode) ? "<a onclick=\"jrlc('" + project.ProjectId + "')\">进入流程</a>" : "<a onclick=\"bm('" + project.SectionId + "')\">参与</a>"));
+            if ((match = Regex.Match(path, "^/jy/zbgg/sfyzz/([A-F0-9]{32})$")).Success) return Text(context, BySection(match.Groups[1].Value) != null ? "true" : "false");
+            if ((match = Regex.Match(path, "^/jy/tbbm/bm/([A-F0-9]{32})$")).Success && (project = BySection(match.Groups[1].Value)) != null)
+            {
+                project.Participants.Add(session.OrgCode);
+                return Json(context, new Dictionary<string, object> { { "tags", "hytg" } });
+            }
+            project = Joined(session, context.Request.QueryString["zbxmId"], Value(form, "bdId"), context.Request.QueryString["bdId"]) ?? session.Current;
+            session.Current = project;
+            if (path == "/jy/qyry/xmfzrData")
+                return Json(context, new Dictionary<string, object> { { "list", _managers.Where(item => Http.GetString(item, "org_code") == session.OrgCode).Select(item => new Dictionary<string, object> {
+                    { "id", Http.GetString(item, "id") }, { "xm", Http.GetString(item, "xm") }, { "zjh", Http.GetString(item, "zjh") }, { "zt", Http.GetString(item, "zt") } }).ToArray() } });
+            if (project == null) return Text(context, "项目不存在或未参与", 404);
+            int node = project.NodeByOrg.ContainsKey(session.OrgCode) ? project.NodeByOrg[session.OrgCode] : (project.NodeByOrg[session.OrgCode] = 0);
+            if (path == "/lc/lczjd/getjylcProcess")
+            {
+                var page = new StringBuilder("<script>var zbxmId = '" + project.ProjectId + "'; var djLczjdId = '" + NodeId(project, node) + "'; var currFwdz = '" + Nodes[node] + "?a=1';</script>");
+                for (int index = 0; index <= node; index++) page.Append("<li onclick=\"openlcjd('" + Nodes[index] + "','" + project.ProjectId + "','" + NodeId(project, index) + "')\"></li>");
+                return Html(context, page.ToString());
+            }
+            if (path == "/lc/lczt/tbrSubmitDqcz" || path == "/lc/lczt/tbrZbwjSubmitDqcz")
+            {
+                if ((path == "/lc/lczt/tbrZbwjSubmitDqcz") != (node == 1) || node >= Nodes.Length - 1) return Json(context, new Dictionary<string, object> { { "msg", "当前节点不能提交" } });
+                project.NodeByOrg[session.OrgCode] = node + 1;
+                return Json(context, new Dictionary<string, object> { { "reloadUrl", "/lc/lczjd/getjylcProcess?zbxmId=" + project.ProjectId } });
+            }
+            if (path == Nodes[0])
+                return Html(context, "<li title=\"" + Escape(Path.GetFileName(project.TenderFile)) + "\"><a onclick=\"downLoad('" + project.TenderAttachment + "','" + project.SectionId + "')\">下载</a></li>");
+            if (path == "/jy/zbwj/downLoadZbwjPd") return Json(context, new Dictionary<string, object> { { "jg", context.Request.QueryString["fjId"] == project.TenderAttachment } });
+            if ((match = Regex.Match(path, "^/upload/isCheckFileExit/([A-F0-9]{32})$")).Success) return Text(context, match.Groups[1].Value == project.TenderAttachment && File.Exists(project.TenderFile) ? "true" : "false");
+            if (path == "/upload/downloadZbwj")
+            {
+                context.Response.AddHeader("Content-Disposition", "attachment; filename*=UTF-8''" + Uri.EscapeDataString(Path.GetFileName(project.TenderFile)));
+                byte[] data = File.ReadAllBytes(project.TenderFile);
+                context.Response.ContentType = "application/octet-stream";
+                context.Response.ContentLength64 = data.Length;
+                context.Response.OutputStream.Write(data, 0, data.Length);
+                context.Response.OutputStream.Close();
+                return true;
+            }
+            if (path == Nodes[1]) return Html(context, "<script>var cqxgLx = '2';</script>");
+            if (path == "/jy/zbwjcqxg/tbrZbwjTyhzDate")
+                return Json(context, new Dictionary<string, object> { { "cqxg", "<table>" + (project.Clarifications.Count == 0 ? "<tr class=\"noDate\"><td>暂无数据</td></tr>" : string.Concat(project.Clarifications)) + "</table>" }, { "tyhz", "" } });
+            if (node != 2) return Text(context, "当前不在投标文件节点", 409);
+            var mine = project.Records.Where(item => item.Org == session.OrgCode).ToList();
+            if (path == Nodes[2])
+                return Html(context, "<a onclick=\"uploadShow('tbwjIds','sxIds','tbwjTable','23','1','1','" + project.SectionId + "','" + project.ProjectId + "','tbwj')\">上传</a>" +
+                    "<input id=\"tbwjIds\" value=\"" + string.Join(",", mine.Where(item => item.Valid).Select(item => item.AttachmentId)) + "\"/>" +
+                    "<input id=\"sxIds\" value=\"" + string.Join(",", mine.Where(item => !item.Valid).Select(item => item.AttachmentId)) + "\"/>" +
+                    "<table><tbody id=\"tbwjTable_" + project.SectionId + "\">" + Grid(project, mine) + "</tbody></table>");
+            if (path == "/jy/tbwj/tbwjGrid") return Html(context, Grid(project, mine));
+            if (path == "/jy/tbwj/checkTbdjjzsj") return Json(context, new Dictionary<string, object> { { "msg", "success" }, { "wjlx", "tbwj" } });
+            if (path == "/upload/checkFile" && Value(form, "status") == "chunkCheck")
+            {
+                SortedDictionary<int, byte[]> parts;
+                bool have = _chunks.TryGetValue(Value(form, "uniqueFileName"), out parts) && parts.ContainsKey(int.Parse(Value(form, "chunkIndex"))) && Md5(parts[int.Parse(Value(form, "chunkIndex"))]) == Value(form, "chunk_md5Mark");
+                return Json(context, new Dictionary<string, object> { { "state", true }, { "msg", have } });
+            }
+            if (path == "/upload/uploadFile")
+            {
+                string md5 = Value(form, "md5_val");
+                if (!_chunks.ContainsKey(md5)) _chunks[md5] = new SortedDictionary<int, byte[]>();
+                _chunks[md5][form.ContainsKey("chunk") ? int.Parse(form["chunk"]) : 0] = Encoding.GetEncoding(28591).GetBytes(Value(form, "file"));
+                return Json(context, new Dictionary<string, object> { { "state", true } });
+            }
+            if (path == "/upload/checkFile" && Value(form, "status") == "chunksMerge")
+            {
+                SortedDictionary<int, byte[]> parts;
+                if (!_chunks.TryGetValue(Value(form, "uniqueFileName"), out parts) || parts.Count != int.Parse(Value(form, "chunks")) + 1) return Json(context, new Dictionary<string, object> { { "state", false } });
+                byte[] merged = parts.Values.SelectMany(item => item).ToArray();
+                if (Md5(merged) != Value(form, "uniqueFileName")) return Json(context, new Dictionary<string, object> { { "state", false }, { "msg", "md5" } });
+                string id = Id("attachment", Guid.NewGuid().ToString());
+                _files[id] = merged;
+                _names[id] = Value(form, "name");
+                _chunks.Remove(Value(form, "uniqueFileName"));
+                return Json(context, new Dictionary<string, object> { { "state", true }, { "id", id } });
+            }
+            if (path == "/upload/checkPMtbwjVersion")
+            {
+                var file = _files.Where(item => Md5(item.Value) == context.Request.QueryString["fileMd5"]).Select(item => item.Value).FirstOrDefault();
+                Match hash = file == null ? Match.Empty : Regex.Match(Encoding.UTF8.GetString(file, Math.Max(0, file.Length - 65536), Math.Min(file.Length, 65536)), "<HASH>([0-9A-Fa-f]+)</HASH>");
+                return Text(context, hash.Success && string.Equals(hash.Groups[1].Value, Sha256(File.ReadAllBytes(project.TenderFile)), StringComparison.OrdinalIgnoreCase) ? "true" : "false");
+            }
+            if (path == "/jy/tbwj/createTbwj")
+            {
+                byte[] file;
+                if (!_files.TryGetValue(Value(form, "fjId"), out file)) return Text(context, "-2");
+                if (mine.Any(item => item.AttachmentId == Value(form, "fjId"))) return Text(context, "-3");
+                foreach (var record in mine) record.Valid = false;
+                project.Records.Add(new Record { Id = Id("record", Guid.NewGuid().ToString()), AttachmentId = Value(form, "fjId"), Name = _names[Value(form, "fjId")], Md5 = Md5(file), Org = session.OrgCode, Valid = true });
+                return Text(context, "1");
+            }
+            if ((match = Regex.Match(path, "^/jy/tbwj/hzd/([A-F0-9]{32})$")).Success)
+            {
+                var record = mine.FirstOrDefault(item => item.Id == match.Groups[1].Value && item.AttachmentId == context.Request.QueryString["fjId"]);
+                if (record == null) return Text(context, "回执不存在", 404);
+                return Html(context, "<form id=\"myform\"><input name=\"bd\" value=\"" + Escape(project.SectionCode) + "\"/><input name=\"fjId\" value=\"" + record.AttachmentId +
+                    "\"/><input name=\"wjjym\" value=\"" + record.Md5 + "\"/><input name=\"tbr\" value=\"" + Escape(session.Company) + "\"/><input name=\"CSRFToken\" value=\"" + session.Csrf +
+                    "\"/><input name=\"REPEATToken\" value=\"" + Guid.NewGuid().ToString("N") + "\"/></form>");
+            }
+            if ((match = Regex.Match(path, "^/jy/tbwj/deleteTbwjfj/([A-F0-9]{32})$")).Success)
+            {
+                int removed = project.Records.RemoveAll(item => item.Org == session.OrgCode && item.Id == match.Groups[1].Value && item.AttachmentId == Value(form, "fjId"));
+                return Text(context, removed == 1 ? "1" : "-1");
+            }
+            return Text(context, "Not found: " + path, 404);
+        }
+
+        private bool OpeningRequest(HttpListenerContext context, string path, IDictionary<string, string> form, Session session)
+        {
+            if (path == "/login") return Html(context, "<script>var CSRFToken = '" + session.Csrf + "';</script>");
+            if (path == "/getCAUrl") return Text(context, "https://ca.zhaotx.cn/api/v1/ca-center/verify/ca");
+            if (path == "/submitCAlogin") return Json(context, new Dictionary<string, object> { { "msg", Login(session, form) ? "success" : "fail" } });
+            if (session.CaNo == null)
+            {
+                context.Response.Redirect(context.Request.Url.GetLeftPart(UriPartial.Authority) + Opening + "/login");
+                context.Response.Close();
+                return true;
+            }
+            if (path == "/index") return Html(context, "<script>var CSRFToken = '" + session.Csrf + "';</script>");
+            if (path == "/kb/kbxm/kbxmOfTodayAndHistory")
+            {
+                string name = Value(form, "mc");
+                string today = DateTime.Now.ToString("yyyy-MM-dd");
+                var rows = _projects.Where(item => item.OpeningAt.StartsWith(today, StringComparison.Ordinal) && (item.SectionCode.Contains(name) || item.Name.Contains(name)))
+                    .Select(item => (object)new Dictionary<string, object> { { "bdbh", item.SectionCode }, { "bdId", item.SectionId }, { "bdmc", item.Name }, { "kbsj", item.OpeningAt }, { "zt", "0" }, { "zbfs", "公开" }, { "cdId", "" } }).ToList();
+                int size = int.Parse(Value(form, "pageSize")), page = int.Parse(Value(form, "pageNum"));
+                return Json(context, new Dictionary<string, object> { { "total", rows.Count }, { "list", rows.Skip((page - 1) * size).Take(size).ToArray() } });
+            }
+            return Text(context, "Not found: " + path, 404);
+        }
+
+        private bool Login(Session session, IDictionary<string, string> form)
+        {
+            var certificate = Certificate(Value(form, "CAname"));
+            if (certificate == null || Value(form, "CSRFToken") != session.Csrf) return false;
+            session.CaNo = Http.GetString(certificate, "ca_no");
+            session.OrgCode = Http.GetString(certificate, "org_code");
+            session.Company = Http.GetString(certificate, "company");
+            return true;
+        }
+
+        private Project Joined(Session session, params string[] ids)
+        {
+            return _projects.FirstOrDefault(item => item.Participants.Contains(session.OrgCode ?? "") && ids.Any(id => id != null && (id.Equals(item.ProjectId, StringComparison.OrdinalIgnoreCase) || id.Equals(item.SectionId, StringComparison.OrdinalIgnoreCase))));
+        }
+
+        private static string Grid(Project project, IEnumerable<Record> records)
+        {
+            return string.Concat(records.Select(item => "<tr><td>" + Escape(item.Name) + "</td><td>" + (item.Valid ? "有效" : "失效") + "</td><td><a onclick=\"deleteFj('" + project.SectionId + "','" + item.Id + "','" +
+                item.AttachmentId + "','1')\">删除</a>" + (item.Valid ? " <a onclick=\"hzd('" + item.Id + "','" + item.AttachmentId + "')\">回执</a>" : "") + "</td></tr>"));
+        }
+
+        private Project BySection(string sectionId) { return _projects.FirstOrDefault(item => item.SectionId == sectionId); }
+
+        private IDictionary<string, object> Certificate(string caNo)
+        {
+            return string.IsNullOrWhiteSpace(caNo) ? null : _certificates.FirstOrDefault(item => Http.GetString(item, "ca_no") == caNo);
+        }
+
+        private Session SessionOf(HttpListenerContext context)
+        {
+            Cookie cookie = context.Request.Cookies["NRVSESSION"];
+            Session session;
+            if (cookie == null || !_sessions.TryGetValue(cookie.Value, out session))
+            {
+                session = new Session { Id = Guid.NewGuid().ToString("N"), Csrf = Guid.NewGuid().ToString("N") };
+                _sessions[session.Id] = session;
+                context.Response.AppendCookie(new Cookie("NRVSESSION", session.Id, "/"));
+            }
+            return session;
+        }
+
+        /// <summary>Query, urlencoded or multipart form fields (a multipart file field as Latin-1 text of its bytes; a JSON body under "").</summary>
+        private static IDictionary<string, string> Form(HttpListenerRequest request)
+        {
+            var values = new Dictionary<string, string>(StringComparer.Ordinal);
+            foreach (string key in request.QueryString.AllKeys.Where(key => key != null)) values[key] = request.QueryString[key];
+            if (!request.HasEntityBody) return values;
+            byte[] body;
+            using (var buffer = new MemoryStream()) { request.InputStream.CopyTo(buffer); body = buffer.ToArray(); }
+            string type = request.ContentType ?? "";
+            Encoding latin = Encoding.GetEncoding(28591);
+            if (type.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase))
+            {
+                string boundary = "--" + type.Substring(type.IndexOf("boundary=", StringComparison.Ordinal) + 9).Trim('"');
+                foreach (string part in latin.GetString(body).Split(new[] { boundary }, StringSplitOptions.None))
+                {
+                    int split = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                    Match name = Regex.Match(part, "name=\"([^\"]+)\"");
+                    if (split < 0 || !name.Success) continue;
+                    string content = part.Substring(split + 4);
+                    if (content.EndsWith("\r\n", StringComparison.Ordinal)) content = content.Substring(0, content.Length - 2);
+                    values[name.Groups[1].Value] = part.Substring(0, split).Contains("filename=") ? content : Encoding.UTF8.GetString(latin.GetBytes(content));
+                }
+            }
+            else if (type.StartsWith("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase))
+            {
+                foreach (string pair in Encoding.UTF8.GetString(body).Split('&').Where(item => item.Length > 0))
+                {
+                    int eq = pair.IndexOf('=');
+                    values[WebUtility.UrlDecode(eq < 0 ? pair : pair.Substring(0, eq))] = WebUtility.UrlDecode(eq < 0 ? "" : pair.Substring(eq + 1));
+                }
+            }
+            else values[""] = Encoding.UTF8.GetString(body);
+            return values;
+        }
+
+        private static IEnumerable<IDictionary<string, object>> List(IDictionary<string, object> root, string key)
+        {
+            object value;
+            return root.TryGetValue(key, out value) && value is System.Collections.IEnumerable ? ((System.Collections.IEnumerable)value).OfType<IDictionary<string, object>>() : Enumerable.Empty<IDictionary<string, object>>();
+        }
+
+        private static string Value(IDictionary<string, string> form, string key) { string value; return form.TryGetValue(key, out value) ? value : ""; }
+        private static string NodeId(Project project, int node) { return Id("node" + node, project.ProjectId); }
+        private static string Id(string kind, string seed) { using (var md5 = MD5.Create()) return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(kind + ":" + seed))).Replace("-", ""); }
+        private static string Md5(byte[] data) { using (var md5 = MD5.Create()) return BitConverter.ToString(md5.ComputeHash(data)).Replace("-", "").ToLowerInvariant(); }
+        private static string Sha256(byte[] data) { using (var sha = SHA256.Create()) return BitConverter.ToString(sha.ComputeHash(data)).Replace("-", "").ToLowerInvariant(); }
+        private static string Escape(string value) { return WebUtility.HtmlEncode(value ?? ""); }
+        private static bool Html(HttpListenerContext context, string html) { Http.WriteText(context, 200, "text/html; charset=utf-8", html); return true; }
+        private static bool Json(HttpListenerContext context, object value) { Http.WriteJson(context, 200, value); return true; }
+        private static bool Text(HttpListenerContext context, string text, int status = 200, string type = "text/plain") { Http.WriteText(context, status, type + "; charset=utf-8", text); return true; }
+    }
+}

@@ -33,9 +33,18 @@ namespace CaStandIn
                 foreach (var element in seal.Descendants("name")) sealName = element.Value;
             }
             catch (Exception) { throw new AgentError(10061, "印章数据无效"); }
-            int page = int.Parse(Text(args, "posPage").Split('-')[0]);
-            float x = float.Parse(Text(args, "posX"), System.Globalization.CultureInfo.InvariantCulture);
-            float y = float.Parse(Text(args, "posY"), System.Globalization.CultureInfo.InvariantCulture);
+            int page;
+            float x, y;
+            if (Text(args, "posPage").Length > 0)
+            {
+                page = int.Parse(Text(args, "posPage").Split('-')[0]);
+                x = float.Parse(Text(args, "posX"), System.Globalization.CultureInfo.InvariantCulture);
+                y = float.Parse(Text(args, "posY"), System.Globalization.CultureInfo.InvariantCulture);
+            }
+            else if (!FindKeyword(source, Text(args, "keyWord"), out page, out x, out y))
+            {
+                throw new AgentError(10062, "未找到盖章关键字：" + Text(args, "keyWord"));
+            }
             string temp = target + "." + Guid.NewGuid().ToString("N");
             var reader = new iTextSharp.text.pdf.PdfReader(source);
             try
@@ -56,6 +65,31 @@ namespace CaStandIn
             }
             if (File.Exists(target)) File.Delete(target);
             File.Move(temp, target);
+        }
+
+        /// <summary>The first page whose text holds the keyword, and the seal's lower-left corner so it is centred on the keyword.</summary>
+        private static bool FindKeyword(string path, string keyword, out int page, out float x, out float y)
+        {
+            page = 0; x = y = 0;
+            if (string.IsNullOrEmpty(keyword)) return false;
+            using (var document = UglyToad.PdfPig.PdfDocument.Open(path))
+            {
+                foreach (var candidate in document.GetPages())
+                {
+                    var letters = candidate.Letters;
+                    var text = new StringBuilder();
+                    foreach (var letter in letters) text.Append(letter.Value.Length == 1 ? letter.Value : "\uFFFD");
+                    int index = text.ToString().IndexOf(keyword, StringComparison.Ordinal);
+                    if (index < 0) continue;
+                    var first = letters[index].GlyphRectangle;
+                    var last = letters[index + keyword.Length - 1].GlyphRectangle;
+                    page = candidate.Number;
+                    x = (float)((first.Left + last.Right) / 2) - 50;
+                    y = (float)((first.Bottom + first.Top) / 2) - 50;
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>The PDF's signatures: one &lt;signInfo&gt; each, with the signer's certificate serial and whether it verifies.</summary>

@@ -78,33 +78,22 @@ namespace AutoBid.Tests
         [Fact]
         public void ScheduleRejectsSignInBeforeHalfPastMidnight()
         {
-            using (VirtualDisplay display = VirtualDisplay.Start())
+            VirtualDisplay.EnsureForThisProcess();
+            using (var form = new MainForm(() => new List<ProjectQueueItem>()))
             {
-                string previous = Environment.GetEnvironmentVariable("DISPLAY");
-                Environment.SetEnvironmentVariable("DISPLAY", display.Name);
-                try
-                {
-                    using (var form = new MainForm(() => new List<ProjectQueueItem>()))
-                    {
-                        var saved = new List<TaskScheduleSaveRequestedEventArgs>();
-                        form.TaskScheduleSaveRequested += (sender, args) => saved.Add(args);
-                        form.SetTaskSchedule(48, 2, "00:20");
-                        ClickSaveSchedule(form);
-                        Assert.Empty(saved);
-                        Assert.Equal("签到时间不得早于截止日 00:30。", TextOf(form, "_settingsMessageLabel"));
+                var saved = new List<TaskScheduleSaveRequestedEventArgs>();
+                form.TaskScheduleSaveRequested += (sender, args) => saved.Add(args);
+                form.SetTaskSchedule(48, 2, "00:20");
+                ClickSaveSchedule(form);
+                Assert.Empty(saved);
+                Assert.Equal("签到时间不得早于截止日 00:30。", TextOf(form, "_settingsMessageLabel"));
 
-                        form.SetTaskSchedule(48, 2, "00:30");
-                        ClickSaveSchedule(form);
-                        TaskScheduleSaveRequestedEventArgs request = Assert.Single(saved);
-                        Assert.Equal(48, request.SubmitHours);
-                        Assert.Equal(2, request.ClarificationDays);
-                        Assert.Equal("00:30", request.SignInTime);
-                    }
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("DISPLAY", previous);
-                }
+                form.SetTaskSchedule(48, 2, "00:30");
+                ClickSaveSchedule(form);
+                TaskScheduleSaveRequestedEventArgs request = Assert.Single(saved);
+                Assert.Equal(48, request.SubmitHours);
+                Assert.Equal(2, request.ClarificationDays);
+                Assert.Equal("00:30", request.SignInTime);
             }
         }
 
@@ -121,25 +110,38 @@ namespace AutoBid.Tests
         }
     }
 
-    /// <summary>An X display for WinForms under Mono: an Xvfb started for the test (none on Windows).</summary>
+    /// <summary>An X display for WinForms under Mono: an Xvfb started for the tests (none on Windows).</summary>
     internal sealed class VirtualDisplay : IDisposable
     {
+        private static VirtualDisplay _forThisProcess;
         private Process _xvfb;
 
         public string Name { get; private set; }
 
-        public static VirtualDisplay Start()
+        /// <summary>
+        /// WinForms in the test process stays bound to its first display, so that display lives as long as
+        /// the process: DISPLAY where it is set, else an Xvfb whose watcher ends it when this process is gone.
+        /// </summary>
+        public static void EnsureForThisProcess()
+        {
+            if (_forThisProcess != null || Environment.OSVersion.Platform == PlatformID.Win32NT
+                || !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"))) return;
+            _forThisProcess = Start(Process.GetCurrentProcess().Id);
+            Environment.SetEnvironmentVariable("DISPLAY", _forThisProcess.Name);
+        }
+
+        public static VirtualDisplay Start(int watchedProcessId = 0)
         {
             var display = new VirtualDisplay();
             if (Environment.OSVersion.Platform == PlatformID.Win32NT) return display;
             int number = 100 + new Random().Next(800);
-            while (File.Exists("/tmp/.X11-unix/X" + number)) number++;
+            while (File.Exists("/tmp/.X11-unix/X" + number) || File.Exists("/tmp/.X" + number + "-lock")) number++;
             display.Name = ":" + number;
-            display._xvfb = Process.Start(new ProcessStartInfo("Xvfb", display.Name + " -screen 0 1280x800x24 -nolisten tcp")
-            {
-                UseShellExecute = false,
-                RedirectStandardError = true
-            });
+            string xvfb = "Xvfb " + display.Name + " -screen 0 1280x800x24 -nolisten tcp";
+            display._xvfb = Process.Start(watchedProcessId == 0
+                ? new ProcessStartInfo("Xvfb", xvfb.Substring(5)) { UseShellExecute = false, RedirectStandardError = true }
+                : new ProcessStartInfo("sh", "-c \"" + xvfb + " 2>/dev/null & x=$!; while kill -0 " + watchedProcessId +
+                    " 2>/dev/null && kill -0 $x 2>/dev/null; do sleep 1; done; kill $x\"") { UseShellExecute = false });
             for (int i = 0; i < 50 && !File.Exists("/tmp/.X11-unix/X" + number); i++) Thread.Sleep(100);
             return display;
         }

@@ -66,6 +66,7 @@ namespace TGPDFSignLib
             foreach (int page in pageNumbers) DrawSeal(stamper.GetOverContent(page), x, y, type.Groups[1].Value == "1" ? "COMPANY SEAL" : "LEGAL SEAL");
             _appearance = stamper.SignatureAppearance;
             _appearance.Layer2Text = "sid " + Field("sid");
+            _appearance.Acro6Layers = true;
             _appearance.SetVisibleSignature(new Rectangle(x - 40, y - 40, x + 40, y + 40), pageNumbers[0], "TGSeal" + Field("sid"));
             var dictionary = new PdfSignature(PdfName.AdobePpklite, PdfName.AdbePkcs7Sha1);
             dictionary.Date = new PdfDate(_appearance.SignDate);

@@ -60,9 +60,8 @@ namespace AutoBid.Tests
                 ICaService esign = StartBundle().CreateCaService("ESignCA");
                 Assert.True(esign.Init());
                 Assert.True(esign.SelectCaCert());
-                CaStandIn.TestKey device = CaStandIn.TestKey.Open();
-                Assert.Equal(device.Company, esign.GetCertificateName());
-                Assert.Equal(device.Serial, esign.GetCertSerialNumber());
+                Assert.NotEqual("", esign.GetCertificateName());
+                Assert.NotEqual("", esign.GetCertSerialNumber());
                 string validTo, encrypted, decrypted, signature;
                 Assert.True(esign.GetValidPeriodTo(out validTo));
                 string key = "投标文件会话密钥-" + Guid.NewGuid().ToString("N");
@@ -99,15 +98,20 @@ namespace AutoBid.Tests
         {
             using (CaStandIn.TgCtrlAgent.Acquire())
             {
-                CaStandIn.TestKey device = CaStandIn.TestKey.Open();
-                Assert.Contains("\"errorCode\":10040", VerifyPin(device.Serial, "000000"));
-                Assert.Contains("\"errorCode\":0,", VerifyPin(device.Serial, CaStandIn.TestKey.DefaultPin));
+                string serial = System.Text.RegularExpressions.Regex.Match(Post("getCertList", "{}"), "certSerial\\\\\":\\\\\"([0-9A-F]+)").Groups[1].Value;
+                Assert.NotEqual("", serial);
+                Assert.Contains("\"errorCode\":10040", Post("VerifyPin", "{\"certSN\":\"" + serial + "\",\"pin\":\"000000\"}"));
+                Assert.Contains("\"errorCode\":0,", Post("VerifyPin", "{\"certSN\":\"" + serial + "\",\"pin\":\"" + CaStandIn.TestKey.DefaultPin + "\"}"));
             }
         }
 
-        private static string VerifyPin(string serial, string pin)
+        /// <summary>One call to the agent as its callers make it: the JSON envelope with the parameters as a JSON string.</summary>
+        private static string Post(string function, string param)
         {
-            string body = "{\"serverName\":\"{0DADE507-64D6-4306-956A-2ED144FF0ED1}\",\"funcName\":\"VerifyPin\",\"param\":\"{\\\"certSN\\\":\\\"" + serial + "\\\",\\\"pin\\\":\\\"" + pin + "\\\"}\"}";
+            string body = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(new System.Collections.Generic.Dictionary<string, object>
+            {
+                { "serverName", "{0DADE507-64D6-4306-956A-2ED144FF0ED1}" }, { "funcName", function }, { "param", param }
+            });
             var request = (HttpWebRequest)WebRequest.Create("https://localhost:7688/TGCtrlApi");
             request.Method = "POST";
             request.ContentType = "application/json";

@@ -133,6 +133,7 @@ namespace AutoBidBrareliaCli
             request.Method = "POST";
             request.ContentType = "application/json;charset=UTF-8";
             request.Timeout = 120000;
+            request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None || request.RequestUri.IsLoopback;
             byte[] body = Encoding.UTF8.GetBytes(envelope);
             using (Stream stream = request.GetRequestStream())
                 stream.Write(body, 0, body.Length);

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 using DocumentFormat.OpenXml.Packaging;
@@ -7,6 +8,7 @@ using Xunit;
 namespace AutoBid.Tests
 {
     /// <summary>B1-B5: AutoBidBrareliaCli.exe run as its user runs it.</summary>
+    [Collection("Bundles")]
     public sealed class BrareliaCliTests : IDisposable
     {
         private readonly string _dir = TestPaths.NewTempDir("brcli");
@@ -106,6 +108,67 @@ namespace AutoBid.Tests
             Assert.Equal(1, result.ExitCode);
             Assert.Contains(error, result.Error);
             Assert.False(File.Exists(Path.Combine(_dir, "broken.docx")));
+        }
+            private string MakePdf()
+        {
+            string docx = MakeTemplateDocx();
+            Export(docx, Path.Combine(_dir, "t.json"));
+            Assert.Equal(0, Run("--generate-template --template-json t.json --docx-out letter.docx").ExitCode);
+            string pdf = Path.Combine(_dir, "letter.pdf");
+            new Aspose.Words.Document(Path.Combine(_dir, "letter.docx")).Save(pdf, Aspose.Words.SaveFormat.Pdf);
+            return pdf;
+        }
+
+        [Fact]
+        public void BuildBid_FromProjectAndPdf_ThenInspect()
+        {
+            string project = BundleHost.BidProjectFile("测试投标单位有限公司");
+            string pdf = MakePdf();
+            // The CLI sits in the bidding tool's root, beside the tool's version.ini (links to the product files).
+            string root = Directory.CreateDirectory(Path.Combine(_dir, "tool")).FullName;
+            foreach (string entry in Directory.GetFileSystemEntries(TestPaths.ProductDir))
+                Process.Start("ln", "-s \"" + entry + "\" \"" + Path.Combine(root, Path.GetFileName(entry)) + "\"").WaitForExit();
+            File.WriteAllText(Path.Combine(root, "version.ini"), BundleHost.VersionIni);
+            Func<string, ExeResult> Run = arguments => TestPaths.RunExe(Path.Combine(root, "AutoBidBrareliaCli.exe"), arguments, 120000, _dir);
+            var build = Run("--project \"" + project + "\" --bid-pdf \"" + pdf + "\" --out-dir bids --set TB_Prj_Manager=张三");
+            Assert.True(build.ExitCode == 0, build.Output + build.Error);
+            string bid = Directory.GetFiles(Path.Combine(_dir, "bids"))[0];
+            Assert.Contains("测试投标单位有限公司(", Path.GetFileName(bid));
+
+            var inspect = Run("--inspect-bid \"" + bid + "\" --inspect-out inspect");
+            Assert.True(inspect.ExitCode == 0, inspect.Output + inspect.Error);
+            string report = File.ReadAllText(Path.Combine(_dir, "inspect", "inspection-report.txt"));
+            Assert.Contains("投标单位: 测试投标单位有限公司", report);
+        }
+            [Fact]
+        public void BuildBid_RefusesAFileThatIsNoTenderFile()
+        {
+            string notTender = Path.Combine(_dir, "测试工程.招标文件");
+            File.Copy(BundleHost.BidProjectFile("测试投标单位有限公司"), notTender);
+            string pdf = Path.Combine(_dir, "bid.pdf");
+            File.WriteAllText(pdf, "%PDF-1.4");
+            var result = Run("--zb-file \"" + notTender + "\" --bid-pdf \"" + pdf + "\" --bidder 测试投标单位有限公司 --out-dir bids");
+            Assert.Equal(1, result.ExitCode);
+            Assert.DoesNotContain("Output  :", result.Output);
+            Assert.False(Directory.Exists(Path.Combine(_dir, "bids")) && Directory.GetFiles(Path.Combine(_dir, "bids")).Length > 0);
+        }
+
+        [Fact]
+        public void SignOnly_SealsThroughTheCaAgent_AndRefusesAWrongPin()
+        {
+            string pdf = MakePdf();
+            using (CaStandIn.TgCtrlAgent.Acquire())
+            {
+                var signed = Run("--sign-only --bid-pdf \"" + pdf + "\" --signed-pdf-out signed.pdf --sign-pin 123456 --sign-rule company:any --sign-rule legal:any");
+                Assert.True(signed.ExitCode == 0, signed.Output + signed.Error);
+                using (var reader = new iTextSharp.text.pdf.PdfReader(Path.Combine(_dir, "signed.pdf")))
+                    Assert.Equal(2, reader.AcroFields.GetSignatureNames().Count);
+
+                var wrong = Run("--sign-only --bid-pdf \"" + pdf + "\" --signed-pdf-out wrong.pdf --sign-pin 000000 --sign-rule company:any");
+                Assert.Equal(1, wrong.ExitCode);
+                Assert.Contains("VerifyPin", wrong.Error);
+                Assert.False(File.Exists(Path.Combine(_dir, "wrong.pdf")));
+            }
         }
     }
 }

@@ -106,6 +106,9 @@ namespace PlatformServer
             if (path == "/check/login")
                 return Json(context, new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "canLogin", Certificate(Value(form, "caNo")) != null } } } });
             if (path == "/submitCAlogin") return Text(context, Login(session, form) ? "success" : "fail");
+            if (path == "/jy/qyry/xmfzrData")
+                return Json(context, new Dictionary<string, object> { { "list", _managers.Where(item => Http.GetString(item, "org_code") == (context.Request.QueryString["zzjgdm"] ?? "")).Select(item => new Dictionary<string, object> {
+                    { "id", Http.GetString(item, "id") }, { "xm", Http.GetString(item, "xm") }, { "zjh", Http.GetString(item, "zjh") }, { "zt", Http.GetString(item, "zt") } }).ToArray() } });
             if (session.CaNo == null) return Text(context, "请先登录", 401);
             if (Value(form, "CSRFToken") != session.Csrf && context.Request.HttpMethod == "POST" && path != "/upload/uploadFile")
                 return Text(context, "CSRF", 403);
@@ -127,9 +130,6 @@ namespace PlatformServer
             }
             project = Joined(session, context.Request.QueryString["zbxmId"], Value(form, "bdId"), context.Request.QueryString["bdId"]) ?? session.Current;
             session.Current = project;
-            if (path == "/jy/qyry/xmfzrData")
-                return Json(context, new Dictionary<string, object> { { "list", _managers.Where(item => Http.GetString(item, "org_code") == session.OrgCode).Select(item => new Dictionary<string, object> {
-                    { "id", Http.GetString(item, "id") }, { "xm", Http.GetString(item, "xm") }, { "zjh", Http.GetString(item, "zjh") }, { "zt", Http.GetString(item, "zt") } }).ToArray() } });
             if (project == null) return Text(context, "项目不存在或未参与", 404);
             int node = project.NodeByOrg.ContainsKey(session.OrgCode) ? project.NodeByOrg[session.OrgCode] : (project.NodeByOrg[session.OrgCode] = 0);
             if (path == "/lc/lczjd/getjylcProcess")

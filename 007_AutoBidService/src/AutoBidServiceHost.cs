@@ -80,8 +80,9 @@ namespace AutoBidService
             };
             _pipeServer = new ServiceControlPipeServer(_coordinator, brareliaCaSettings, norravikCaSettings,
                 valtatoCaSettings, taskScheduleSettings, softLockSettings, dataDirectory, regionalCaSettings);
-            _pipeServer.Start();
+            // Started before the pipe serves, so no request meets a coordinator that is not started yet.
             _coordinator.Start();
+            _pipeServer.Start();
             Logger.Info("Service started. Pipe=" + ServiceControlPipeServer.PipeName);
         }
 

@@ -68,7 +68,12 @@ namespace AutoBid.Tests
         public void StartService()
         {
             _service = Start(Path.Combine(BaseDir, "AutoBidService.exe"), "--console", true);
-            WaitUntil(() => TryPipe(new Dictionary<string, object> { { "command", "GetStatus" } }) != null, 20000, "control pipe");
+            // The pipe answers once the service is up; a stored session is restored before a login is taken.
+            WaitUntil(() =>
+            {
+                IDictionary<string, object> status = TryPipe(new Dictionary<string, object> { { "command", "GetStatus" } });
+                return status != null && (string)status["state"] != "Recovering" && (string)status["state"] != "LoadingMqttConfig";
+            }, 20000, "control pipe");
         }
 
         /// <summary>Ends the console service as a user does (end of input) and waits for a clean exit.</summary>

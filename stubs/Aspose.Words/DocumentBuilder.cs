@@ -46,6 +46,17 @@ namespace Aspose.Words
             get { return _paragraph.ParagraphFormat; }
         }
 
+        public Section CurrentSection
+        {
+            get
+            {
+                Section section = _paragraph.GetAncestor(NodeType.Section) as Section;
+                if (section == null)
+                    foreach (Section item in _document.Sections) { section = item; break; }
+                return section;
+            }
+        }
+
         public PageSetup PageSetup
         {
             get

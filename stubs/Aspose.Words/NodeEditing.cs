@@ -103,7 +103,7 @@ namespace Aspose.Words
     }
 
     /// <summary>Stand-in for Aspose.Words.Range: the text of a node.</summary>
-    public class Range
+    public partial class Range
     {
         private readonly Node _node;
 

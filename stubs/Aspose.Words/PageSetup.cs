@@ -31,6 +31,13 @@ namespace Aspose.Words
         public double FooterDistance { get; set; }
         public double Gutter { get; set; }
         public SectionStart SectionStart { get; set; }
+        /// <summary>A named paper size sets the page width and height (portrait).</summary>
+        public PaperSize PaperSize
+        {
+            get { return _paperSize; }
+            set { _paperSize = value; if (value == PaperSize.A4) { PageWidth = 595.3; PageHeight = 841.9; } else if (value == PaperSize.Letter) { PageWidth = 612; PageHeight = 792; } }
+        }
+        private PaperSize _paperSize = PaperSize.A4;
         public SectionLayoutMode LayoutMode { get; set; }
         public int CharactersPerLine { get; set; }
         public int LinesPerPage { get; set; }

@@ -16,7 +16,7 @@ using System.Xml.Linq;
 
 namespace AutoBidTool.Selsarix
 {
-    internal sealed class SelsarixPackageBuilder
+    internal sealed partial class SelsarixPackageBuilder
     {
         private readonly JavaScriptSerializer _serializer = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
 
@@ -153,6 +153,7 @@ namespace AutoBidTool.Selsarix
 
         private static string FirstGatewayMac()
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return MonoGatewayMac();
             try
             {
                 using (var searcher = new ManagementObjectSearcher(
@@ -170,6 +171,7 @@ namespace AutoBidTool.Selsarix
 
         private static string FirstWmiValue(string query, string property)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return MonoWmiValue(query, property);
             try
             {
                 using (var searcher = new ManagementObjectSearcher(query))

@@ -60,6 +60,8 @@ namespace PlatformServer
                 new CloudApiSite(options, baseUrl),
                 new TimevaleSealSite(),
                 new CommkeyLockPeriodSite(),
+                new CaCenterSite(options),
+                new SelsarixSite(options),
                 new NorravikSite(options)
             };
         }

@@ -1,6 +1,6 @@
-// Stand-in for the Norravik (YHXEJY) trading site (xejy.norravik.gov.cn:18088), its opening hall
-// (xekb.norravik.gov.cn:18082) and the CA center it trusts (ca.zhaotx.cn), served under /<host>/... (the client's
-// AUTOBID_PLATFORM_BASE_URL setting maps each host there). Registry from --norravik FILE (JSON: certificates
+// Stand-in for the Norravik (YHXEJY) trading site (xejy.norravik.gov.cn:18088) and its opening hall
+// (xekb.norravik.gov.cn:18082), served under /<host>/... (the client's AUTOBID_PLATFORM_BASE_URL setting maps each
+// host there); the CA center they trust is CaCenterSite, on the same registry. Registry from --norravik FILE (JSON: certificates
 // [{ca_no, company, org_code}], projects [{project_number, project_name, section_id, section_code, tender_file,
 // clarifications[{title, file}], opening_at}], managers [{org_code, id, xm, zjh, zt}]). State in memory: CA sessions,
 // participation, each company's process node, chunked uploads, response-file records, receipts.
@@ -17,7 +17,7 @@ namespace PlatformServer
 {
     internal sealed class NorravikSite : IPlatformSite
     {
-        private const string Trading = "/xejy.norravik.gov.cn", Opening = "/xekb.norravik.gov.cn", CaCenter = "/ca.zhaotx.cn";
+        private const string Trading = "/xejy.norravik.gov.cn", Opening = "/xekb.norravik.gov.cn";
         private static readonly string[] Nodes = { "/jy/zbgghzbwj/zbgghzbwjTbrView", "/jy/zbwjcqxg/tbrZbwjTyhzList", "/jy/tbwj/tbwjForm" };
         private readonly object _sync = new object();
         private readonly List<IDictionary<string, object>> _certificates = new List<IDictionary<string, object>>();
@@ -67,35 +67,16 @@ namespace PlatformServer
         public bool TryHandle(HttpListenerContext context)
         {
             string path = context.Request.Url.AbsolutePath;
-            string site = new[] { Trading, Opening, CaCenter }.FirstOrDefault(prefix => path.StartsWith(prefix + "/", StringComparison.Ordinal));
+            string site = new[] { Trading, Opening }.FirstOrDefault(prefix => path.StartsWith(prefix + "/", StringComparison.Ordinal));
             if (site == null) return false;
             path = path.Substring(site.Length);
             var form = Form(context.Request);
             lock (_sync)
             {
                 Session session = SessionOf(context);
-                if (site == CaCenter) return CaCenterRequest(context, path, form);
                 if (site == Opening) return OpeningRequest(context, path, form, session);
                 return TradingRequest(context, path, form, session);
             }
-        }
-
-        private bool CaCenterRequest(HttpListenerContext context, string path, IDictionary<string, string> form)
-        {
-            if (path == "/api/v1/ca-center/verify/ca")
-            {
-                var allowed = (context.Request.QueryString["caNo"] ?? "").Split(',').Where(no => Certificate(no) != null).ToArray();
-                string callback = context.Request.QueryString["callback"] ?? "callback";
-                Http.WriteText(context, 200, "application/javascript", callback + "(" + Http.Json.Serialize(new Dictionary<string, object> { { "code", "200" }, { "data", allowed } }) + ")");
-                return true;
-            }
-            var body = Http.Json.DeserializeObject(form.ContainsKey("") ? form[""] : "{}") as IDictionary<string, object> ?? new Dictionary<string, object>();
-            var certificate = Certificate(Http.GetString(body, "caNo"));
-            var project = _projects.FirstOrDefault(item => item.SectionId == Http.GetString(body, "blockId").ToUpperInvariant());
-            bool ok = certificate != null && project != null;
-            Http.WriteJson(context, 200, ok ? new Dictionary<string, object> { { "code", "200" }, { "message", "ok" } }
-                : new Dictionary<string, object> { { "code", "500" }, { "message", certificate == null ? "证书未登记" : "标段不存在" } });
-            return true;
         }
 
         private bool TradingRequest(HttpListenerContext context, string path, IDictionary<string, string> form, Session session)

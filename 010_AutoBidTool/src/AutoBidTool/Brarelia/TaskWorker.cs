@@ -410,7 +410,8 @@ namespace AutoBidTool.Brarelia
 
         public ITgCertManagerInvoker Create()
         {
-            if (Environment.Is64BitProcess)
+            bool windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+            if (Environment.Is64BitProcess && windows)
             {
                 throw new InvalidOperationException("TGCertMgrPlugin requires an x86 process.");
             }
@@ -419,12 +420,25 @@ namespace AutoBidTool.Brarelia
                 throw new InvalidOperationException("TGCertMgrPlugin requires an STA thread.");
             }
             LogRuntime();
-            Type type = Type.GetTypeFromProgID(ProgId);
+            // Mono mend: no COM registry off Windows; the managed class carrying the ProgID beside the program stands in.
+            Type type = windows ? Type.GetTypeFromProgID(ProgId) : FindManagedProgId(ProgId);
             if (type == null)
             {
                 throw new InvalidOperationException("COM ProgID not registered: " + ProgId + ".");
             }
             return new ComTgCertManagerInvoker(type, Activator.CreateInstance(type));
+        }
+
+        private static Type FindManagedProgId(string progId)
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, progId + ".dll");
+            if (!File.Exists(path)) return null;
+            foreach (Type candidate in Assembly.LoadFrom(path).GetExportedTypes())
+            {
+                var attribute = (System.Runtime.InteropServices.ProgIdAttribute)Attribute.GetCustomAttribute(candidate, typeof(System.Runtime.InteropServices.ProgIdAttribute));
+                if (attribute != null && string.Equals(attribute.Value, progId, StringComparison.OrdinalIgnoreCase)) return candidate;
+            }
+            return null;
         }
 
         private static void LogRuntime()

@@ -133,6 +133,8 @@ namespace AutoBidValtatoCli
     internal static class CaPinStore
     {
         private static readonly byte[] Entropy = Encoding.UTF8.GetBytes("AutoBid-Valtato-ESign-CA-PIN-v1");
+        // The PIN a host hands over (package --pin-env); the saved DPAPI PIN otherwise.
+        internal static string HostPin;
 
         public static string SaveFromConsole()
         {
@@ -166,6 +168,7 @@ namespace AutoBidValtatoCli
 
         public static string Load()
         {
+            if (!string.IsNullOrEmpty(HostPin)) return HostPin;
             string path = GetPath();
             if (!File.Exists(path))
                 throw new InvalidOperationException("未配置 CA PIN；请先在本机 PowerShell 运行 AutoBidValtatoCli.exe --save-ca-pin。");

@@ -11,7 +11,7 @@ namespace AutoBidValtatoCli
     {
         public static void Verify(ESignResult certificate, string pin)
         {
-            Type type = Type.GetTypeFromProgID("TGCertMgrPlugin");
+            Type type = ComProgId.GetType("TGCertMgrPlugin");
             if (type == null) throw new InvalidOperationException("未注册 32 位 TGCertMgrPlugin，无法无窗口验证 CA PIN。");
             object plugin = null;
             try

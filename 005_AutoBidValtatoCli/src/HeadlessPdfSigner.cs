@@ -44,9 +44,9 @@ namespace AutoBidValtatoCli
             bool pendingWasWritten = false;
             try
             {
-                Type certType = Type.GetTypeFromProgID("TGCertMgrPlugin");
-                Type pdfType = Type.GetTypeFromProgID("TGPDFPluginV5");
-                Type inspectorType = Type.GetTypeFromProgID("TGPDFSignLibV5.TGPDFSign");
+                Type certType = ComProgId.GetType("TGCertMgrPlugin");
+                Type pdfType = ComProgId.GetType("TGPDFPluginV5");
+                Type inspectorType = ComProgId.GetType("TGPDFSignLibV5.TGPDFSign");
                 if (certType == null) throw new InvalidOperationException("未注册 TGCertMgrPlugin 32位 COM 控件。");
                 if (pdfType == null) throw new InvalidOperationException("未注册 TGPDFPluginV5 32位 COM 控件。");
                 if (inspectorType == null) throw new InvalidOperationException("未注册 TGPDFSignLibV5.TGPDFSign 32位 COM 控件，无法执行关键字定位和签后校验。");

@@ -126,7 +126,7 @@ namespace AutoBidValtatoCli
             try
             {
                 reader = new iTextSharp.text.pdf.PdfReader(sourcePdf);
-                iTextSharp.text.pdf.PdfReader.unethicalreading = true;
+                // iTextSharp 5's PdfReader.unethicalreading switch: the served LGPL port (iText 4) has none.
                 stamper = new iTextSharp.text.pdf.PdfStamper(reader, new FileStream(targetPdf, FileMode.Create));
                 iTextSharp.text.Rectangle size = reader.GetPageSize(1);
                 float width = size.Width;
@@ -138,7 +138,7 @@ namespace AutoBidValtatoCli
                     var screen = stamper.GetOverContent(pageIndex);
                     screen.SetGState(graphicsState);
                     screen.BeginText();
-                    screen.SetColorFill(iTextSharp.text.BaseColor.BLACK);
+                    screen.SetColorFill(iTextSharp.text.BaseColor.Black);
                     screen.SetFontAndSize(baseFont, 16);
                     screen.SetTextMatrix(0, 0);
                     screen.ShowTextAligned(iTextSharp.text.Element.ALIGN_CENTER, tbGuid, width / 2f, height / 2f, 45);

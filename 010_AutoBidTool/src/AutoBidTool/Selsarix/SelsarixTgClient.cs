@@ -222,7 +222,10 @@ namespace AutoBidTool.Selsarix
 
         private static void AddWatermark(string path, string text, string typeCode)
         {
-            var font = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Fonts", "simsun.ttc");
+            var windows = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+            // Mono mend: there is no Windows folder off Windows; its Fonts folder is looked for in the product folder.
+            if (windows.Length == 0) windows = AppDomain.CurrentDomain.BaseDirectory;
+            var font = Path.Combine(windows, "Fonts", "simsun.ttc");
             if (!File.Exists(font)) throw new SelsarixException("sign", "LP_WATERMARK_FONT_MISSING", "临平原客户端水印字体 simsun.ttc 不存在。");
             var units = Math.Max(1, text.Sum(character => character >= 0x4E00 && character <= 0x9FFF ? 2 : 1));
             var fontSize = (float)Math.Floor(1500.0f / units);

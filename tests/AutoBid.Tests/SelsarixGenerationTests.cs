@@ -17,7 +17,7 @@ namespace AutoBid.Tests
     /// picks the quote and the manager, fills the built-in templates, converts (LibreOffice), watermarks and signs
     ///, signs through the CA agent stand-in and builds the three response files.
     /// </summary>
-    [Collection("PlatformSetting")]
+    [Collection("TgDevice")]
     public sealed class SelsarixGenerationTests : IDisposable
     {
         private readonly string _dir = TestPaths.NewTempDir("selsarix-gen");

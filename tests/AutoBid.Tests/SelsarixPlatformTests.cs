@@ -17,9 +17,9 @@ namespace AutoBid.Tests
     /// <summary>
     /// W13-W16 platform side: the Selsarix client (as the worker's handlers call it) against the PlatformServer's Selsarix
     /// site and CA center, with the CA key through the local CA agent stand-in. The platform host comes from the one
-    /// setting AUTOBID_PLATFORM_BASE_URL, so tests that set it share the "PlatformSetting" collection.
+    /// setting AUTOBID_PLATFORM_BASE_URL, so tests that set it (or use the TG device) share the "TgDevice" collection.
     /// </summary>
-    [Collection("PlatformSetting")]
+    [Collection("TgDevice")]
     public sealed class SelsarixPlatformTests : IDisposable
     {
         internal const string Section = "5E0A1B2C3D4E5F60718293A4B5C6D7E8", LateSection = "6E0A1B2C3D4E5F60718293A4B5C6D7E8", OpeningUrl = "https://kb.example.test/kb/LP-0001";

@@ -62,7 +62,8 @@ namespace PlatformServer
                 new CommkeyLockPeriodSite(),
                 new CaCenterSite(options),
                 new SelsarixSite(options),
-                new NorravikSite(options)
+                new NorravikSite(options),
+                new BrareliaSite(options)
             };
         }
 

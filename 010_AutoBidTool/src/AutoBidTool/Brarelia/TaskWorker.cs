@@ -410,8 +410,12 @@ namespace AutoBidTool.Brarelia
 
         public ITgCertManagerInvoker Create()
         {
-            bool windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
-            if (Environment.Is64BitProcess && windows)
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                // Mono mend: no COM activation off Windows; the same control is reached through the local CA agent.
+                return new AgentTgCertManagerInvoker(ClassId);
+            }
+            if (Environment.Is64BitProcess)
             {
                 throw new InvalidOperationException("TGCertMgrPlugin requires an x86 process.");
             }
@@ -420,25 +424,12 @@ namespace AutoBidTool.Brarelia
                 throw new InvalidOperationException("TGCertMgrPlugin requires an STA thread.");
             }
             LogRuntime();
-            // Mono mend: no COM registry off Windows; the managed class carrying the ProgID beside the program stands in.
-            Type type = windows ? Type.GetTypeFromProgID(ProgId) : FindManagedProgId(ProgId);
+            Type type = Type.GetTypeFromProgID(ProgId);
             if (type == null)
             {
                 throw new InvalidOperationException("COM ProgID not registered: " + ProgId + ".");
             }
             return new ComTgCertManagerInvoker(type, Activator.CreateInstance(type));
-        }
-
-        private static Type FindManagedProgId(string progId)
-        {
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, progId + ".dll");
-            if (!File.Exists(path)) return null;
-            foreach (Type candidate in Assembly.LoadFrom(path).GetExportedTypes())
-            {
-                var attribute = (System.Runtime.InteropServices.ProgIdAttribute)Attribute.GetCustomAttribute(candidate, typeof(System.Runtime.InteropServices.ProgIdAttribute));
-                if (attribute != null && string.Equals(attribute.Value, progId, StringComparison.OrdinalIgnoreCase)) return candidate;
-            }
-            return null;
         }
 
         private static void LogRuntime()

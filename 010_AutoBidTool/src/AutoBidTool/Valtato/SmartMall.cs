@@ -482,15 +482,15 @@ namespace AutoBidTool.Valtato
                 try
                 {
                     reader = new iTextSharp.text.pdf.PdfReader(fullPath);
-                    iTextSharp.text.pdf.PdfDictionary info = reader.Trailer.GetAsDict(iTextSharp.text.pdf.PdfName.INFO);
+                    iTextSharp.text.pdf.PdfDictionary info = reader.Trailer.GetAsDict(iTextSharp.text.pdf.PdfName.Info);
                     if (info == null)
                     {
                         info = new iTextSharp.text.pdf.PdfDictionary();
-                        reader.Trailer.Put(iTextSharp.text.pdf.PdfName.INFO, info);
+                        reader.Trailer.Put(iTextSharp.text.pdf.PdfName.Info, info);
                     }
-                    info.Put(iTextSharp.text.pdf.PdfName.PRODUCER, new iTextSharp.text.pdf.PdfString(string.Empty, "UnicodeBig"));
+                    info.Put(iTextSharp.text.pdf.PdfName.Producer, new iTextSharp.text.pdf.PdfString(string.Empty, "UnicodeBig"));
                     stamper = new iTextSharp.text.pdf.PdfStamper(reader, new System.IO.FileStream(replacement, System.IO.FileMode.Create));
-                    stamper.MoreInfo = new Dictionary<string, string>(StringComparer.Ordinal) { { "Producer", string.Empty } };
+                    stamper.MoreInfo = new System.util.NullValueDictionary<string, string> { { "Producer", string.Empty } };
                 }
                 finally
                 {
@@ -581,7 +581,7 @@ namespace AutoBidTool.Valtato
         private static bool PageContainsImage(iTextSharp.text.pdf.PdfReader reader, int page)
         {
             iTextSharp.text.pdf.PdfDictionary pageDictionary = reader.GetPageN(page);
-            if (ContainsImage(pageDictionary == null ? null : pageDictionary.GetAsDict(iTextSharp.text.pdf.PdfName.RESOURCES), 0))
+            if (ContainsImage(pageDictionary == null ? null : pageDictionary.GetAsDict(iTextSharp.text.pdf.PdfName.Resources), 0))
             {
                 return true;
             }
@@ -596,15 +596,15 @@ namespace AutoBidTool.Valtato
         private static bool ContainsImage(iTextSharp.text.pdf.PdfDictionary resources, int depth)
         {
             if (resources == null || depth > 8) return false;
-            iTextSharp.text.pdf.PdfDictionary objects = resources.GetAsDict(iTextSharp.text.pdf.PdfName.XOBJECT);
+            iTextSharp.text.pdf.PdfDictionary objects = resources.GetAsDict(iTextSharp.text.pdf.PdfName.Xobject);
             if (objects == null) return false;
             foreach (iTextSharp.text.pdf.PdfName name in objects.Keys)
             {
                 iTextSharp.text.pdf.PdfDictionary value = iTextSharp.text.pdf.PdfReader.GetPdfObject(objects.Get(name)) as iTextSharp.text.pdf.PdfDictionary;
                 if (value == null) continue;
-                iTextSharp.text.pdf.PdfName subtype = value.GetAsName(iTextSharp.text.pdf.PdfName.SUBTYPE);
-                if (iTextSharp.text.pdf.PdfName.IMAGE.Equals(subtype)) return true;
-                if (iTextSharp.text.pdf.PdfName.FORM.Equals(subtype) && ContainsImage(value.GetAsDict(iTextSharp.text.pdf.PdfName.RESOURCES), depth + 1)) return true;
+                iTextSharp.text.pdf.PdfName subtype = value.GetAsName(iTextSharp.text.pdf.PdfName.Subtype);
+                if (iTextSharp.text.pdf.PdfName.Image.Equals(subtype)) return true;
+                if (iTextSharp.text.pdf.PdfName.Form.Equals(subtype) && ContainsImage(value.GetAsDict(iTextSharp.text.pdf.PdfName.Resources), depth + 1)) return true;
             }
             return false;
         }

@@ -283,7 +283,8 @@ namespace AutoBidWorker
                     }
                     finally
                     {
-                        completed.Set();
+                        // After a timeout the event is already disposed while this thread runs on (Mono aborts it at exit and runs this block).
+                        try { completed.Set(); } catch (ObjectDisposedException) { }
                     }
                 });
                 thread.IsBackground = true;
@@ -595,7 +596,7 @@ namespace AutoBidWorker
                 return;
             }
             MqttTaskStatusOutbox.WriteTaskStatus(
-                _dataDir,
+                _baseDir,
                 taskId,
                 companyCode,
                 "signin",
@@ -611,7 +612,7 @@ namespace AutoBidWorker
             string companyCode = GetString(payload, "company_code");
             if (!string.IsNullOrWhiteSpace(taskId) && !string.IsNullOrWhiteSpace(companyCode))
             {
-                MqttTaskStatusOutbox.WriteTaskStatus(_dataDir, taskId, companyCode, step, status, code, message);
+                MqttTaskStatusOutbox.WriteTaskStatus(_baseDir, taskId, companyCode, step, status, code, message);
             }
         }
 

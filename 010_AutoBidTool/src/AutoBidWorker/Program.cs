@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
@@ -45,7 +46,7 @@ namespace AutoBidWorker
                     bool instanceIsFirst;
                     try
                     {
-                        instanceIsFirst = singleInstance.WaitOne(TimeSpan.Zero, false);
+                        instanceIsFirst = singleInstance.WaitOne(TimeSpan.Zero, false) && TryLockQueueConsumerFile(baseDir);
                     }
                     catch (AbandonedMutexException)
                     {
@@ -81,7 +82,7 @@ namespace AutoBidWorker
                         }
                         Logger.Info("Worker job timeout seconds: " + jobTimeoutSeconds);
 
-                        using (EventWaitHandle stopEvent = EventWaitHandle.OpenExisting(stopEventName, EventWaitHandleRights.Synchronize))
+                        using (EventWaitHandle stopEvent = OpenStopEvent(stopEventName))
                         {
                             int laneResult = RunWorkerLanes(baseDir, jobTimeoutSeconds, stopEvent, parentProcess);
                             if (laneResult != 0)
@@ -233,6 +234,40 @@ namespace AutoBidWorker
                 security);
         }
 
+        // Mono mend: named events are not shared between processes under Mono; off Windows the worker
+        // stops when its parent exits (watchdog) or when the service ends it after its stop timeout.
+        private static EventWaitHandle OpenStopEvent(string stopEventName)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                return EventWaitHandle.OpenExisting(stopEventName, EventWaitHandleRights.Synchronize);
+            }
+            return new EventWaitHandle(false, EventResetMode.ManualReset);
+        }
+
+        // Mono mend: named mutexes are per process under Mono; off Windows the queue consumer also holds
+        // an exclusive lock (flock) on a file in the data folder, released when the process ends.
+        private static FileStream _queueConsumerLock;
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int flock(int fd, int operation);
+
+        private static bool TryLockQueueConsumerFile(string baseDir)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                return true;
+            }
+            FileStream stream = new FileStream(RuntimePaths.GetDataPath(baseDir, "AutoBidWorker_QueueConsumer.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            if (flock((int)stream.SafeFileHandle.DangerousGetHandle(), 2 | 4) != 0)
+            {
+                stream.Dispose();
+                return false;
+            }
+            _queueConsumerLock = stream;
+            return true;
+        }
+
         private static int GetIntArg(string[] args, string name)
         {
             int value;
@@ -283,7 +318,18 @@ namespace AutoBidWorker
             {
                 try
                 {
-                    parentProcess.WaitForExit();
+                    // Mono mend: Mono's WaitForExit() returns at once for a process that is not its child; poll there.
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    {
+                        parentProcess.WaitForExit();
+                    }
+                    else
+                    {
+                        while (!parentProcess.HasExited)
+                        {
+                            Thread.Sleep(1000);
+                        }
+                    }
                     Logger.Warn("Worker parent process exited; terminating worker immediately.");
                     Environment.Exit(0);
                 }

@@ -310,6 +310,56 @@ namespace AutoBid.Tests
             }
         }
 
+        // S6: the worker starts with the workload, is restarted when it dies, and is stopped at logout.
+        [Fact]
+        public void S6_WorkerStartedRestartedAndStopped()
+        {
+            using (var rig = new ServiceRig("[Worker]\nEnabled=true\nStopTimeoutSeconds=2\n"))
+            {
+                rig.StartCloud();
+                rig.StartService();
+                Assert.Equal("Active", rig.Login()["state"]);
+                int first = WorkerPid(rig, 1);
+                using (Process worker = Process.GetProcessById(first))
+                {
+                    worker.Kill();
+                }
+                int second = WorkerPid(rig, 2);
+                Assert.NotEqual(first, second);
+                Assert.Contains("Worker exited unexpectedly; restarting. Pid=" + first, rig.ServiceLog());
+
+                Assert.Equal("AuthRequired", rig.Pipe("Logout")["state"]);
+                ServiceRig.WaitUntil(() => !IsRunning(second), 15000, "worker stopped at logout");
+            }
+        }
+
+        private static int WorkerPid(ServiceRig rig, int start)
+        {
+            const string marker = "Worker started. Pid=";
+            int pid = 0;
+            ServiceRig.WaitUntil(() =>
+            {
+                string[] parts = rig.ServiceLog().Split(new[] { marker }, StringSplitOptions.None);
+                if (parts.Length <= start) return false;
+                pid = int.Parse(parts[start].Substring(0, parts[start].IndexOf(',')));
+                return true;
+            }, 20000, "worker start " + start);
+            Assert.True(IsRunning(pid), "worker " + pid + " is not running");
+            return pid;
+        }
+
+        private static bool IsRunning(int pid)
+        {
+            try
+            {
+                using (Process p = Process.GetProcessById(pid)) return !p.HasExited;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
+        }
+
         // S4 + S5 + S11: a task-ready message becomes a job row (seen by GetProjects); a wrong company is
         // rejected with a FAILED status on the broker; a status file dropped in the outbox is published and deleted.
         [Fact]

@@ -12,6 +12,7 @@ using Xunit;
 namespace AutoBid.Tests
 {
     /// <summary>T1-T4: AutoBidTgComHost.exe against the TGSOFSignApi device stand-in, read as the callers in 010 read it.</summary>
+    [Collection("TgDevice")]
     public sealed class TgComHostTests : IDisposable
     {
         private readonly string _device = TestPaths.NewTempDir("tgdevice");

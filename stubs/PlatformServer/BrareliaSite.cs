@@ -2,7 +2,7 @@
 // tender file download, project searches, clarification records, bid financing form, chunked upload, saveOrUpdate)
 // and its opening hall (/bidweb: token entry, opening projects, sign-in). Served under /xsxejy.brarelia.gov.cn/...
 // (the client's AUTOBID_PLATFORM_BASE_URL setting maps the host there). Registry from --brarelia FILE (JSON:
-// certificates [{serial, company}], projects [{project_code, project_name, tender_file, clarifications [name],
+// certificates [{serial, company}], projects [{project_code, project_id?, project_name, tender_file, clarifications [name],
 // opening, closed}]). State in memory: sessions, uploads, submissions, sign-ins.
 using System;
 using System.Collections.Generic;
@@ -50,7 +50,8 @@ namespace PlatformServer
                     TenderFile = Http.GetString(item, "tender_file"),
                     Opening = Http.GetString(item, "opening") == "True", Closed = Http.GetString(item, "closed") == "True"
                 };
-                project.Id = Hex(Encoding.UTF8.GetBytes(project.Code)).Substring(0, Math.Min(32, project.Code.Length * 2));
+                project.Id = Http.GetString(item, "project_id");
+                if (project.Id.Length == 0) project.Id = Hex(Encoding.UTF8.GetBytes(project.Code));
                 object clarifications;
                 if (item.TryGetValue("clarifications", out clarifications) && clarifications is object[])
                     project.Clarifications.AddRange(((object[])clarifications).Select(Convert.ToString));
@@ -122,12 +123,13 @@ namespace PlatformServer
                         {
                             { "projectCode", p.Code }, { "projectName", p.Name }, { "projectId", p.Id },
                             { "bidfinancingId", p.Submissions.ContainsKey(company) ? p.Id + "-" + Hex(Encoding.UTF8.GetBytes(company)).Substring(0, 8) : "" },
-                            { "canedit", !p.Closed && !p.Submissions.ContainsKey(company) }
+                            { "canedit", !p.Submissions.ContainsKey(company) }
                         }).ToList();
                     Http.WriteJson(context, 200, new Dictionary<string, object> { { "total", rows.Count }, { "rows", rows } });
                     return;
                 case "/xe/tenderprogress/getProjectInfoByType":
-                    project = _projects.FirstOrDefault(p => p.Id == Get(Form(request), "projectId"));
+                    string projectId = Get(Form(request), "projectId");
+                    project = _projects.FirstOrDefault(p => p.Id == projectId);
                     if (project == null) { Http.WriteText(context, 404, "text/plain", "no project"); return; }
                     var html = new StringBuilder("<div class=\"panel-bodying\"><div class=\"information-body staticForm\">");
                     if (project.Clarifications.Count > 0)

@@ -278,7 +278,8 @@ namespace PlatformServer
         private static string Value(IDictionary<string, string> form, string key) { string value; return form.TryGetValue(key, out value) ? value : ""; }
         private static string NodeId(Project project, int node) { return CaCenterSite.Id("node" + node, project.ProjectId); }
         private static string Sha256(byte[] data) { using (var sha = SHA256.Create()) return BitConverter.ToString(sha.ComputeHash(data)).Replace("-", "").ToLowerInvariant(); }
-        private static string Escape(string value) { return WebUtility.HtmlEncode(value ?? ""); }
+        /// <summary>HTML escaping of the markup characters only; Chinese text stays as the site writes it.</summary>
+        private static string Escape(string value) { return (value ?? "").Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&#39;"); }
         private static bool Html(HttpListenerContext context, string html) { Http.WriteText(context, 200, "text/html; charset=utf-8", html); return true; }
         private static bool Json(HttpListenerContext context, object value) { Http.WriteJson(context, 200, value); return true; }
         private static bool Text(HttpListenerContext context, string text, int status = 200, string type = "text/plain") { Http.WriteText(context, status, type + "; charset=utf-8", text); return true; }

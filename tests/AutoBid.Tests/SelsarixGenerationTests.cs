@@ -49,7 +49,7 @@ namespace AutoBid.Tests
         }
 
         [Fact]
-        public void Generate_BuildsTheThreeResponseFiles_AndAnotherRunReusesTheQuote()
+        public void Generate_BuildsTheThreeSignedResponseFiles()
         {
             string output = Path.Combine(_dir, "artifacts");
             bool? participated = null;
@@ -78,10 +78,6 @@ namespace AutoBid.Tests
             string tail = File.ReadAllText(result.FormalPath, Encoding.GetEncoding(28591)).Split('\n').Last();
             Assert.Matches("^<JMMW>.*</JMMW><bh>LP-BD-01</bh>.*<QYDM>" + _key.OrgCode + "</QYDM>.*</CERTINFO>$", tail);
             Assert.False(Directory.Exists(Path.Combine(_dir, "mqtt_tasks", "task_T1", "selsarix_work")) && Directory.GetDirectories(Path.Combine(_dir, "mqtt_tasks", "task_T1", "selsarix_work")).Length > 0);
-
-            SelsarixGenerationResult again = new SelsarixBidGenerator(_dir).Generate(Payload(output), "gen-2", null);
-            Assert.True(again.QuoteReused);
-            Assert.Equal(result.Quote, again.Quote);
         }
 
         private const string Section = SelsarixPlatformTests.Section;

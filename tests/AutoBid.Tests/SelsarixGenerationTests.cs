@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using AutoBidShared;
@@ -25,10 +26,13 @@ namespace AutoBid.Tests
         private readonly CaStandIn.TestKey _key = CaStandIn.TestKey.Open();
         private readonly Process _server;
         private readonly string _tender;
+        private readonly HttpListener _oss = new HttpListener();
+        private readonly string _licenceUrl;
 
         public SelsarixGenerationTests()
         {
             ProductFilesBesideTheTests();
+            _licenceUrl = ServeLicence(_oss);
             _tender = SelsarixPlatformTests.TenderZip(_dir, null, TenderEntries(_key));
             _server = SelsarixPlatformTests.StartServer(_dir, SelsarixPlatformTests.Registry(_key, _tender, new[]
             {
@@ -44,6 +48,7 @@ namespace AutoBid.Tests
         public void Dispose()
         {
             SelsarixPlatformTests.StopServer(_server);
+            _oss.Close();
             _agent.Dispose();
             try { Directory.Delete(_dir, true); } catch { }
         }
@@ -63,8 +68,9 @@ namespace AutoBid.Tests
                 Assert.True(File.Exists(path), path);
             using (var editable = ZipFile.OpenRead(result.EditablePath))
             {
-                var pdfs = editable.Entries.Where(entry => entry.FullName.StartsWith("tb/0/", StringComparison.Ordinal) || entry.FullName.StartsWith("tb/1/", StringComparison.Ordinal)).ToList();
-                Assert.Equal(2, pdfs.Count);
+                var pdfs = editable.Entries.Where(entry => Regex.IsMatch(entry.FullName, "^tb/[014]/[0-9a-f]{32}\\.pdf$")).ToList();
+                Assert.Equal(3, pdfs.Count);
+                Assert.Single(editable.Entries, entry => entry.FullName.StartsWith("import/", StringComparison.Ordinal));
                 using (var reader = new StreamReader(editable.GetEntry("tb/采购清单报价.xml").Open()))
                     Assert.Contains("李经理", reader.ReadToEnd());
                 foreach (var pdf in pdfs)
@@ -89,7 +95,8 @@ namespace AutoBid.Tests
                 { "task_id", "T1" }, { "output_dir", output },
                 { "bid_data", new Dictionary<string, object>
                 {
-                    { "company", new Dictionary<string, object> { { "company_name", _key.Company }, { "unified_social_credit_code", _key.OrgCode } } },
+                    { "company", new Dictionary<string, object> { { "company_name", _key.Company }, { "unified_social_credit_code", _key.OrgCode },
+                        { "business_license", new Dictionary<string, object> { { "oss_path", _licenceUrl }, { "cert_name", "营业执照副本.png" } } } } },
                     { "project_info", new Dictionary<string, object> { { "source_project_id", "LP-0001" }, { "quote_method", "maximum_discount" }, { "maximum_discount_rate_min", "3" }, { "maximum_discount_rate_max", "5" } } },
                     { "personnel", new Dictionary<string, object>
                     {
@@ -98,6 +105,37 @@ namespace AutoBid.Tests
                     } }
                 } }
             };
+        }
+
+        /// <summary>The task's licence image, served on this machine as its storage would serve it.</summary>
+        private static string ServeLicence(HttpListener listener)
+        {
+            byte[] png;
+            using (var image = new System.Drawing.Bitmap(300, 200))
+            using (var stream = new MemoryStream())
+            {
+                using (var graphics = System.Drawing.Graphics.FromImage(image)) graphics.Clear(System.Drawing.Color.SteelBlue);
+                image.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                png = stream.ToArray();
+            }
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            listener.BeginGetContext(delegate(IAsyncResult ar)
+            {
+                try
+                {
+                    var context = listener.EndGetContext(ar);
+                    context.Response.ContentType = "image/png";
+                    context.Response.OutputStream.Write(png, 0, png.Length);
+                    context.Response.Close();
+                }
+                catch (Exception) { }
+            }, null);
+            return "http://127.0.0.1:" + port + "/licence/" + Guid.NewGuid().ToString("N") + ".png";
         }
 
         private static string ReadQuoteFile(string output)
@@ -126,7 +164,7 @@ namespace AutoBid.Tests
                 { "采购参数.xml", utf8("<list><row><sxdm>gcmc</sxdm><sxmc>项目名称</sxmc><sxlx>text</sxlx><tbkxg>0</tbkxg><srz></srz></row><row><sxdm>tb</sxdm><sxmc>投标报价</sxmc><sxlx>money</sxlx><tbkxg>1</tbkxg><srz></srz></row>" +
                     "<row><sxdm>gq</sxdm><sxmc>工期</sxmc><sxlx>gqyq</sxlx><tbkxg>0</tbkxg><srz></srz></row><row><sxdm>xmjl</sxdm><sxmc>项目负责人</sxmc><sxlx>text</sxlx><tbkxg>1</tbkxg><srz></srz></row></list>") },
                 { "采购清单.xml", utf8("<list><row><sxdm>gcmc</sxdm><srz>临平测试道路改造工程</srz></row></list>") },
-                { "func.xml", utf8("<func><item name=\"投标文件封面\" lx=\"0\" itemtype=\"editfile\"/><item name=\"投标函\" lx=\"1\" itemtype=\"editfile\"/><item name=\"招标文件正文\" lx=\"5\" itemtype=\"editfile\"/></func>") },
+                { "func.xml", utf8("<func><item name=\"投标文件封面\" lx=\"0\" itemtype=\"editfile\"/><item name=\"投标函\" lx=\"1\" itemtype=\"editfile\"/><item name=\"营业执照\" lx=\"4\" itemtype=\"editfile\"/><item name=\"招标文件正文\" lx=\"5\" itemtype=\"editfile\"/></func>") },
                 { "评标办法参数.xml", utf8("<list><row><csdm>ysshj</csdm><mrz>1000000</mrz></row></list>") }
             };
         }

@@ -63,7 +63,8 @@ namespace PlatformServer
                 new CaCenterSite(options),
                 new SelsarixSite(options),
                 new NorravikSite(options),
-                new BrareliaSite(options)
+                new BrareliaSite(options),
+                new ValtatoSite(options)
             };
         }
 

@@ -28,11 +28,12 @@ namespace AutoBidTool.Valtato
     {
         private const string LoginUrl = "https://oauth.zjzwfw.gov.cn/login.jsp";
         private const string AuthCodeUrl = "https://oauth.zjzwfw.gov.cn/user/authcode";
-        private const string AppId = "APP_ID_PLACEHOLDER";
+        // Login constants from the program's app settings (ValtatoAppId, ValtatoTradingAppKey); the placeholders stay the defaults.
+        private static readonly string AppId = System.Configuration.ConfigurationManager.AppSettings["ValtatoAppId"] ?? "APP_ID_PLACEHOLDER";
         private const string AppUrl = "https://bhb.hhtz.gov.cn/bhb-company-pc/index.html";
         private const string AppSsoUrl = "https://portal.zjzwfw.gov.cn/uc/sso/login";
         private const string ApiUrl = "https://bhb.hhtz.gov.cn/bj_bhb_com_api";
-        private const string TradingAppKey = "TRADING_APP_KEY_PLACEHOLDER";
+        private static readonly string TradingAppKey = System.Configuration.ConfigurationManager.AppSettings["ValtatoTradingAppKey"] ?? "TRADING_APP_KEY_PLACEHOLDER";
         private const string TradingLoginUrl = "https://bhb.hhtz.gov.cn/bj-tradding/xe/loginForGB";
         private const string TradingIndexUrl = "https://bhb.hhtz.gov.cn/bj-tradding/xe/index";
         private const string LocalSignUrl = "https://localhost:9819/lps";

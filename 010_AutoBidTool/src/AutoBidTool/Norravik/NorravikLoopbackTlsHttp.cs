@@ -62,7 +62,9 @@ namespace AutoBidTool.Norravik {
             using (MemoryStream buffer = new MemoryStream()) {
                 byte[] chunk = new byte[8192];
                 int count;
-                while ((count = stream.Read(chunk, 0, chunk.Length)) > 0) buffer.Write(chunk, 0, count);
+                // Mono mend: a Mono SslStream server closes without a TLS close_notify; the length checks below still catch a cut answer.
+                try { while ((count = stream.Read(chunk, 0, chunk.Length)) > 0) buffer.Write(chunk, 0, count); }
+                catch (Org.BouncyCastle.Tls.TlsNoCloseNotifyException) when (buffer.Length > 0) { }
                 all = buffer.ToArray();
             }
             int split = Find(all, new byte[] { 13, 10, 13, 10 });

@@ -124,7 +124,10 @@ namespace AutoBidTool.Norravik {
 
         private static void AddWatermark(string path, string text) {
             if (string.IsNullOrWhiteSpace(text)) return;
-            string font = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Fonts", "simsun.ttc");
+            string windows = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+            // Mono mend: there is no Windows folder off Windows; its Fonts folder is looked for in the product folder.
+            if (windows.Length == 0) windows = AppDomain.CurrentDomain.BaseDirectory;
+            string font = Path.Combine(windows, "Fonts", "simsun.ttc");
             if (!File.Exists(font)) throw new NorravikBidException("sign", "YH_WATERMARK_FONT_MISSING", "余杭原客户端水印字体 simsun.ttc 不存在。");
             int units = Math.Max(1, text.Sum(character => character >= 0x4E00 && character <= 0x9FFF ? 2 : 1));
             float fontSize = (float)Math.Floor(1500d / units);

@@ -29,7 +29,7 @@ using Org.BouncyCastle.X509;
 
 namespace PlatformServer
 {
-    internal sealed class ValtatoSite : IPlatformSite
+    internal sealed partial class ValtatoSite : IPlatformSite
     {
         private readonly IDictionary<string, object> _registry;
         private readonly string _company, _creditCode, _pin, _appId, _appKey;
@@ -141,7 +141,7 @@ namespace PlatformServer
                 context.Response.Close();
                 return true;
             }
-            return false;
+            return TryTrading(context, path);
         }
 
         private void LocalSign(HttpListenerContext context)

@@ -32,6 +32,7 @@ namespace AutoBid.Tests
             File.WriteAllText(file, new JavaScriptSerializer().Serialize(new Dictionary<string, object>
             {
                 { "company", ValtatoCliTests.Bidder }, { "credit_code", ValtatoCliTests.CreditCode }, { "pin", Pin },
+                { "qualifications", new[] { new Dictionary<string, object> { { "certificateName", "建筑工程施工总承包" }, { "qualificationLevel", "QL01" } } } },
                 { "projects", new[]
                     {
                         new Dictionary<string, object> { { "project_code", "BJ2026-020" }, { "project_name", "滨江下载工程" }, { "tender_file", tenderFile }, { "clarifications", 0 } },
@@ -104,6 +105,50 @@ namespace AutoBid.Tests
             {
                 Stop(server);
             }
+        }
+
+        [Fact]
+        public void Submit_reaches_state_1_on_the_same_record_and_a_clarification_withdraws_it()
+        {
+            string dir = TestPaths.NewTempDir("bj-site");
+            var server = ValtatoServer(dir, out _);
+            try
+            {
+                new RegionalCaCredentialStore(dir).SavePin(RegionalCaCredentialStore.ValtatoCaName, Pin);
+                var client = ValtatoRuntime.CreatePlatformClient(dir);
+                client.BindIdentity(ValtatoCliTests.Bidder, ValtatoCliTests.CreditCode);
+                string bidFile = Path.Combine(dir, "测试投标单位有限公司(1A2B3C4D).响应文件");
+                File.WriteAllBytes(bidFile, Enumerable.Range(0, 300000).Select(i => (byte)(i % 251)).ToArray());
+                var request = new ValtatoSubmitRequest
+                {
+                    ProjectCode = "BJ2026-020", ProjectName = "滨江下载工程", BidFile = bidFile, ExpectedSha256 = ValtatoValues.Sha256File(bidFile),
+                    CompanyName = ValtatoCliTests.Bidder, CreditCode = ValtatoCliTests.CreditCode, Contact = "张三", Phone = "13800000000",
+                    ResponsePrice = "1234.56", Duration = "365", CertificateNames = new List<string> { "建筑工程施工总承包" }
+                };
+
+                var codes = ValtatoQualificationResolver.Resolve(request.CertificateNames, client.GetQualificationOptions(request.ProjectCode));
+                Assert.Equal(new[] { "QL01" }, codes);
+                var submitted = client.Submit(request, codes);
+                Assert.True(submitted.SavedState2 && submitted.SubmittedState1 && submitted.VerifiedState1);
+                Assert.Equal(1, client.GetSubmission(request.ProjectCode, submitted.BidfinancingId).State);
+
+                var withdrawn = client.Withdraw(request.ProjectCode, submitted.BidfinancingId, request.ExpectedSha256);
+                Assert.Equal(4, withdrawn.State);
+                Assert.Equal(submitted.BidfinancingId, withdrawn.BidfinancingId);
+                Assert.Throws<ValtatoException>(() => client.Withdraw(request.ProjectCode, submitted.BidfinancingId, request.ExpectedSha256));
+            }
+            finally
+            {
+                Stop(server);
+            }
+        }
+
+        [Fact]
+        public void Qualifications_the_company_does_not_hold_are_not_submitted()
+        {
+            var options = new List<ValtatoQualificationOption> { new ValtatoQualificationOption { CertificateName = "市政公用工程施工总承包", QualificationLevel = "QL02" } };
+            Assert.Equal("BJ_QUALIFICATION_NOT_MATCHED",
+                Assert.Throws<ValtatoException>(() => ValtatoQualificationResolver.Resolve(new List<string> { "建筑工程施工总承包" }, options)).Code);
         }
     }
 }

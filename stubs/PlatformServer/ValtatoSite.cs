@@ -1,6 +1,6 @@
 // Stand-in for the Valtato (BJXEJY) web platforms and the local CA client, served under /<host>/... (the client's
 // AUTOBID_PLATFORM_BASE_URL setting maps each site address there):
-//   localhost:9819 local CA client: POST /localhost/HxApi {funcName:GetCertList} -> {retcode, retvalue:[{signCertBase64, encCertBase64}]};
+//   localhost:9819 local CA client (its inventory also lists the registry's inventory_certificates, e.g. the signing key's): POST /localhost/HxApi {funcName:GetCertList} -> {retcode, retvalue:[{signCertBase64, encCertBase64}]};
 //     GET /localhost/lps?method=26&signcontent=..&password=PIN&name=serial&callback=cb -> cb({retcode, retvalue:"cert:B64,sign:B64"}) (SHA256withRSA)
 //   oauth.zjzwfw.gov.cn: GET /login.jsp (certificate form, or 302 home when signed in), POST /user/authcode {authCode},
 //     POST /certLogin (signature of an issued auth code by the registered certificate -> session cookie), GET /sso/authorize -> ticket
@@ -73,7 +73,9 @@ namespace PlatformServer
             switch (path)
             {
                 case "/localhost/HxApi":
-                    Http.WriteJson(context, 200, new Dictionary<string, object> { { "retcode", "0" }, { "retvalue", new[] { new Dictionary<string, object> { { "signCertBase64", CertificateB64 }, { "encCertBase64", CertificateB64 } } } } });
+                    var inventory = new List<object> { new Dictionary<string, object> { { "signCertBase64", CertificateB64 }, { "encCertBase64", CertificateB64 } } };
+                    foreach (string other in Strings("inventory_certificates")) inventory.Add(new Dictionary<string, object> { { "signCertBase64", other }, { "encCertBase64", other } });
+                    Http.WriteJson(context, 200, new Dictionary<string, object> { { "retcode", "0" }, { "retvalue", inventory } });
                     return true;
                 case "/localhost/lps": LocalSign(context); return true;
                 case "/oauth.zjzwfw.gov.cn/login.jsp":
@@ -141,7 +143,7 @@ namespace PlatformServer
                 context.Response.Close();
                 return true;
             }
-            return TryTrading(context, path);
+            return TryTrading(context, path) || TryOpening(context, path);
         }
 
         private void LocalSign(HttpListenerContext context)

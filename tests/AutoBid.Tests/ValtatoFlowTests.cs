@@ -32,6 +32,7 @@ namespace AutoBid.Tests
             File.WriteAllText(file, new JavaScriptSerializer().Serialize(new Dictionary<string, object>
             {
                 { "company", ValtatoCliTests.Bidder }, { "credit_code", ValtatoCliTests.CreditCode }, { "pin", Pin },
+                { "inventory_certificates", new[] { CaStandIn.TestKey.Open().SignCertB64 } },
                 { "qualifications", new[] { new Dictionary<string, object> { { "certificateName", "建筑工程施工总承包" }, { "qualificationLevel", "QL01" } } } },
                 { "projects", new[]
                     {
@@ -149,6 +150,41 @@ namespace AutoBid.Tests
             var options = new List<ValtatoQualificationOption> { new ValtatoQualificationOption { CertificateName = "市政公用工程施工总承包", QualificationLevel = "QL02" } };
             Assert.Equal("BJ_QUALIFICATION_NOT_MATCHED",
                 Assert.Throws<ValtatoException>(() => ValtatoQualificationResolver.Resolve(new List<string> { "建筑工程施工总承包" }, options)).Code);
+        }
+
+        [Fact]
+        public void Opening_signs_in_and_predecrypts_the_submitted_response_with_the_signing_key()
+        {
+            string dir = TestPaths.NewTempDir("bj-site");
+            using (CaStandIn.TgCtrlAgent.Acquire())
+            {
+                var server = ValtatoServer(dir, out _);
+                try
+                {
+                    new RegionalCaCredentialStore(dir).SavePin(RegionalCaCredentialStore.ValtatoCaName, Pin);
+                    var client = ValtatoRuntime.CreatePlatformClient(dir);
+                    client.BindIdentity(ValtatoCliTests.Bidder, ValtatoCliTests.CreditCode);
+                    string bidFile = Path.Combine(dir, "开标.响应文件");
+                    File.WriteAllBytes(bidFile, new byte[4096]);
+                    var request = new ValtatoSubmitRequest
+                    {
+                        ProjectCode = "BJ2026-021", ProjectName = "滨江澄清工程", BidFile = bidFile, ExpectedSha256 = ValtatoValues.Sha256File(bidFile),
+                        Contact = "张三", Phone = "13800000000", CertificateNames = new List<string> { "建筑工程施工总承包" }
+                    };
+                    var submitted = client.Submit(request, new List<string> { "QL01" });
+
+                    Assert.Throws<ValtatoException>(() => client.SignInAndPredecrypt(request.ProjectCode, ValtatoCliTests.Bidder, ValtatoCliTests.CreditCode,
+                        "000000", submitted.BidfinancingId, "张三", "13800000000"));
+                    var opened = client.SignInAndPredecrypt(request.ProjectCode, ValtatoCliTests.Bidder, ValtatoCliTests.CreditCode,
+                        CaStandIn.TestKey.DefaultPin, submitted.BidfinancingId, "张三", "13800000000");
+                    Assert.True(opened.SignedIn && opened.Decrypted && opened.DecodeSubmitted);
+                    Assert.Equal("2", opened.State);
+                }
+                finally
+                {
+                    Stop(server);
+                }
+            }
         }
     }
 }

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Web.Script.Serialization;
+using AutoBidShared;
+using AutoBidTool.Selsarix;
+using AutoBidWorker;
+using Xunit;
+
+namespace AutoBid.Tests
+{
+    /// <summary>
+    /// Regional jobs through JobWorker.ProcessOne (the region's lane) against the PlatformServer stand-in, with the CA key
+    /// through the local CA agent stand-in. The platform comes from AUTOBID_PLATFORM_BASE_URL, hence the TgDevice collection.
+    /// </summary>
+    [Collection("TgDevice")]
+    public sealed class WorkerSelsarixTests : IDisposable
+    {
+        private const string Deadline = "2027-06-30 09:30:00";
+        private readonly string _dir = TestPaths.NewTempDir("worker-selsarix");
+        private readonly IDisposable _agent = CaStandIn.TgCtrlAgent.Acquire();
+        private readonly CaStandIn.TestKey _key = CaStandIn.TestKey.Open();
+        private readonly Process _server;
+        private readonly string _tender;
+
+        public WorkerSelsarixTests()
+        {
+            _tender = SelsarixPlatformTests.TenderZip(_dir, null);
+            Func<string, string, string, Dictionary<string, object>> project = (number, section, clarification) => new Dictionary<string, object>
+            {
+                { "project_number", number }, { "project_name", "临平测试道路改造工程" }, { "section_id", section }, { "tender_file", _tender },
+                { "deadline", Deadline }, { "opening_at", Deadline }, { "opening_url", "https://kb.example.test/kb/" + number },
+                { "clarifications", clarification == null ? new object[0] : new object[] { new Dictionary<string, object> { { "title", "第1号补遗" }, { "file", clarification } } } }
+            };
+            string registry = new JavaScriptSerializer().Serialize(new Dictionary<string, object>
+            {
+                { "certificates", new[] { new Dictionary<string, object> { { "ca_no", _key.Serial }, { "company", _key.Company }, { "org_code", _key.OrgCode },
+                    { "sections", new[] { "5E0A1B2C3D4E5F60718293A4B5C6D7E8", "7E0A1B2C3D4E5F60718293A4B5C6D7E8" } } } } },
+                { "projects", new[] { project("LP-0002", "7E0A1B2C3D4E5F60718293A4B5C6D7E8", null), project("LP-0001", "5E0A1B2C3D4E5F60718293A4B5C6D7E8", "补遗文件1.pdf") } },
+                { "personnel", new object[0] }
+            });
+            _server = SelsarixPlatformTests.StartServer(_dir, registry);
+            new RegionalCaCredentialStore(_dir).SaveRegionSettings("LPXEJY", true, new Dictionary<string, string> { { "selsarix_ca", "123456" } });
+        }
+
+        public void Dispose()
+        {
+            SelsarixPlatformTests.StopServer(_server);
+            _agent.Dispose();
+            try { Directory.Delete(_dir, true); } catch { }
+        }
+
+        // W14 then W15: the submit uploads the response and schedules the combined sign-in; the sign-in finds no
+        // clarification and enters the opening.
+        [Fact]
+        public void W14_W15_submit_schedules_the_sign_in_which_enters_the_opening()
+        {
+            string signIn = Submit("LP-0002", "961");
+            RunSignInNow(signIn);
+
+            Assert.Equal("done", WorkerGateTests.Row(_dir, signIn).CurrentStepStatus);
+            string[] statuses = WorkerGateTests.Outbox(_dir);
+            Assert.Contains(statuses, s => s.Contains("\"step\":\"signin\"") && s.Contains("\"status\":\"SUCCEEDED\",\"code\":\"LP_OPENING_ENTERED\""));
+        }
+
+        // W16 (before the sign-in): a clarification on the project deletes this generation's response and the sign-in does not run.
+        [Fact]
+        public void W16_clarification_found_before_the_sign_in_deletes_the_response()
+        {
+            string signIn = Submit("LP-0001", "962");
+            RunSignInNow(signIn);
+
+            string[] statuses = WorkerGateTests.Outbox(_dir);
+            Assert.Contains(statuses, s => s.Contains("LP_CLARIFICATION_FOUND_RESPONSE_DELETED"));
+            Assert.DoesNotContain(statuses, s => s.Contains("LP_OPENING_ENTERED"));
+        }
+
+        private string Submit(string project, string taskId)
+        {
+            using (var client = new SelsarixPlatformClient(_dir, "123456"))
+            {
+                client.Login(_key.Company, _key.OrgCode);
+                client.DownloadTender(project, Path.Combine(_dir, "downloads"));
+            }
+            string bid = BidFile(project);
+            string md5;
+            using (var hash = MD5.Create()) md5 = BitConverter.ToString(hash.ComputeHash(File.ReadAllBytes(bid))).Replace("-", "").ToLowerInvariant();
+            string id = JobDatabase.Enqueue(_dir, "submit_bid", WorkerGateTests.Payload("task_id", taskId, "company_code", "C001", "source_type", "LPXEJY",
+                "transaction_code", project, "company_name", _key.Company, "unified_social_credit_code", _key.OrgCode, "bid_file", bid, "file_md5", md5,
+                "contact_name", "张三", "contact_phone", "13800000001", "end_time", Deadline));
+
+            Assert.True(new JobWorker(_dir, 120, "LPXEJY", false, false).ProcessOne(), "submit");
+
+            Assert.Equal("done", WorkerGateTests.Row(_dir, id).CurrentStepStatus);
+            Assert.Contains(WorkerGateTests.Outbox(_dir), s => s.Contains("\"task_id\":" + taskId) && s.Contains("\"status\":\"SUCCEEDED\",\"code\":\"LP_UPLOAD_REGISTERED\""));
+            JobRecord signIn = JobDatabase.ReadAll(_dir).Single(j => j.JobType == "sign_in" && j.TaskId == taskId);
+            Assert.Equal("scheduled", signIn.CurrentStepStatus);
+            Assert.True(signIn.ScheduledAt > DateTime.Now.AddDays(1), signIn.ScheduledAt.ToString());
+            return signIn.Id;
+        }
+
+        private void RunSignInNow(string id)
+        {
+            JobRecord signIn = WorkerGateTests.Row(_dir, id);
+            // Brought forward as a time of the company gate (its last operation long over).
+            JobDatabase.RescheduleCompanyOperation(_dir, id, signIn.PayloadJson, DateTime.Now.AddSeconds(-1), signIn.RetryCount, DateTime.Now.AddMinutes(-11));
+            Assert.True(new JobWorker(_dir, 120, "LPXEJY", false, false).ProcessOne(), "sign-in " + string.Join(" | ", JobDatabase.ReadAll(_dir).Select(j => j.Id + "," + j.JobType + "," + j.SourceType + "," + j.CurrentStepStatus + "," + j.ScheduledAt + "," + j.DependsOnId)));
+        }
+
+        /// <summary>A formal response file as the package builder ends it: cipher bytes, then the footer naming the tender's SHA-256.</summary>
+        private string BidFile(string project)
+        {
+            var bytes = new byte[600000];
+            new Random(project.GetHashCode()).NextBytes(bytes);
+            string hash;
+            using (var sha = SHA256.Create()) hash = BitConverter.ToString(sha.ComputeHash(File.ReadAllBytes(_tender))).Replace("-", "").ToLowerInvariant();
+            string path = Path.Combine(_dir, project + ".tbwj");
+            File.WriteAllBytes(path, bytes.Concat(Encoding.UTF8.GetBytes("\n<JMMW>{}</JMMW><bh>" + project + "</bh><HASH>" + hash + "</HASH><CERTINFO>{}</CERTINFO>")).ToArray());
+            return path;
+        }
+    }
+}

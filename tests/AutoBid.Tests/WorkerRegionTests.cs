@@ -123,4 +123,69 @@ namespace AutoBid.Tests
             return path;
         }
     }
+
+    /// <summary>
+    /// End to end: a task-ready message on the broker -> the service (job row) -> the worker it started -> the Selsarix
+    /// site of the stand-in -> the task's status on the broker.
+    /// </summary>
+    [Collection("AutoBidService")]
+    public sealed class WorkerEndToEndTests
+    {
+        [Fact]
+        public void Submit_task_from_the_broker_is_uploaded_by_the_worker_and_its_status_published()
+        {
+            string dir = TestPaths.NewTempDir("worker-e2e");
+            using (CaStandIn.TgCtrlAgent.Acquire())
+            using (var rig = new ServiceRig("[Worker]\nEnabled=true\nStopTimeoutSeconds=2\n"))
+            {
+                CaStandIn.TestKey key = CaStandIn.TestKey.Open();
+                string tender = SelsarixPlatformTests.TenderZip(dir, null);
+                string registry = Path.Combine(dir, "selsarix.json");
+                File.WriteAllText(registry, new JavaScriptSerializer().Serialize(new Dictionary<string, object>
+                {
+                    { "certificates", new[] { new Dictionary<string, object> { { "ca_no", key.Serial }, { "company", key.Company }, { "org_code", key.OrgCode }, { "sections", new[] { "7E0A1B2C3D4E5F60718293A4B5C6D7E8" } } } } },
+                    { "projects", new[] { new Dictionary<string, object> { { "project_number", "LP-0002" }, { "project_name", "临平测试道路改造工程" },
+                        { "section_id", "7E0A1B2C3D4E5F60718293A4B5C6D7E8" }, { "tender_file", tender }, { "deadline", "2027-06-30 09:30:00" }, { "opening_at", "2027-06-30 09:30:00" },
+                        { "opening_url", "https://kb.example.test/kb/LP-0002" }, { "clarifications", new object[0] } } } },
+                    { "personnel", new object[0] }
+                }));
+                string baseUrl = File.ReadAllLines(Path.Combine(rig.BaseDir, "AutoBidService.ini"))[1].Substring("BaseUrl=".Length);
+                Environment.SetEnvironmentVariable("AUTOBID_PLATFORM_BASE_URL", baseUrl);
+                var status = new List<string>();
+                Process sub = null;
+                try
+                {
+                    rig.StartCloud("--selsarix \"" + registry + "\"");
+                    using (var client = new SelsarixPlatformClient(dir, "123456"))
+                    {
+                        client.Login(key.Company, key.OrgCode);
+                        client.DownloadTender("LP-0002", Path.Combine(dir, "downloads"));
+                    }
+                    string bid = Path.Combine(dir, "LP-0002.tbwj");
+                    string hash, md5;
+                    using (var sha = SHA256.Create()) hash = BitConverter.ToString(sha.ComputeHash(File.ReadAllBytes(tender))).Replace("-", "").ToLowerInvariant();
+                    File.WriteAllBytes(bid, new byte[600000].Concat(Encoding.UTF8.GetBytes("\n<JMMW>{}</JMMW><bh>LP-0002</bh><HASH>" + hash + "</HASH><CERTINFO>{}</CERTINFO>")).ToArray());
+                    using (var m = MD5.Create()) md5 = BitConverter.ToString(m.ComputeHash(File.ReadAllBytes(bid))).Replace("-", "").ToLowerInvariant();
+
+                    rig.StartService();
+                    Assert.Equal("Active", rig.Login()["state"]);
+                    Assert.True((bool)rig.Pipe("SaveRegionalCaSettings", "sourceType", "LPXEJY", "regionEnabled", true, "selsarixCaPin", "123456")["success"]);
+                    sub = ServiceRig.Subscribe("autobid/company/" + ServiceRig.Company + "/task/+/status", status);
+                    ServiceRig.Publish("autobid/company/" + ServiceRig.Company + "/task/ready", WorkerGateTests.Payload("task_id", "7001", "company_code", ServiceRig.Company,
+                        "source_type", "LPXEJY", "step", "submit", "transaction_code", "LP-0002", "company_name", key.Company, "unified_social_credit_code", key.OrgCode,
+                        "bid_file", bid, "file_md5", md5, "contact_name", "张三", "contact_phone", "13800000001", "end_time", "2027-06-30 09:30:00"));
+
+                    ServiceRig.WaitUntil(() => ServiceRig.Contains(status, "task/7001/status"), 60000, "the submit status on the broker");
+                    Assert.True(ServiceRig.Contains(status, "\"step\":\"submit\",\"result\":{\"status\":\"SUCCEEDED\",\"code\":\"LP_UPLOAD_REGISTERED\""), string.Join("\n", status));
+                    Assert.Contains(JobDatabase.ReadAll(rig.DataDir), j => j.JobType == "sign_in" && j.TaskId == "7001" && j.CurrentStepStatus == "scheduled");
+                }
+                finally
+                {
+                    ServiceRig.Kill(sub);
+                    Environment.SetEnvironmentVariable("AUTOBID_PLATFORM_BASE_URL", null);
+                    try { Directory.Delete(dir, true); } catch { }
+                }
+            }
+        }
+    }
 }

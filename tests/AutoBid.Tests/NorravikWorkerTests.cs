@@ -84,6 +84,28 @@ namespace AutoBid.Tests
             Assert.True((bool)result["clarification_detected"]);
         }
 
+        [Fact]
+        public void SubmitBid_RegistersTheResponseAndSchedulesTheSignIn()
+        {
+            new NorravikTenderFileDownloader(_data).Download(Number, Path.Combine(_data, "out"), _key.Company, _key.OrgCode);
+            string tender = Path.Combine(_data, "t.zbwj"), bid = Path.Combine(_data, "out", "SEC-101.tbwj");
+            string hash;
+            using (var sha = System.Security.Cryptography.SHA256.Create()) hash = BitConverter.ToString(sha.ComputeHash(File.ReadAllBytes(tender))).Replace("-", "").ToLowerInvariant();
+            File.WriteAllBytes(bid, Encoding.UTF8.GetBytes(new string('x', 4096) + "\n<JMMW>{}</JMMW><HASH>" + hash + "</HASH>"));
+            var payload = Payload();
+            payload["bid-file"] = bid;
+            payload["contact-name"] = "张三";
+            payload["contact-phone"] = "13800000001";
+            payload["end_time"] = DateTime.Today.AddDays(2).AddHours(23).ToString("yyyy-MM-ddTHH:mm:ss");
+
+            var result = Json(new NorravikSubmitBidJobHandler(_data).Handle(payload, null, _data));
+            Assert.True((bool)result["success"], result.ContainsKey("error_message") ? (string)result["error_message"] : "");
+            Assert.Equal("YH_UPLOAD_REGISTERED", result["code"]);
+            var data = (IDictionary<string, object>)result["data"];
+            Assert.True(File.Exists((string)data["receipt_path"]));
+            Assert.False(string.IsNullOrEmpty((string)data["sign_in_job_id"]));
+        }
+
         private Dictionary<string, object> Payload()
         {
             return new Dictionary<string, object>

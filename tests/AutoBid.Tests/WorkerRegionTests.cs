@@ -45,6 +45,7 @@ namespace AutoBid.Tests
             });
             _server = SelsarixPlatformTests.StartServer(_dir, registry);
             new RegionalCaCredentialStore(_dir).SaveRegionSettings("LPXEJY", true, new Dictionary<string, string> { { "selsarix_ca", "123456" } });
+            SelsarixLogger.Init(_dir);
         }
 
         public void Dispose()
@@ -186,6 +187,104 @@ namespace AutoBid.Tests
                     try { Directory.Delete(dir, true); } catch { }
                 }
             }
+        }
+    }
+
+    /// <summary>Brarelia (XSXEJY) jobs through the worker's lane, and its download-zb command, against the stand-in's Brarelia site.</summary>
+    [Collection("TgDevice")]
+    public sealed class WorkerBrareliaTests : IDisposable
+    {
+        private readonly string _dir = TestPaths.NewTempDir("worker-brarelia");
+        private readonly IDisposable _agent = CaStandIn.TgCtrlAgent.Acquire();
+        private readonly Process _server;
+        private readonly string _tender;
+        private readonly string _end = DateTime.Now.AddDays(5).ToString("yyyy-MM-dd HH:mm:ss");
+
+        public WorkerBrareliaTests()
+        {
+            CaStandIn.TestKey key = CaStandIn.TestKey.Open();
+            _tender = Path.Combine(_dir, "tender.bin");
+            File.WriteAllBytes(_tender, Encoding.UTF8.GetBytes("sealed tender package"));
+            Func<string, string, object[], Dictionary<string, object>> project = (code, id, clarifications) => new Dictionary<string, object>
+            {
+                { "project_code", code }, { "project_id", id }, { "project_name", "测试工程" + code }, { "tender_file", _tender },
+                { "clarifications", clarifications }, { "opening", true }, { "closed", false }
+            };
+            string registry = Path.Combine(_dir, "brarelia.json");
+            File.WriteAllText(registry, new JavaScriptSerializer().Serialize(new Dictionary<string, object>
+            {
+                { "certificates", new[] { new Dictionary<string, object> { { "serial", key.Serial }, { "company", key.Company } } } },
+                { "projects", new[] { project("XS2026-001", "P001", new object[0]), project("XS2026-002", "P002", new object[] { "第1号澄清.pdf" }) } }
+            }), new UTF8Encoding(false));
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestPaths.ProductDir, "stubs", "PlatformServer", "PlatformServer.exe") + "\" --port " + port + " --brarelia \"" + registry + "\"")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.StartsWith("LISTENING", _server.StandardOutput.ReadLine());
+            Environment.SetEnvironmentVariable("AUTOBID_PLATFORM_BASE_URL", "http://127.0.0.1:" + port);
+            new RegionalCaCredentialStore(_dir).SaveRegionSettings("XSXEJY", true, new Dictionary<string, string> { { "brarelia_signing_ca", "123456" } });
+            // The worker's Main points the region's log here once per process; in-process each test gives its own folder.
+            AutoBidTool.Brarelia.Logger.Init(_dir);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("AUTOBID_PLATFORM_BASE_URL", null);
+            ServiceRig.Kill(_server);
+            _agent.Dispose();
+            try { Directory.Delete(_dir, true); } catch { }
+        }
+
+        private string Run(string jobType, params object[] pairs)
+        {
+            var fields = new List<object> { "task_id", "81", "company_code", "C001", "source_type", "XSXEJY", "end_time", _end };
+            fields.AddRange(pairs);
+            string id = JobDatabase.Enqueue(_dir, jobType, WorkerGateTests.Payload(fields.ToArray()));
+            Assert.True(new JobWorker(_dir, 120, "XSXEJY", false, false).ProcessOne());
+            JobRecord row = WorkerGateTests.Row(_dir, id);
+            return row.CurrentStepStatus == "done" ? "done" : row.CurrentStepStatus + " " + row.ErrorCode + " " + row.ErrorMessage;
+        }
+
+        private static void Done(string status)
+        {
+            Assert.True(status == "done", status);
+        }
+
+        // W2 then W3: the bid is uploaded; the combined sign-in checks for clarifications (none) and signs in.
+        [Fact]
+        public void W2_W3_submit_then_combined_sign_in()
+        {
+            string bid = Path.Combine(_dir, "测试投标单位(ABC).投标文件");
+            File.WriteAllBytes(bid, new byte[2 * 1024 * 1024 + 10]);
+            Done(Run("submit_bid", "project-code", "XS2026-001", "bid-file", bid));
+            Done(Run("sign_in", "project-code", "XS2026-001", "transaction_code", "XS2026-001", "source", "all", "contact-name", "张三",
+                "contact-phone", "13800000000", "signin_attempt", 1, "defer_failure_status", true, "clarification_before_signin", true,
+                "clarification_state", "pending", "clarification_attempt", 1));
+            string[] statuses = WorkerGateTests.Outbox(_dir);
+            Assert.Contains(statuses, s => s.Contains("\"step\":\"submit\",\"result\":{\"status\":\"SUCCEEDED\""));
+            Assert.Contains(statuses, s => s.Contains("\"step\":\"signin\",\"result\":{\"status\":\"SUCCEEDED\""));
+        }
+
+        // W4: the clarification check finds the platform's clarification record.
+        [Fact]
+        public void W4_clarification_check_finds_the_record()
+        {
+            Done(Run("clarification_check", "transaction_code", "XS2026-002", "source", "all"));
+            Assert.Contains(WorkerGateTests.Outbox(_dir), s => s.Contains("\"code\":\"CLARIFICATION_FOUND\""));
+        }
+
+        // W20: download-zb from the command line prints the downloaded tender file.
+        [Fact]
+        public void W20_download_zb_prints_the_tender_file()
+        {
+            string outDir = Path.Combine(_dir, "zb");
+            ExeResult run = WorkerExe.Run(_dir, "download-zb --source-project-id P001 --out-dir \"" + outDir + "\" --ca-pin 123456", 120000);
+            Assert.True(run.ExitCode == 0, run.Error);
+            string file = run.Output.Trim().Split('\n').Last().Trim();
+            Assert.StartsWith(outDir, file);
+            Assert.Equal(File.ReadAllBytes(_tender), File.ReadAllBytes(file));
         }
     }
 }

@@ -320,7 +320,7 @@ namespace IxraDor
                 //生成成功生成其他文件
                 if (!iscom)
                 {
-                    var filePath = tbDataContext.TemporaryPath + "\\" + "Config.ini";
+                    var filePath = tbDataContext.TemporaryPath + Path.DirectorySeparatorChar + "Config.ini";
                     var tbExt = this.GetTbSaveFileExt(filePath);
                     if (!tbExt.Equals(""))
                     {

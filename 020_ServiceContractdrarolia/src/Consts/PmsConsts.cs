@@ -426,7 +426,7 @@ namespace ServiceContract.drarolia.Consts
         #endregion
 
 
-        public static readonly string ConfigIniFile = @"\Config.ini";
+        public static readonly string ConfigIniFile = System.IO.Path.DirectorySeparatorChar + "Config.ini";
 
         #region 附件token
 

@@ -287,4 +287,57 @@ namespace AutoBid.Tests
             Assert.Equal(File.ReadAllBytes(_tender), File.ReadAllBytes(file));
         }
     }
+
+    /// <summary>Norravik (YHXEJY) sign-in through the worker's lane against the stand-in's opening hall, the CA key through the CA agent (B1).</summary>
+    [Collection("TgDevice")]
+    public sealed class WorkerNorravikTests : IDisposable
+    {
+        private const string Section = "0123456789ABCDEF0123456789ABCDEF";
+        private readonly string _dir = TestPaths.NewTempDir("worker-norravik");
+        private readonly IDisposable _agent = CaStandIn.TgCtrlAgent.Acquire();
+        private readonly CaStandIn.TestKey _key = CaStandIn.TestKey.Open();
+        private readonly Process _server;
+
+        public WorkerNorravikTests()
+        {
+            string registry = Path.Combine(_dir, "norravik.json");
+            File.WriteAllText(registry, new JavaScriptSerializer().Serialize(new Dictionary<string, object>
+            {
+                { "certificates", new[] { new Dictionary<string, object> { { "ca_no", _key.Serial }, { "company", _key.Company }, { "org_code", _key.OrgCode } } } },
+                { "projects", new[] { new Dictionary<string, object> { { "project_number", "YH2026-001" }, { "project_name", "测试项目" }, { "section_id", Section },
+                    { "section_code", "SEC-001" }, { "tender_file", Path.Combine(_dir, "none.zbwj") }, { "opening_at", DateTime.Now.ToString("yyyy-MM-dd") + " 09:30:00" } } } },
+                { "managers", new object[0] }
+            }), new UTF8Encoding(false));
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestPaths.ProductDir, "stubs", "PlatformServer", "PlatformServer.exe") + "\" --port " + port + " --norravik \"" + registry + "\"")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.StartsWith("LISTENING", _server.StandardOutput.ReadLine());
+            Environment.SetEnvironmentVariable("AUTOBID_PLATFORM_BASE_URL", "http://127.0.0.1:" + port);
+            new RegionalCaCredentialStore(_dir).SaveRegionSettings("YHXEJY", true, new Dictionary<string, string> { { "norravik_ca", "123456" } });
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("AUTOBID_PLATFORM_BASE_URL", null);
+            ServiceRig.Kill(_server);
+            _agent.Dispose();
+            try { Directory.Delete(_dir, true); } catch { }
+        }
+
+        // W7: the sign-in logs in to the opening hall and finds today's opening of the section.
+        [Fact]
+        public void W7_sign_in_finds_todays_opening()
+        {
+            string id = JobDatabase.Enqueue(_dir, "sign_in", WorkerGateTests.Payload("task_id", "991", "company_code", "C001", "source_type", "YHXEJY",
+                "end_time", DateTime.Now.AddHours(6).ToString("yyyy-MM-dd HH:mm:ss"), "transaction_code", "YH2026-001", "company_name", _key.Company,
+                "unified_social_credit_code", _key.OrgCode, "section_id", Section, "section_code", "SEC-001"));
+            Assert.True(new JobWorker(_dir, 120, "YHXEJY", false, false).ProcessOne());
+            JobRecord row = WorkerGateTests.Row(_dir, id);
+            Assert.True(row.CurrentStepStatus == "done", row.ErrorCode + " " + row.ErrorMessage);
+            Assert.Contains(WorkerGateTests.Outbox(_dir), s => s.Contains("\"step\":\"signin\",\"result\":{\"status\":\"SUCCEEDED\",\"code\":\"YH_OPENING_PROJECT_FOUND\""));
+        }
+    }
 }

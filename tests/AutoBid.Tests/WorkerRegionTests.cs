@@ -340,4 +340,53 @@ namespace AutoBid.Tests
             Assert.Contains(WorkerGateTests.Outbox(_dir), s => s.Contains("\"step\":\"signin\",\"result\":{\"status\":\"SUCCEEDED\",\"code\":\"YH_OPENING_PROJECT_FOUND\""));
         }
     }
+
+    /// <summary>Valtato (BJXEJY) clarification check through the worker's lane against the stand-in's Valtato sites and local CA client.</summary>
+    [Collection("TgDevice")]
+    public sealed class WorkerValtatoTests : IDisposable
+    {
+        private readonly string _dir = TestPaths.NewTempDir("worker-valtato");
+        private readonly Process _server;
+
+        public WorkerValtatoTests()
+        {
+            string tender = Path.Combine(_dir, "tender.bin");
+            File.WriteAllBytes(tender, Encoding.UTF8.GetBytes("tender"));
+            string registry = Path.Combine(_dir, "valtato.json");
+            File.WriteAllText(registry, new JavaScriptSerializer().Serialize(new Dictionary<string, object>
+            {
+                { "company", "测试建设有限公司" }, { "credit_code", "91330108MA2TEST01X" }, { "pin", "123456" },
+                { "projects", new[] { new Dictionary<string, object> { { "project_code", "BJ2026-001" }, { "project_name", "滨江测试工程" }, { "tender_file", tender }, { "clarifications", new object[0] } } } }
+            }), new UTF8Encoding(false));
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestPaths.ProductDir, "stubs", "PlatformServer", "PlatformServer.exe") + "\" --port " + port + " --valtato \"" + registry + "\"")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.StartsWith("LISTENING", _server.StandardOutput.ReadLine());
+            Environment.SetEnvironmentVariable("AUTOBID_PLATFORM_BASE_URL", "http://127.0.0.1:" + port);
+            new RegionalCaCredentialStore(_dir).SaveRegionSettings("BJXEJY", true, new Dictionary<string, string> { { "valtato_ca", "123456" }, { "valtato_signing_ca", "123456" } });
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("AUTOBID_PLATFORM_BASE_URL", null);
+            ServiceRig.Kill(_server);
+            try { Directory.Delete(_dir, true); } catch { }
+        }
+
+        // W12: no type-3 clarification announcement for the project: nothing is withdrawn.
+        [Fact]
+        public void W12_clarification_check_finds_none()
+        {
+            string id = JobDatabase.Enqueue(_dir, "clarification_check", WorkerGateTests.Payload("task_id", "995", "company_code", "C001", "source_type", "BJXEJY",
+                "end_time", DateTime.Now.AddDays(3).ToString("yyyy-MM-dd HH:mm:ss"), "project_code", "BJ2026-001", "transaction_code", "BJ2026-001",
+                "company_name", "测试建设有限公司", "unified_social_credit_code", "91330108MA2TEST01X", "bidfinancingId", "F1", "artifact_sha256", "00"));
+            Assert.True(new JobWorker(_dir, 120, "BJXEJY", false, false).ProcessOne());
+            JobRecord row = WorkerGateTests.Row(_dir, id);
+            Assert.True(row.CurrentStepStatus == "done", row.ErrorCode + " " + row.ErrorMessage);
+            Assert.Contains("BJ_CLARIFICATION_NOT_FOUND", row.ResultJson);
+        }
+    }
 }

@@ -18,7 +18,15 @@ namespace AutoBid.Tests
         internal const string CreditCode = "91330100MA2TEST88X";
         internal static string Exe => Path.Combine(TestPaths.ProductDir, "Valtato", "AutoBidValtatoCli.exe");
 
+        /// <summary>Engine runs and the agent they use are kept to one at a time across the test collections.</summary>
+        internal static readonly object EngineLock = new object();
+
         internal static ExeResult Run(string arguments, IDictionary<string, string> environment, string stdin = null)
+        {
+            lock (EngineLock) return RunExclusive(arguments, environment, stdin);
+        }
+
+        private static ExeResult RunExclusive(string arguments, IDictionary<string, string> environment, string stdin)
         {
             var psi = new ProcessStartInfo("mono", "\"" + Exe + "\" " + arguments)
             {
@@ -65,25 +73,17 @@ namespace AutoBid.Tests
             File.WriteAllText(Path.Combine(eval, "ReviewMethodRepository.xml"), "<MethodRepository methodVersion=\"1\" />");
             File.WriteAllText(Path.Combine(eval, "ReviewRepository.xml"), "<ReviewRepository><Reviews /></ReviewRepository>");
 
+            // Released without a password (ZbNeedJm=0), so no tender key is involved.
             var builder = BundleHost.Service<IZbDataContextBuilder>();
-            string key = PmsConsts.ZbKey;
-            PmsConsts.ZbKey = "<ZB_KEY>";
-            try
-            {
-                string output = TestPaths.NewTempDir("bj-zb");
-                var context = builder.CreateDataContext(dir, Path.Combine(output, projectName + ".招标项目"));
-                context.BidFileType = BidFileType.ZbV3;
-                File.WriteAllText(Path.Combine(context.BuildPath, "Config.ini"), "[Encrypt]\r\nZbNeedJm=1\r\n");
-                File.WriteAllText(Path.Combine(context.BuildPath, "version.ini"), versionIni);
-                File.Copy(Path.Combine(dir, "InputInterface.xml"), Path.Combine(context.BuildPath, "InputInterface.xml"), true);
-                string released = Path.Combine(output, projectName + ".交易文件");
-                Assert.True(builder.ReleaseBidFile(context, released));
-                return released;
-            }
-            finally
-            {
-                PmsConsts.ZbKey = key;
-            }
+            string output = TestPaths.NewTempDir("bj-zb");
+            var context = builder.CreateDataContext(dir, Path.Combine(output, projectName + ".招标项目"));
+            context.BidFileType = BidFileType.ZbV3;
+            File.WriteAllText(Path.Combine(context.BuildPath, "Config.ini"), "[Encrypt]\r\nZbNeedJm=0\r\n");
+            File.WriteAllText(Path.Combine(context.BuildPath, "version.ini"), versionIni);
+            File.Copy(Path.Combine(dir, "InputInterface.xml"), Path.Combine(context.BuildPath, "InputInterface.xml"), true);
+            string released = Path.Combine(output, projectName + ".交易文件");
+            Assert.True(builder.ReleaseBidFile(context, released));
+            return released;
         }
 
         internal static string Pdf()

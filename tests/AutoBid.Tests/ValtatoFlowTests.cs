@@ -6,9 +6,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Web.Script.Serialization;
 using AutoBidShared;
 using AutoBidTool.Valtato;
+using AutoBidWorker;
 using Xunit;
 
 namespace AutoBid.Tests
@@ -37,7 +39,8 @@ namespace AutoBid.Tests
                 { "projects", new[]
                     {
                         new Dictionary<string, object> { { "project_code", "BJ2026-020" }, { "project_name", "滨江下载工程" }, { "tender_file", tenderFile }, { "clarifications", 0 } },
-                        new Dictionary<string, object> { { "project_code", "BJ2026-021" }, { "project_name", "滨江澄清工程" }, { "tender_file", tenderFile }, { "clarifications", 1 } }
+                        new Dictionary<string, object> { { "project_code", "BJ2026-021" }, { "project_name", "滨江澄清工程" }, { "tender_file", tenderFile }, { "clarifications", 1 } },
+                        new Dictionary<string, object> { { "project_code", "BJ2026-030" }, { "project_name", "滨江递交工程" }, { "tender_file", tenderFile }, { "clarifications", 0 } }
                     } }
             }), new UTF8Encoding(false));
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -182,6 +185,69 @@ namespace AutoBid.Tests
                 }
                 finally
                 {
+                    Stop(server);
+                }
+            }
+        }
+
+        /// <summary>W10 through the worker's BJXEJY lane: preflight, upload to state 1, checkpoint, combined sign-in scheduled; a retry recovers from the checkpoint without uploading again.</summary>
+        [Fact]
+        public void W10_submit_through_the_worker_saves_a_checkpoint_and_a_retry_recovers_without_uploading()
+        {
+            string dir = ValtatoToolTests.BaseDir();
+            using (CaStandIn.TgCtrlAgent.Acquire())
+            {
+                string response = ValtatoCliTests.Formal(ValtatoCliTests.Tender("滨江递交工程", "BJ2026-030"), TestPaths.NewTempDir("bj-out"),
+                    ValtatoCliTests.Environment(), "BJ_TEST_PIN", out var made);
+                Assert.True(made.ExitCode == 0, made.Error);
+                string sha = ValtatoValues.Sha256File(response);
+                string publicKey = CertificateSerialIdentity.PublicKeySha256(CaStandIn.TestKey.Open().SignCertB64);
+                ValtatoGenerationWorkflow.WriteSidecar(response, new Dictionary<string, object>
+                {
+                    { "container_checked", true }, { "signature_checked", true }, { "project_code", "BJ2026-030" }, { "project_name", "滨江递交工程" },
+                    { "artifact_sha256", sha }, { "response_price", "1234.56" }, { "duration", "365" }, { "certificate_serial", CaStandIn.TestKey.Open().Serial },
+                    { "certificate_public_key_sha256", publicKey }, { "certificate_inventory_public_key_sha256s", publicKey }
+                });
+                new RegionalCaCredentialStore(dir).SaveRegionSettings("BJXEJY", true, new Dictionary<string, string>
+                    { { RegionalCaCredentialStore.ValtatoCaName, Pin }, { RegionalCaCredentialStore.ValtatoSigningCaName, CaStandIn.TestKey.DefaultPin } });
+                string payload = new JavaScriptSerializer().Serialize(new Dictionary<string, object>
+                {
+                    { "task_id", "971" }, { "company_code", "C001" }, { "source_type", "BJXEJY" }, { "source_project_id", "BJ2026-030" }, { "project_name", "滨江递交工程" },
+                    { "bid_file", response }, { "artifact_sha256", sha }, { "response_price", "1234.56" }, { "duration", "365" }, { "end_time", "2027-06-30 09:30:00" },
+                    { "plan_root_id", "P971" }, { "generation_id", "G971" },
+                    { "bid_data", new Dictionary<string, object>
+                        {
+                            { "company", new Dictionary<string, object> { { "company_name", ValtatoCliTests.Bidder }, { "unified_social_credit_code", ValtatoCliTests.CreditCode },
+                                { "construction_qualifications", new[] { new Dictionary<string, object> { { "cert_name", "建筑工程施工总承包" } } } } } },
+                            { "personnel", new Dictionary<string, object> { { "bid_opening_contacts", new[] { new Dictionary<string, object> { { "name", "张三" }, { "phone", "13800000000" } } } } } }
+                        } }
+                });
+                var server = ValtatoServer(dir, out _);
+                try
+                {
+                    Monitor.Enter(ValtatoCliTests.EngineLock);
+                    string first = JobDatabase.Enqueue(dir, "submit_bid", payload);
+                    Assert.True(new JobWorker(dir, 120, "BJXEJY", false, false).ProcessOne(), "submit");
+                    Assert.Equal("done", WorkerGateTests.Row(dir, first).CurrentStepStatus);
+                    Assert.Contains(WorkerGateTests.Outbox(dir), s => s.Contains("BJ_SUBMIT_SUCCEEDED"));
+                    var checkpoint = JobDatabase.GetValtatoSubmissionCheckpoint(dir, "P971", "G971");
+                    Assert.Equal(1, checkpoint.State);
+                    Assert.Equal(sha, checkpoint.ArtifactSha256);
+                    Assert.Single(JobDatabase.ReadAll(dir), j => j.JobType == "sign_in");
+
+                    // The retry of the job (the handler again with the same plan and generation) finds the checkpoint.
+                    var retried = (IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(
+                        new AutoBidWorker.Api.ValtatoSubmitBidJobHandler(dir).Handle((IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(payload), null, dir));
+                    Assert.Equal("BJ_SUBMIT_RECOVERED", retried["code"]);
+                    Assert.Single(JobDatabase.ReadAll(dir), j => j.JobType == "sign_in");
+                    Assert.Contains(WorkerGateTests.Outbox(dir), s => s.Contains("BJ_SUBMIT_RECOVERED"));
+                    var client = ValtatoRuntime.CreatePlatformClient(dir);
+                    client.BindIdentity(ValtatoCliTests.Bidder, ValtatoCliTests.CreditCode);
+                    Assert.Equal(1, client.GetSubmission("BJ2026-030", checkpoint.BidfinancingId).State);
+                }
+                finally
+                {
+                    if (Monitor.IsEntered(ValtatoCliTests.EngineLock)) Monitor.Exit(ValtatoCliTests.EngineLock);
                     Stop(server);
                 }
             }

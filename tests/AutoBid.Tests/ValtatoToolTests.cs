@@ -12,7 +12,7 @@ namespace AutoBid.Tests
     public class ValtatoToolTests
     {
         /// <summary>A product folder for the worker: the engine runtime copied to &lt;base&gt;/Valtato (the engine runs only from its own folder).</summary>
-        private static string BaseDir()
+        internal static string BaseDir()
         {
             string baseDir = TestPaths.NewTempDir("bj-base");
             string source = Path.Combine(TestPaths.ProductDir, "Valtato");
@@ -46,7 +46,7 @@ namespace AutoBid.Tests
 
         private static string Refusal(string baseDir, ValtatoSubmitRequest request)
         {
-            return Assert.Throws<ValtatoException>(() => ValtatoRuntime.PackageValidator(baseDir, request)).Code;
+            lock (ValtatoCliTests.EngineLock) return Assert.Throws<ValtatoException>(() => ValtatoRuntime.PackageValidator(baseDir, request)).Code;
         }
 
         [Fact]
@@ -57,7 +57,7 @@ namespace AutoBid.Tests
                 string baseDir = BaseDir();
                 var request = Generated(baseDir, out var sidecar);
 
-                ValtatoRuntime.PackageValidator(baseDir, request);
+                lock (ValtatoCliTests.EngineLock) ValtatoRuntime.PackageValidator(baseDir, request);
 
                 request.ResponsePrice = "999.00";
                 Assert.Equal("BJ_PACKAGE_PREFLIGHT_FAILED", Refusal(baseDir, request));

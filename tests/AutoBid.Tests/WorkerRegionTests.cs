@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Web.Script.Serialization;
 using AutoBidShared;
+using AutoBidTool.Norravik;
 using AutoBidTool.Selsarix;
 using AutoBidWorker;
 using Xunit;
@@ -338,6 +339,37 @@ namespace AutoBid.Tests
             JobRecord row = WorkerGateTests.Row(_dir, id);
             Assert.True(row.CurrentStepStatus == "done", row.ErrorCode + " " + row.ErrorMessage);
             Assert.Contains(WorkerGateTests.Outbox(_dir), s => s.Contains("\"step\":\"signin\",\"result\":{\"status\":\"SUCCEEDED\",\"code\":\"YH_OPENING_PROJECT_FOUND\""));
+        }
+
+        // W8: the clarification check finds no clarification record or file for the project.
+        [Fact]
+        public void W8_clarification_check_finds_none()
+        {
+            string cert = Convert.ToBase64String(_key.EncCert.GetEncoded());
+            using (var zip = System.IO.Compression.ZipFile.Open(Path.Combine(_dir, "none.zbwj"), System.IO.Compression.ZipArchiveMode.Create))
+            {
+                foreach (var entry in new Dictionary<string, string>
+                {
+                    { "标段信息.xml", "<root><FCZBRMC>测试发包人</FCZBRMC><FCXMMC>测试项目</FCXMMC><FCBDMC>一标段</FCBDMC><FCBDBH>SEC-001</FCBDBH><FCGQ>30日历天</FCGQ><FCZLYQ>合格</FCZLYQ>" +
+                        "<marketEntityRegion>330110</marketEntityRegion><zbrcatype>B</zbrcatype><encryptcert>" + cert + "</encryptcert><jyzxencryptcert>{\"C1\":\"" + cert + "\"}</jyzxencryptcert><jyzxcatype>{\"C1\":\"B\"}</jyzxcatype></root>" },
+                    { "项目信息.xml", "<root><zblxlxm>1</zblxlxm><xmmc>测试项目</xmmc><bdmc>一标段</bdmc><bdbh>SEC-001</bdbh><bdId>" + Section + "</bdId></root>" },
+                    { "采购参数.xml", "<root><item><sxdm>tb</sxdm><sxlx>ValidNumeric</sxlx><sxmc>投标报价</sxmc></item></root>" },
+                    { "采购清单.xml", "<root><item><sxdm>tb</sxdm><srz>123456.78</srz></item></root>" },
+                    { "评标办法参数.xml", "<root><item><csdm>zbj</csdm><csmc>成交价</csmc><mrz></mrz><hms>元</hms></item></root>" },
+                    { "func.xml", "<root><item itemtype=\"editfile\" lx=\"1\" name=\"响应函\"/></root>" }
+                })
+                    using (var w = new StreamWriter(zip.CreateEntry(entry.Key).Open(), new UTF8Encoding(false))) w.Write(entry.Value);
+            }
+            // As the generation and the submit leave the project: tender downloaded, flow at the response-file node.
+            new NorravikTenderFileDownloader(_dir).Download("YH2026-001", Path.Combine(_dir, "downloads"), _key.Company, _key.OrgCode);
+            new NorravikTradingWorkflow(_dir).AdvanceToResponseFile("YH2026-001", _key.Company, _key.OrgCode, "123456");
+            string id = JobDatabase.Enqueue(_dir, "clarification_check", WorkerGateTests.Payload("task_id", "992", "company_code", "C001", "source_type", "YHXEJY",
+                "end_time", DateTime.Now.AddDays(3).ToString("yyyy-MM-dd HH:mm:ss"), "transaction_code", "YH2026-001", "company_name", _key.Company,
+                "unified_social_credit_code", _key.OrgCode));
+            Assert.True(new JobWorker(_dir, 120, "YHXEJY", false, false).ProcessOne());
+            JobRecord row = WorkerGateTests.Row(_dir, id);
+            Assert.True(row.CurrentStepStatus == "done", row.ErrorCode + " " + row.ErrorMessage);
+            Assert.Contains(WorkerGateTests.Outbox(_dir), s => s.Contains("\"code\":\"YH_CLARIFICATION_NOT_FOUND\""));
         }
     }
 

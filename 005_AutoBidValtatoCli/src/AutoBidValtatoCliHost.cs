@@ -8,7 +8,7 @@ namespace AutoBidValtatoCli
     /// <summary>
     /// The exe: the engine runs from its own folder (the runtime root). The AutoBidTool host form
     /// <c>package --runtime DIR --manifest M.json --pin-env VAR</c> runs the engine on the arguments of the manifest
-    /// (<c>{data_directory, args[]}</c>) with the CA PIN handed over in the named environment variable.
+    /// (<c>{data_directory, args[]}</c>) with the CA PIN handed over in the named environment variable; <c>convert</c> turns a DOCX into PDF.
     /// </summary>
     internal static class AutoBidValtatoCliHost
     {
@@ -17,6 +17,8 @@ namespace AutoBidValtatoCli
         {
             if (args.Length > 0 && string.Equals(args[0], "package", StringComparison.OrdinalIgnoreCase))
                 return Package(args);
+            if (args.Length > 0 && string.Equals(args[0], "convert", StringComparison.OrdinalIgnoreCase))
+                return ConvertCommand.Run((Get(args, "--backend") ?? "").ToLowerInvariant(), Get(args, "--source"), Get(args, "--output"));
             return EngineEntry.Run(args, AppDomain.CurrentDomain.BaseDirectory);
         }
 

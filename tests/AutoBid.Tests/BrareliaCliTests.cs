@@ -119,39 +119,39 @@ namespace AutoBid.Tests
             return pdf;
         }
 
-        /// <summary>The CLI as it sits in the bidding tool's root, beside the tool's version.ini (links to the product files).</summary>
-        private Func<string, ExeResult> InToolRoot()
+        /// <summary>A Brarelia tender file released by the tender bundle without a password (ZbNeedJm=0).</summary>
+        internal static string Tender(string dir)
         {
-            string root = Directory.CreateDirectory(Path.Combine(_dir, "tool")).FullName;
-            foreach (string entry in Directory.GetFileSystemEntries(TestPaths.ProductDir))
-                Process.Start("ln", "-s \"" + entry + "\" \"" + Path.Combine(root, Path.GetFileName(entry)) + "\"").WaitForExit();
-            File.WriteAllText(Path.Combine(root, "version.ini"), BundleHost.VersionIni);
-            return arguments => TestPaths.RunExe(Path.Combine(root, "AutoBidBrareliaCli.exe"), arguments, 120000, _dir);
-        }
-
-        [Fact]
-        public void BuildBid_FromTenderFileAndPdf_ThenInspect()
-        {
-            // a tender released by the tender bundle without a password (ZbNeedJm=0)
             var zb = BundleHost.Service<ServiceContract.drarolia.zb.IZbDataContextBuilder>();
             string template = BundleHost.TenderTemplate();
             File.WriteAllText(Path.Combine(template, "Configuration.xml"), "<Configuration version=\"1\" addversion=\"0\"><Summarys><SummaryTitle Token=\"zb\" Text=\"招标信息\"><SummaryItems>" +
                 "<SummaryItem Token=\"ZB_Prj_ProjectName\" Text=\"工程名称\" Value=\"测试工程\" /><SummaryItem Token=\"ZB_Prj_SectionCode\" Text=\"标段编号\" Value=\"XS2026-001\" />" +
                 "</SummaryItems></SummaryTitle><SummaryTitle Token=\"tb\" Text=\"投标信息\"><SummaryItems><SummaryItem Token=\"TB_Prj_Tbr\" Text=\"投标人\" Value=\"\" />" +
                 "</SummaryItems></SummaryTitle></Summarys></Configuration>");
-            var context = zb.CreateDataContext(template, Path.Combine(_dir, "测试工程.招标项目"));
+            var context = zb.CreateDataContext(template, Path.Combine(dir, "测试工程.招标项目"));
             context.BidFileType = ServiceContract.drarolia.zb.BidFileType.ZbV3;
             File.WriteAllText(Path.Combine(context.BuildPath, "Config.ini"), "[Encrypt]\r\nZbNeedJm=0\r\n");
-            File.WriteAllText(Path.Combine(context.BuildPath, "version.ini"), BundleHost.VersionIni);
+            File.Copy(Path.Combine(TestPaths.ProductDir, "version.ini"), Path.Combine(context.BuildPath, "version.ini")); // the tool's area
             File.WriteAllText(Path.Combine(context.BuildPath, "InputInterface.xml"), "<DenominatedConfig><Interface Area=\"test\" TbDbToken=\"None\">" +
                 "<InputConfig ZbCheckConfigPath=\"\" ZbReportPath=\"\" TbCheckConfigPath=\"\" TbReportPath=\"\" /></Interface></DenominatedConfig>");
-            string tender = Path.Combine(_dir, "测试工程.招标文件");
+            string tender = Path.Combine(dir, "测试工程.招标文件");
             Assert.True(zb.ReleaseBidFile(context, tender));
+            return tender;
+        }
+
+        [Fact]
+        public void BuildBid_FromTenderFileAndPdf_ThenInspect()
+        {
+            string tender = Tender(_dir);
             string pdf = MakePdf();
-            var build = InToolRoot()("--zb-file \"" + tender + "\" --bid-pdf \"" + pdf + "\" --bidder 测试投标单位有限公司 --out-dir bids");
+            var build = Run("--zb-file \"" + tender + "\" --bid-pdf \"" + pdf + "\" --bidder 测试投标单位有限公司 --out-dir bids");
             Assert.True(build.ExitCode == 0, build.Output + build.Error);
             string bid = Directory.GetFiles(Path.Combine(_dir, "bids"))[0];
             Assert.Contains("测试投标单位有限公司(", Path.GetFileName(bid));
+
+            var inspect = Run("--inspect-bid \"" + bid + "\" --inspect-out inspect");
+            Assert.True(inspect.ExitCode == 0, inspect.Output + inspect.Error);
+            Assert.Contains("投标单位: 测试投标单位有限公司", File.ReadAllText(Path.Combine(_dir, "inspect", "inspection-report.txt")));
         }
 
         [Fact]
@@ -159,7 +159,6 @@ namespace AutoBid.Tests
         {
             string project = BundleHost.BidProjectFile("测试投标单位有限公司");
             string pdf = MakePdf();
-            Func<string, ExeResult> Run = InToolRoot();
             var build = Run("--project \"" + project + "\" --bid-pdf \"" + pdf + "\" --out-dir bids --set TB_Prj_Manager=张三");
             Assert.True(build.ExitCode == 0, build.Output + build.Error);
             string bid = Directory.GetFiles(Path.Combine(_dir, "bids"))[0];

@@ -121,6 +121,43 @@ namespace AutoBid.Tests
         }
 
         [Fact]
+        public void GenBid_SealsThePdfAndReleasesTheBidFileFromTheTenderFile()
+        {
+            string tender = BrareliaCliTests.Tender(_work);
+            string pdf = Path.Combine(_work, "投标文件.pdf");
+            var document = new iTextSharp.text.Document();
+            using (var stream = new FileStream(pdf, FileMode.Create))
+            {
+                iTextSharp.text.pdf.PdfWriter.GetInstance(document, stream);
+                document.Open();
+                document.Add(new iTextSharp.text.Paragraph("Bid letter " + Guid.NewGuid()));
+                document.Close();
+            }
+            string company = TestKey.Open().Company;
+            var request = GenBidRequest.FromDictionary(new Dictionary<string, object>
+            {
+                { "zb-file", tender }, { "bid-pdf", pdf }, { "bidder", company }, { "sign-engine", "tg-v5-api" }, { "ca-pin", _pin },
+                { "sign-credit-code", "91330000000000000X" }, { "sign-cert-serial", TestKey.Open().Serial }, { "sign-rule", new[] { "company:any", "legal:any" } },
+                { "signed-pdf-out", Path.Combine(_work, "signed", "投标文件.pdf") }, { "out-dir", Path.Combine(_work, "bids") }, { "TB_Prj_Manager", "张三" }
+            });
+            request.Validate();
+            GenBidOptions options = request.ToOptions();
+            options.Validate();
+            options.EnsureOutputDirectories();
+            PmsRuntimePathConfigurator.Configure(_work);
+            ServiceContract.drarolia.Public.AppHelper.AppversionPath = Path.Combine(TestPaths.ProductDir, "version.ini"); // the worker's folder
+
+            GenBidResult result = new BrareliaBidWorkflow(_work).GenerateBid(options);
+
+            Assert.True(result.Success);
+            Assert.Equal("测试工程", result.ProjectName);
+            Assert.StartsWith(company + "(", Path.GetFileName(result.BidFile));
+            using (var reader = new iTextSharp.text.pdf.PdfReader(result.SignedPdf))
+                Assert.Equal(2, reader.AcroFields.GetSignatureNames().Count);
+            Assert.NotNull(BundleHost.Service<ServiceContract.drarolia.tb.ITbDataContextBuilder>().CreateDataContext("", result.BidFile));
+        }
+
+        [Fact]
         public void GenPdf_FillsTheTemplateAndConvertsItToPdf()
         {
             const string w = "xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"";

@@ -59,7 +59,8 @@ namespace AutoBidTool.Valtato
             if (identity == null || string.IsNullOrWhiteSpace(identity.LastLoginCertificateSerial))
                 throw new ValtatoException("login", "BJ_CERTIFICATE_UNKNOWN", "The CA login did not report the certificate it used.");
 
-            string pdf = RenderResponsePdf(template, work, company, manager, personnel, projectInfo, companyName, creditCode, responsePrice, duration);
+            string pdf = RenderResponsePdf(template, work, company, manager, personnel, projectInfo, companyName, creditCode, responsePrice, duration,
+                ValtatoValues.First(ValtatoValues.String(payload, "project_name"), ValtatoValues.String(projectInfo, "project_name")));
             string output = Path.Combine(work, "response");
             Directory.CreateDirectory(output);
             var certificate = new[] { "--cert-serial", identity.LastLoginCertificateSerial, "--cert-public-key-sha256", identity.LastLoginCertificatePublicKeySha256,
@@ -95,13 +96,14 @@ namespace AutoBidTool.Valtato
         }
 
         private string RenderResponsePdf(string template, string work, IDictionary<string, object> company, IDictionary<string, object> manager,
-            IDictionary<string, object> personnel, IDictionary<string, object> projectInfo, string companyName, string creditCode, string responsePrice, string duration)
+            IDictionary<string, object> personnel, IDictionary<string, object> projectInfo, string companyName, string creditCode, string responsePrice, string duration, string projectName)
         {
             var scalars = new Dictionary<string, string>(StringComparer.Ordinal);
             foreach (var source in new[] { projectInfo, company })
                 foreach (var pair in source ?? new Dictionary<string, object>())
                     if (pair.Value is string || pair.Value is int || pair.Value is long || pair.Value is decimal || pair.Value is double)
                         scalars[pair.Key] = ValtatoJson.Text(pair.Value);
+            Alias(scalars, projectName, "project_name", "项目名称", "工程名称");
             Alias(scalars, companyName, "company_name", "投标人名称", "响应人名称", "单位名称");
             Alias(scalars, creditCode, "unified_social_credit_code", "统一社会信用代码");
             Alias(scalars, responsePrice, "response_price", "响应报价", "投标报价");

@@ -190,9 +190,9 @@ namespace AutoBid.Tests
             }
         }
 
-        /// <summary>W10 through the worker's BJXEJY lane: preflight, upload to state 1, checkpoint, combined sign-in scheduled; a retry recovers from the checkpoint without uploading again.</summary>
+        /// <summary>W10 through the worker's BJXEJY lane: preflight, upload to state 1, checkpoint, combined sign-in scheduled; a retry recovers from the checkpoint without uploading again; then W11/W12: the sign-in job checks clarifications, signs in and pre-decrypts.</summary>
         [Fact]
-        public void W10_submit_through_the_worker_saves_a_checkpoint_and_a_retry_recovers_without_uploading()
+        public void W10_W12_submit_through_the_worker_checkpoint_retry_then_the_sign_in_pre_decrypts()
         {
             string dir = ValtatoToolTests.BaseDir();
             using (CaStandIn.TgCtrlAgent.Acquire())
@@ -244,6 +244,13 @@ namespace AutoBid.Tests
                     var client = ValtatoRuntime.CreatePlatformClient(dir);
                     client.BindIdentity(ValtatoCliTests.Bidder, ValtatoCliTests.CreditCode);
                     Assert.Equal(1, client.GetSubmission("BJ2026-030", checkpoint.BidfinancingId).State);
+
+                    // W12 (with W11 first): the combined sign-in finds no clarification, signs in and pre-decrypts.
+                    JobRecord signIn = JobDatabase.ReadAll(dir).Single(j => j.JobType == "sign_in");
+                    JobDatabase.RescheduleCompanyOperation(dir, signIn.Id, signIn.PayloadJson, DateTime.Now.AddSeconds(-1), signIn.RetryCount, DateTime.Now.AddMinutes(-11));
+                    Assert.True(new JobWorker(dir, 120, "BJXEJY", false, false).ProcessOne(), "sign-in");
+                    Assert.Equal("done", WorkerGateTests.Row(dir, signIn.Id).CurrentStepStatus);
+                    Assert.Contains(WorkerGateTests.Outbox(dir), s => s.Contains("BJ_SIGN_IN_DECRYPTED"));
                 }
                 finally
                 {

@@ -341,12 +341,31 @@ namespace AutoBid.Tests
             Assert.Contains(WorkerGateTests.Outbox(_dir), s => s.Contains("\"step\":\"signin\",\"result\":{\"status\":\"SUCCEEDED\",\"code\":\"YH_OPENING_PROJECT_FOUND\""));
         }
 
-        // W8: the clarification check finds no clarification record or file for the project.
+        // W6: the response file is uploaded and registered; the combined sign-in is scheduled.
         [Fact]
-        public void W8_clarification_check_finds_none()
+        public void W6_submit_uploads_the_response_and_schedules_the_sign_in()
         {
+            string tender = Participate();
+            string hash;
+            using (var sha = SHA256.Create()) hash = BitConverter.ToString(sha.ComputeHash(File.ReadAllBytes(tender))).Replace("-", "").ToLowerInvariant();
+            string bid = Path.Combine(_dir, "SEC-001.tbwj");
+            File.WriteAllBytes(bid, Enumerable.Range(0, 3 * 1024 * 1024).Select(i => (byte)(i * 7)).Concat(Encoding.UTF8.GetBytes("\n<JMMW>{}</JMMW><HASH>" + hash + "</HASH>")).ToArray());
+            string id = JobDatabase.Enqueue(_dir, "submit_bid", WorkerGateTests.Payload("task_id", "993", "company_code", "C001", "source_type", "YHXEJY",
+                "end_time", DateTime.Now.AddDays(3).ToString("yyyy-MM-dd HH:mm:ss"), "transaction_code", "YH2026-001", "company_name", _key.Company,
+                "unified_social_credit_code", _key.OrgCode, "bid-file", bid, "contact-name", "张三", "contact-phone", "13800000001"));
+            Assert.True(new JobWorker(_dir, 120, "YHXEJY", false, false).ProcessOne());
+            JobRecord row = WorkerGateTests.Row(_dir, id);
+            Assert.True(row.CurrentStepStatus == "done", row.ErrorCode + " " + row.ErrorMessage);
+            Assert.Contains(WorkerGateTests.Outbox(_dir), s => s.Contains("\"step\":\"submit\",\"result\":{\"status\":\"SUCCEEDED\""));
+            Assert.Contains(JobDatabase.ReadAll(_dir), j => j.JobType == "sign_in" && j.TaskId == "993" && j.CurrentStepStatus == "scheduled");
+        }
+
+        /// <summary>The project's tender (as the platform serves it), downloaded as the generation does: the company takes part.</summary>
+        private string Participate()
+        {
+            string tender = Path.Combine(_dir, "none.zbwj");
             string cert = Convert.ToBase64String(_key.EncCert.GetEncoded());
-            using (var zip = System.IO.Compression.ZipFile.Open(Path.Combine(_dir, "none.zbwj"), System.IO.Compression.ZipArchiveMode.Create))
+            using (var zip = System.IO.Compression.ZipFile.Open(tender, System.IO.Compression.ZipArchiveMode.Create))
             {
                 foreach (var entry in new Dictionary<string, string>
                 {
@@ -360,8 +379,16 @@ namespace AutoBid.Tests
                 })
                     using (var w = new StreamWriter(zip.CreateEntry(entry.Key).Open(), new UTF8Encoding(false))) w.Write(entry.Value);
             }
-            // As the generation and the submit leave the project: tender downloaded, flow at the response-file node.
             new NorravikTenderFileDownloader(_dir).Download("YH2026-001", Path.Combine(_dir, "downloads"), _key.Company, _key.OrgCode);
+            return tender;
+        }
+
+        // W8: the clarification check finds no clarification record or file for the project.
+        [Fact]
+        public void W8_clarification_check_finds_none()
+        {
+            Participate();
+            // As the submit leaves the project: the flow at the response-file node.
             new NorravikTradingWorkflow(_dir).AdvanceToResponseFile("YH2026-001", _key.Company, _key.OrgCode, "123456");
             string id = JobDatabase.Enqueue(_dir, "clarification_check", WorkerGateTests.Payload("task_id", "992", "company_code", "C001", "source_type", "YHXEJY",
                 "end_time", DateTime.Now.AddDays(3).ToString("yyyy-MM-dd HH:mm:ss"), "transaction_code", "YH2026-001", "company_name", _key.Company,

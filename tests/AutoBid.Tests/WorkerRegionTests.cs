@@ -276,6 +276,30 @@ namespace AutoBid.Tests
             Assert.Contains(WorkerGateTests.Outbox(_dir), s => s.Contains("\"code\":\"CLARIFICATION_FOUND\""));
         }
 
+        // W18 then W19: gen_pdf fills the template into DOCX and PDF; the maintenance lane then keeps both under artifacts/<job>.
+        [Fact]
+        public void W18_gen_pdf_fills_the_template_and_its_files_are_kept()
+        {
+            string template = Path.Combine(_dir, "投标函模板.docx");
+            using (var package = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Create(template, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+                package.AddMainDocumentPart().FeedData(new MemoryStream(Encoding.UTF8.GetBytes("<w:document xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"><w:body>" +
+                    "<w:p><w:r><w:t>工程名称：{{工程名称}}，投标人：{{投标人}}</w:t></w:r></w:p></w:body></w:document>")));
+            string id = JobDatabase.Enqueue(_dir, "gen_pdf", WorkerGateTests.Payload("task_id", "83", "company_code", "C001", "template-file", template,
+                "out-dir", Path.Combine(_dir, "gen"), "data", new Dictionary<string, object> { { "工程名称", "萧山测试工程" }, { "投标人", "测试投标单位有限公司" } }));
+            var lane = new JobWorker(_dir, 300, null, true, true);
+
+            Assert.True(lane.ProcessOne());
+            Assert.Equal("artifact_pending", WorkerGateTests.Row(_dir, id).CurrentStepStatus);
+            Assert.True(lane.ProcessOne());
+
+            JobRecord row = WorkerGateTests.Row(_dir, id);
+            Assert.Equal("done", row.CurrentStepStatus);
+            string pdf = Assert.Single(Directory.GetFiles(row.ArtifactPath, "*.pdf"));
+            Assert.Single(Directory.GetFiles(row.ArtifactPath, "*.docx"));
+            using (var reader = new iTextSharp.text.pdf.PdfReader(pdf))
+                Assert.Contains("萧山测试工程", iTextSharp.text.pdf.parser.PdfTextExtractor.GetTextFromPage(reader, 1).Replace(" ", ""));
+        }
+
         // W20: download-zb from the command line prints the downloaded tender file.
         [Fact]
         public void W20_download_zb_prints_the_tender_file()

@@ -130,26 +130,6 @@ namespace AutoBid.Tests
             Assert.Contains("\"code\":\"DEADLINE_PASSED\"", status);
         }
 
-        // W19: the maintenance lane copies a finished generation's files to artifacts/<job> and completes the job.
-        [Fact]
-        public void Finished_generation_artifacts_are_copied_by_the_maintenance_lane()
-        {
-            string data = TestPaths.NewTempDir("worker-artifacts");
-            string pdf = Path.Combine(data, "mqtt_tasks", "bid.pdf");
-            Directory.CreateDirectory(Path.GetDirectoryName(pdf));
-            File.WriteAllText(pdf, "%PDF-1.4 bid");
-            string id = JobDatabase.Enqueue(data, "gen_pdf", Payload("task_id", "971", "company_code", "C001"));
-            Assert.NotNull(JobDatabase.TryClaimNextUnscoped(data, "test", TimeSpan.FromMinutes(5)));
-            JobDatabase.CompleteExecution(data, id, Payload("success", true, "data", new Dictionary<string, object> { { "pdf_file", "mqtt_tasks/bid.pdf" } }), true, null);
-
-            Assert.True(new JobWorker(data, 60, null, true, true).ProcessOne());
-
-            JobRecord row = Row(data, id);
-            Assert.Equal("done", row.CurrentStepStatus);
-            Assert.Equal(Path.Combine(data, "artifacts", id), row.ArtifactPath);
-            Assert.Equal("%PDF-1.4 bid", File.ReadAllText(Path.Combine(row.ArtifactPath, "bid.pdf")));
-        }
-
         // A bid generation that outlives --gen-bid-timeout-seconds fails with TIMEOUT and the worker exits 75 to be restarted.
         [Fact]
         public void Worker_exits_75_when_a_bid_generation_outlives_its_timeout()

@@ -58,7 +58,7 @@ namespace AutoBid.Tests
         {
             string output = Path.Combine(_dir, "artifacts");
             bool? participated = null;
-            SelsarixGenerationResult result = new SelsarixBidGenerator(_dir).Generate(Payload(output), "gen-1", changed => participated = changed);
+            SelsarixGenerationResult result = new SelsarixBidGenerator(_dir).Generate(Payload(_key, _licenceUrl, output), "gen-1", changed => participated = changed);
 
             Assert.True(participated);
             Assert.Equal(Section, result.SectionId, StringComparer.OrdinalIgnoreCase);
@@ -88,15 +88,15 @@ namespace AutoBid.Tests
 
         private const string Section = SelsarixPlatformTests.Section;
 
-        private Dictionary<string, object> Payload(string output)
+        internal static Dictionary<string, object> Payload(CaStandIn.TestKey key, string licenceUrl, string output)
         {
             return new Dictionary<string, object>
             {
                 { "task_id", "T1" }, { "output_dir", output },
                 { "bid_data", new Dictionary<string, object>
                 {
-                    { "company", new Dictionary<string, object> { { "company_name", _key.Company }, { "unified_social_credit_code", _key.OrgCode },
-                        { "business_license", new Dictionary<string, object> { { "oss_path", _licenceUrl }, { "cert_name", "营业执照副本.png" } } } } },
+                    { "company", new Dictionary<string, object> { { "company_name", key.Company }, { "unified_social_credit_code", key.OrgCode },
+                        { "business_license", new Dictionary<string, object> { { "oss_path", licenceUrl }, { "cert_name", "营业执照副本.png" } } } } },
                     { "project_info", new Dictionary<string, object> { { "source_project_id", "LP-0001" }, { "quote_method", "maximum_discount" }, { "maximum_discount_rate_min", "3" }, { "maximum_discount_rate_max", "5" } } },
                     { "personnel", new Dictionary<string, object>
                     {
@@ -108,7 +108,7 @@ namespace AutoBid.Tests
         }
 
         /// <summary>The task's licence image, served on this machine as its storage would serve it.</summary>
-        private static string ServeLicence(HttpListener listener)
+        internal static string ServeLicence(HttpListener listener)
         {
             byte[] png;
             using (var image = new System.Drawing.Bitmap(300, 200))
@@ -152,7 +152,7 @@ namespace AutoBid.Tests
         }
 
         /// <summary>The tender's XML members: section (with the tender-side and trading-center encryption certificates), project, fields, the two documents, budget.</summary>
-        private static IDictionary<string, byte[]> TenderEntries(CaStandIn.TestKey key)
+        internal static IDictionary<string, byte[]> TenderEntries(CaStandIn.TestKey key)
         {
             Func<string, byte[]> utf8 = text => Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + text);
             string cert = key.EncCertB64;
@@ -173,7 +173,7 @@ namespace AutoBid.Tests
         /// What the product folder holds and the generation finds beside its own assembly (the tests' folder here): the
         /// TG COM host with the SOF device stand-in, and Fonts/simsun.ttc (a collection made from a DejaVu font).
         /// </summary>
-        private static void ProductFilesBesideTheTests()
+        internal static void ProductFilesBesideTheTests()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             foreach (string name in new[] { "AutoBidTgComHost.exe", "AutoBidTgComHost.exe.config" })

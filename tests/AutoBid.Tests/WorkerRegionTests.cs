@@ -127,6 +127,84 @@ namespace AutoBid.Tests
     }
 
     /// <summary>
+    /// W13 (Selsarix) gen_pdf_bid through the LPXEJY lane with the product's own built-in templates (SelsarixTemplates
+    /// beside the worker) and watermark font (Fonts/simsun.ttc), against the platform stand-in and the CA agent stand-in.
+    /// </summary>
+    [Collection("TgDevice")]
+    public sealed class WorkerSelsarixGenerationTests : IDisposable
+    {
+        private readonly string _dir = TestPaths.NewTempDir("worker-selsarix-gen");
+        private readonly IDisposable _agent = CaStandIn.TgCtrlAgent.Acquire();
+        private readonly CaStandIn.TestKey _key = CaStandIn.TestKey.Open();
+        private readonly System.Net.HttpListener _oss = new System.Net.HttpListener();
+        private readonly Process _server;
+
+        public WorkerSelsarixGenerationTests()
+        {
+            WorkerRegionFiles.ShippedBeside(_dir, "SelsarixTemplates");
+            string tender = SelsarixPlatformTests.TenderZip(_dir, null, SelsarixGenerationTests.TenderEntries(_key));
+            _server = SelsarixPlatformTests.StartServer(_dir, SelsarixPlatformTests.Registry(_key, tender, new[]
+            {
+                new Dictionary<string, object> { { "org_code", _key.OrgCode }, { "id", "P1" }, { "xm", "李经理" }, { "zjh", "330102198001011234" }, { "sjh", "13900000002" }, { "lx", "xmfzr" }, { "zt", "" } }
+            }));
+            new RegionalCaCredentialStore(_dir).SaveRegionSettings("LPXEJY", true, new Dictionary<string, string> { { "selsarix_ca", "123456" } });
+            SelsarixLogger.Init(_dir);
+        }
+
+        public void Dispose()
+        {
+            SelsarixPlatformTests.StopServer(_server);
+            _oss.Close();
+            _agent.Dispose();
+            try { Directory.Delete(_dir, true); } catch { }
+        }
+
+        // W13: the three signed response files are built and the submit is planned with the formal file.
+        [Fact]
+        public void W13_gen_pdf_bid_builds_the_signed_response_files_and_plans_the_submit()
+        {
+            Dictionary<string, object> payload = SelsarixGenerationTests.Payload(_key, SelsarixGenerationTests.ServeLicence(_oss), Path.Combine(_dir, "artifacts"));
+            payload["task_id"] = "971";
+            payload["company_code"] = "C001";
+            payload["source_type"] = "LPXEJY";
+            payload["end_time"] = "2027-06-30 09:30:00";
+            string id = JobDatabase.Enqueue(_dir, "gen_pdf_bid", new JavaScriptSerializer().Serialize(payload));
+
+            Assert.True(new JobWorker(_dir, 300, "LPXEJY", false, false).ProcessOne(), "gen_pdf_bid");
+
+            JobRecord row = WorkerGateTests.Row(_dir, id);
+            // Succeeded; its files wait for the maintenance lane to keep them.
+            Assert.True(row.CurrentStepStatus == "artifact_pending", row.ErrorCode + " " + row.ErrorMessage);
+            var data = (IDictionary<string, object>)((IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(row.ResultJson))["data"];
+            foreach (string key in new[] { "editable_file", "rescue_file", "bid-file" })
+                Assert.True(File.Exists((string)data[key]), key);
+            Assert.Contains(WorkerGateTests.Outbox(_dir), s => s.Contains("\"code\":\"LP_BID_GENERATED\""));
+            JobRecord submit = JobDatabase.ReadAll(_dir).Single(j => j.JobType == "submit_bid" && j.TaskId == "971");
+            Assert.Equal(data["submit_job_id"], submit.Id);
+            Assert.Equal("scheduled", submit.CurrentStepStatus);
+            Assert.Contains(data["bid-file"], ((IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(submit.PayloadJson)).Values);
+        }
+    }
+
+    /// <summary>The product files the regional generation finds: its built-in templates beside the worker, the TG host and the font beside the running assembly.</summary>
+    internal static class WorkerRegionFiles
+    {
+        internal static void ShippedBeside(string baseDir, string templates)
+        {
+            SelsarixGenerationTests.ProductFilesBesideTheTests();
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            File.Copy(Path.Combine(TestPaths.ProductDir, "Fonts", "simsun.ttc"), Path.Combine(bin, "Fonts", "simsun.ttc"), true);
+            string shipped = Path.Combine(TestPaths.ProductDir, templates);
+            foreach (string file in Directory.GetFiles(shipped, "*.docx", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(baseDir, templates, file.Substring(shipped.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+        }
+    }
+
+    /// <summary>
     /// End to end: a task-ready message on the broker -> the service (job row) -> the worker it started -> the Selsarix
     /// site of the stand-in -> the task's status on the broker.
     /// </summary>

@@ -1,5 +1,5 @@
 // Stand-in for the Timevale certificate manager COM control (ProgID "TGCertMgrPlugin"): the members 005's CaPinVerifier
-// calls late-bound (SetIsUseCachePin, TG_GetCAProviderList, TG_GetCertList, TG_VerifyPin), answered from the soft test key
+// calls late-bound (SetIsUseCachePin, TG_GetCAProviderList, TG_GetCertList, TG_VerifyPin; TG_GetSealList for HeadlessPdfSigner), answered from the soft test key
 // of stubs/CaDevices (one provider, one certificate; a wrong PIN gets errorCode 10040). JSON strings in and out, as the control.
 using System;
 using System.Collections.Generic;
@@ -45,6 +45,18 @@ namespace TGCertMgrPluginLib
             if (!key.CheckPin(Text(query, "pin")))
                 return Reply(10040, "PIN码错误", null, null);
             return Reply(0, "成功", null, null);
+        }
+
+        /// <summary>The key's seals as the local CA agent stand-in lists them (sealList: sealName, sealType, sealData).</summary>
+        public string TG_GetSealList(string request)
+        {
+            var envelope = _json.Serialize(new Dictionary<string, object>
+            {
+                { "serverName", "TGCtrlApi" }, { "funcName", "TG_GetSealList" }, { "param", _json.Serialize(new Dictionary<string, object> { { "jsonParam", request } }) }
+            });
+            var reply = Parse(new TgCtrlAgent().Handle(envelope));
+            var result = Parse(Text(reply, "result"));
+            return Reply(Convert.ToInt32(reply["errorCode"]), Text(reply, "errorMsg"), "sealList", result.ContainsKey("sealList") ? result["sealList"] : new object[0]);
         }
 
         private string Reply(int code, string message, string name, object value)

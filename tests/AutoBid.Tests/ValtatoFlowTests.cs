@@ -190,6 +190,55 @@ namespace AutoBid.Tests
             }
         }
 
+        /// <summary>W9 through the worker's BJXEJY lane: the tender downloaded after the CA login, the template rendered to PDF, the engine's formal response file sealed at the keywords (the PDF seal controls' stand-in), re-inspected, the sidecar written and the submit scheduled.</summary>
+        [Fact]
+        public void W9_generation_makes_the_signed_response_file_and_sidecar()
+        {
+            string dir = ValtatoToolTests.BaseDir();
+            Directory.CreateDirectory(Path.Combine(dir, ValtatoGenerationWorkflow.TemplateFolder));
+            File.Copy(Path.Combine(TestPaths.ProductDir, ValtatoGenerationWorkflow.TemplateFolder, ValtatoGenerationWorkflow.TemplateName),
+                Path.Combine(dir, ValtatoGenerationWorkflow.TemplateFolder, ValtatoGenerationWorkflow.TemplateName));
+            using (CaStandIn.TgCtrlAgent.Acquire())
+            {
+                byte[] realTender = File.ReadAllBytes(ValtatoCliTests.Tender("滨江下载工程", "BJ2026-020"));
+                new RegionalCaCredentialStore(dir).SaveRegionSettings("BJXEJY", true, new Dictionary<string, string>
+                    { { RegionalCaCredentialStore.ValtatoCaName, Pin }, { RegionalCaCredentialStore.ValtatoSigningCaName, CaStandIn.TestKey.DefaultPin } });
+                string payload = new JavaScriptSerializer().Serialize(new Dictionary<string, object>
+                {
+                    { "task_id", "970" }, { "company_code", "C001" }, { "source_type", "BJXEJY" }, { "source_project_id", "BJ2026-020" }, { "project_name", "滨江下载工程" },
+                    { "response_price", "1234.56" }, { "duration", "365" }, { "end_time", "2027-06-30 09:30:00" },
+                    { "bid_data", new Dictionary<string, object>
+                        {
+                            { "company", new Dictionary<string, object> { { "company_name", ValtatoCliTests.Bidder }, { "unified_social_credit_code", ValtatoCliTests.CreditCode }, { "legal_rep", "李四" } } },
+                            { "personnel", new Dictionary<string, object> { { "project_manager", new Dictionary<string, object> { { "name", "王五" } } } } }
+                        } }
+                });
+                var server = ValtatoServer(dir, out _);
+                try
+                {
+                    File.WriteAllBytes(Path.Combine(dir, "tender.交易文件"), realTender);
+                    Monitor.Enter(ValtatoCliTests.EngineLock);
+                    string job = JobDatabase.Enqueue(dir, "gen_pdf_bid", payload);
+                    Assert.True(new JobWorker(dir, 300, "BJXEJY", false, false).ProcessOne(), "generate");
+                    Assert.Equal("artifact_pending", WorkerGateTests.Row(dir, job).CurrentStepStatus);
+                    var submit = JobDatabase.ReadAll(dir).Single(j => j.JobType == "submit_bid");
+                    var next = (IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(submit.PayloadJson);
+                    string bidFile = (string)next["bid-file"];
+                    Assert.EndsWith(".响应文件", bidFile);
+                    Assert.Equal(ValtatoValues.Sha256File(bidFile), next["artifact_sha256"]);
+                    var sidecar = (IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(File.ReadAllText(bidFile + ".autobid.json"));
+                    Assert.Equal(next["artifact_sha256"], sidecar["artifact_sha256"]);
+                    Assert.True((bool)sidecar["signature_checked"] && (bool)sidecar["container_checked"]);
+                    Assert.Equal("滨江下载工程", sidecar["project_name"]);
+                }
+                finally
+                {
+                    if (Monitor.IsEntered(ValtatoCliTests.EngineLock)) Monitor.Exit(ValtatoCliTests.EngineLock);
+                    Stop(server);
+                }
+            }
+        }
+
         /// <summary>W10 through the worker's BJXEJY lane: preflight, upload to state 1, checkpoint, combined sign-in scheduled; a retry recovers from the checkpoint without uploading again; then W11/W12: the sign-in job checks clarifications, signs in and pre-decrypts.</summary>
         [Fact]
         public void W10_W12_submit_through_the_worker_checkpoint_retry_then_the_sign_in_pre_decrypts()

@@ -202,6 +202,17 @@ namespace AutoBid.Tests
                 File.Copy(file, target, true);
             }
         }
+
+        internal static void TgHostBeside(string baseDir)
+        {
+            foreach (string file in new[] { "AutoBidTgComHost.exe", "AutoBidTgComHost.exe.config" }.Select(name => Path.Combine(TestPaths.ProductDir, name))
+                .Concat(Directory.GetFiles(Path.Combine(TestPaths.ProductDir, "timevale"), "*", SearchOption.AllDirectories).Where(path => !path.EndsWith("device.txt", StringComparison.Ordinal))))
+            {
+                string target = Path.Combine(baseDir, file.Substring(TestPaths.ProductDir.TrimEnd('/').Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+        }
     }
 
     /// <summary>
@@ -409,7 +420,7 @@ namespace AutoBid.Tests
                 { "certificates", new[] { new Dictionary<string, object> { { "ca_no", _key.Serial }, { "company", _key.Company }, { "org_code", _key.OrgCode } } } },
                 { "projects", new[] { new Dictionary<string, object> { { "project_number", "YH2026-001" }, { "project_name", "测试项目" }, { "section_id", Section },
                     { "section_code", "SEC-001" }, { "tender_file", Path.Combine(_dir, "none.zbwj") }, { "opening_at", DateTime.Now.ToString("yyyy-MM-dd") + " 09:30:00" } } } },
-                { "managers", new object[0] }
+                { "managers", new[] { new Dictionary<string, object> { { "org_code", _key.OrgCode }, { "id", "M1" }, { "xm", "李四" }, { "zjh", "11010519491231002X" }, { "zt", "0" } } } }
             }), new UTF8Encoding(false));
             var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             probe.Start();
@@ -483,6 +494,43 @@ namespace AutoBid.Tests
             }
             new NorravikTenderFileDownloader(_dir).Download("YH2026-001", Path.Combine(_dir, "downloads"), _key.Company, _key.OrgCode);
             return tender;
+        }
+
+        // W5: the response letter is made from the shipped built-in template, signed through the CA agent and packed; the submit
+        // is planned with the formal file.
+        [Fact]
+        public void W5_gen_pdf_bid_builds_the_signed_response_files_and_plans_the_submit()
+        {
+            Participate();
+            WorkerRegionFiles.ShippedBeside(_dir, "NorravikTemplates");
+            WorkerRegionFiles.TgHostBeside(_dir);
+            Func<string, Dictionary<string, object>> document = url => new Dictionary<string, object> { { "url", url } };
+            string id = JobDatabase.Enqueue(_dir, "gen_pdf_bid", WorkerGateTests.Payload("task_id", "994", "company_code", "C001", "source_type", "YHXEJY",
+                "end_time", DateTime.Now.AddDays(3).ToString("yyyy-MM-dd HH:mm:ss"), "out-dir", Path.Combine(_dir, "gen"), "bid_data", new Dictionary<string, object>
+                {
+                    { "company", new Dictionary<string, object> { { "company_name", _key.Company }, { "unified_social_credit_code", _key.OrgCode }, { "business_license", document("http://127.0.0.1/licence.png") } } },
+                    { "project_info", new Dictionary<string, object> { { "source_project_id", "YH2026-001" }, { "bid_format_path", "http://127.0.0.1/other.docx" } } },
+                    { "personnel", new Dictionary<string, object>
+                    {
+                        { "project_manager", new object[] { new Dictionary<string, object> { { "name", "李四" }, { "id_card_no", "11010519491231002X" },
+                            { "builder_certificate", document("http://127.0.0.1/b.pdf") }, { "safety_production_certificate", document("http://127.0.0.1/s.pdf") } } } },
+                        { "bid_opening_contacts", new object[] { new Dictionary<string, object> { { "name", "张三" }, { "phone", "13800000001" } } } }
+                    } }
+                }));
+
+            Assert.True(new JobWorker(_dir, 300, "YHXEJY", false, false).ProcessOne());
+
+            JobRecord row = WorkerGateTests.Row(_dir, id);
+            // Succeeded; its files wait for the maintenance lane to keep them.
+            Assert.True(row.CurrentStepStatus == "artifact_pending", row.ErrorCode + " " + row.ErrorMessage + " " + row.ResultJson);
+            var data = (IDictionary<string, object>)((IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(row.ResultJson))["data"];
+            foreach (string key in new[] { "editable_file", "rescue_file", "bid-file" })
+                Assert.True(File.Exists((string)data[key]), key);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(Directory.GetFiles(Path.Combine(_dir, "gen"), "响应函.pdf", SearchOption.AllDirectories).Single())), "/ByteRange").Count);
+            JobRecord submit = JobDatabase.ReadAll(_dir).Single(j => j.JobType == "submit_bid" && j.TaskId == "994");
+            Assert.Equal(data["submit_job_id"], submit.Id);
+            Assert.Equal("scheduled", submit.CurrentStepStatus);
+            Assert.Contains(data["bid-file"], ((IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(submit.PayloadJson)).Values);
         }
 
         // W8: the clarification check finds no clarification record or file for the project.

@@ -389,6 +389,39 @@ namespace AutoBid.Tests
                 Assert.Contains("萧山测试工程", iTextSharp.text.pdf.parser.PdfTextExtractor.GetTextFromPage(reader, 1).Replace(" ", ""));
         }
 
+        // W17: gen_bid seals the PDF through the CA agent and releases the sealed bid file from a tender file; its files wait for the maintenance lane.
+        [Fact]
+        public void W17_gen_bid_seals_the_pdf_and_releases_the_bid_file()
+        {
+            CaStandIn.TestKey key = CaStandIn.TestKey.Open();
+            string tender = BrareliaCliTests.Tender(_dir);
+            string pdf = Path.Combine(_dir, "投标文件.pdf");
+            var document = new iTextSharp.text.Document();
+            using (var stream = new FileStream(pdf, FileMode.Create))
+            {
+                iTextSharp.text.pdf.PdfWriter.GetInstance(document, stream);
+                document.Open();
+                document.Add(new iTextSharp.text.Paragraph("Bid letter"));
+                document.Close();
+            }
+            AutoBidTool.Brarelia.PmsRuntimePathConfigurator.Configure(_dir); // as the worker's Main
+            ServiceContract.drarolia.Public.AppHelper.AppversionPath = Path.Combine(TestPaths.ProductDir, "version.ini"); // the worker's folder
+            string id = JobDatabase.Enqueue(_dir, "gen_bid", WorkerGateTests.Payload("task_id", "84", "company_code", "C001", "source_type", "XSXEJY",
+                "zb-file", tender, "bid-pdf", pdf, "bidder", key.Company, "sign-engine", "tg-v5-api", "ca-pin", "123456", "sign-credit-code", key.OrgCode,
+                "sign-cert-serial", key.Serial, "sign-rule", new[] { "company:any", "legal:any" }, "signed-pdf-out", Path.Combine(_dir, "signed", "投标文件.pdf"),
+                "out-dir", Path.Combine(_dir, "bids"), "TB_Prj_Manager", "张三"));
+
+            Assert.True(new JobWorker(_dir, 300, "XSXEJY", false, false).ProcessOne());
+
+            JobRecord row = WorkerGateTests.Row(_dir, id);
+            Assert.True(row.CurrentStepStatus == "artifact_pending", row.ErrorCode + " " + row.ErrorMessage + " " + row.ResultJson);
+            var data = (IDictionary<string, object>)((IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(row.ResultJson))["data"];
+            Assert.StartsWith(key.Company + "(", Path.GetFileName((string)data["bid-file"]));
+            Assert.True(File.Exists((string)data["bid-file"]));
+            using (var reader = new iTextSharp.text.pdf.PdfReader((string)data["signed_pdf"]))
+                Assert.Equal(2, reader.AcroFields.GetSignatureNames().Count);
+        }
+
         // W20: download-zb from the command line prints the downloaded tender file.
         [Fact]
         public void W20_download_zb_prints_the_tender_file()

@@ -389,6 +389,90 @@ namespace AutoBid.Tests
                 Assert.Contains("萧山测试工程", iTextSharp.text.pdf.parser.PdfTextExtractor.GetTextFromPage(reader, 1).Replace(" ", ""));
         }
 
+        // W1: gen_pdf_bid downloads the tender, fills the downloaded bid-letter template into a PDF, seals it into the bid file and plans the submit and the sign-in.
+        [Fact]
+        public void W1_gen_pdf_bid_downloads_the_tender_generates_the_bid_file_and_plans_the_submit()
+        {
+            CaStandIn.TestKey key = CaStandIn.TestKey.Open();
+            File.Copy(Tender(_dir), _tender, true);
+            string template = Path.Combine(_dir, "投标函模板.docx");
+            using (var package = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Create(template, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+                package.AddMainDocumentPart().FeedData(new MemoryStream(Encoding.UTF8.GetBytes("<w:document xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"><w:body>" +
+                    "<w:p><w:r><w:t>投标人：{{投标人}}</w:t></w:r></w:p></w:body></w:document>")));
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using (var web = new System.Net.HttpListener())
+            {
+                web.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                web.Start();
+                web.BeginGetContext(ar =>
+                {
+                    try
+                    {
+                        var context = web.EndGetContext(ar);
+                        byte[] bytes = File.ReadAllBytes(template);
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        context.Response.Close();
+                    }
+                    catch { }
+                }, null);
+                AutoBidTool.Brarelia.PmsRuntimePathConfigurator.Configure(_dir); // as the worker's Main
+                ServiceContract.drarolia.Public.AppHelper.AppversionPath = Path.Combine(TestPaths.ProductDir, "version.ini"); // the worker's folder
+                string id = JobDatabase.Enqueue(_dir, "gen_pdf_bid", WorkerGateTests.Payload("task_id", "85", "company_code", "C001", "source_type", "XSXEJY", "end_time", _end,
+                    "out-dir", Path.Combine(_dir, "gen"), "sign-rule", new[] { "company:any", "legal:any" }, "bid_data", new Dictionary<string, object>
+                    {
+                        { "company", new Dictionary<string, object> { { "company_name", key.Company }, { "unified_social_credit_code", key.OrgCode }, { "cert_serial", key.Serial } } },
+                        { "project_info", new Dictionary<string, object> { { "source_project_id", "P001" },
+                            { "template", new Dictionary<string, object> { { "bid_format_path", "http://127.0.0.1:" + port + "/投标函模板.docx" } } } } },
+                        { "personnel", new Dictionary<string, object>
+                        {
+                            { "project_manager", new Dictionary<string, object> { { "name", "张三" }, { "id_card_no", "11010519491231002X" } } },
+                            { "bid_opening_contacts", new object[] { new Dictionary<string, object> { { "name", "张三" }, { "phone", "13800000000" } } } }
+                        } }
+                    }));
+
+                Assert.True(new JobWorker(_dir, 300, "XSXEJY", false, false).ProcessOne());
+
+                JobRecord row = WorkerGateTests.Row(_dir, id);
+                Assert.True(row.CurrentStepStatus == "artifact_pending", row.ErrorCode + " " + row.ErrorMessage + " " + row.ResultJson);
+                var data = (IDictionary<string, object>)((IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(row.ResultJson))["data"];
+                foreach (string file in new[] { "tender_file", "pdf_file", "signed_pdf", "bid-file" })
+                    Assert.True(File.Exists((string)data[file]), file);
+                Assert.StartsWith(Path.Combine(_dir, "gen"), (string)data["tender_file"]);
+                Assert.StartsWith(key.Company + "(", Path.GetFileName((string)data["bid-file"]));
+                string[] statuses = WorkerGateTests.Outbox(_dir);
+                Assert.Contains(statuses, s => s.Contains("\"code\":\"TPB_SUCCEEDED\""));
+                Assert.Contains(statuses, s => s.Contains("\"code\":\"BID_GEN_SUCCEEDED\""));
+                JobRecord submit = JobDatabase.ReadAll(_dir).Single(j => j.JobType == "submit_bid" && j.TaskId == "85");
+                Assert.Equal("scheduled", submit.CurrentStepStatus);
+                Assert.Contains("XS2026-001", submit.PayloadJson);
+                Assert.Contains(JobDatabase.ReadAll(_dir), j => j.JobType == "sign_in" && j.TaskId == "85" && j.CurrentStepStatus == "scheduled");
+            }
+        }
+
+        /// <summary>A released tender file (as BrareliaCliTests.Tender) whose summary also names the project code, by which the generation plans the submit.</summary>
+        private static string Tender(string dir)
+        {
+            var zb = BundleHost.Service<ServiceContract.drarolia.zb.IZbDataContextBuilder>();
+            string template = BundleHost.TenderTemplate();
+            File.WriteAllText(Path.Combine(template, "Configuration.xml"), "<Configuration version=\"1\" addversion=\"0\"><Summarys><SummaryTitle Token=\"zb\" Text=\"招标信息\"><SummaryItems>" +
+                "<SummaryItem Token=\"ZB_Prj_ProjectName\" Text=\"工程名称\" Value=\"测试工程\" /><SummaryItem Token=\"ZB_Prj_ProjectCode\" Text=\"项目编号\" Value=\"XS2026-001\" />" +
+                "<SummaryItem Token=\"ZB_Prj_SectionCode\" Text=\"标段编号\" Value=\"XS2026-001\" />" +
+                "</SummaryItems></SummaryTitle><SummaryTitle Token=\"tb\" Text=\"投标信息\"><SummaryItems><SummaryItem Token=\"TB_Prj_Tbr\" Text=\"投标人\" Value=\"\" />" +
+                "</SummaryItems></SummaryTitle></Summarys></Configuration>");
+            var context = zb.CreateDataContext(template, Path.Combine(dir, "测试工程.招标项目"));
+            context.BidFileType = ServiceContract.drarolia.zb.BidFileType.ZbV3;
+            File.WriteAllText(Path.Combine(context.BuildPath, "Config.ini"), "[Encrypt]\r\nZbNeedJm=0\r\n");
+            File.Copy(Path.Combine(TestPaths.ProductDir, "version.ini"), Path.Combine(context.BuildPath, "version.ini"));
+            File.WriteAllText(Path.Combine(context.BuildPath, "InputInterface.xml"), "<DenominatedConfig><Interface Area=\"test\" TbDbToken=\"None\">" +
+                "<InputConfig ZbCheckConfigPath=\"\" ZbReportPath=\"\" TbCheckConfigPath=\"\" TbReportPath=\"\" /></Interface></DenominatedConfig>");
+            string tender = Path.Combine(dir, "测试工程.招标文件");
+            Assert.True(zb.ReleaseBidFile(context, tender));
+            return tender;
+        }
+
         // W17: gen_bid seals the PDF through the CA agent and releases the sealed bid file from a tender file; its files wait for the maintenance lane.
         [Fact]
         public void W17_gen_bid_seals_the_pdf_and_releases_the_bid_file()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using AutoBidShared.Concurrency;
 using PMSFramework.Core;
+using AutoBidBrareliaCli;
 using ServiceContract.drarolia.Consts;
 using ServiceContract.drarolia.Public;
 using ServiceContract.drarolia.tb;

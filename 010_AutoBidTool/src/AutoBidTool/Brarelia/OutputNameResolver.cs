@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using AutoBidBrareliaCli;
 using ServiceContract.drarolia.tb;
 
 namespace AutoBidTool.Brarelia {

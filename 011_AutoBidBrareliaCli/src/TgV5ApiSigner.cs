@@ -89,6 +89,7 @@ namespace AutoBidBrareliaCli
             var matches = certificates.Where(row => string.IsNullOrWhiteSpace(certFilter)
                 || Text(row, "certSubjectCn").IndexOf(certFilter, StringComparison.OrdinalIgnoreCase) >= 0
                 || Text(row, "certSubjectO").IndexOf(certFilter, StringComparison.OrdinalIgnoreCase) >= 0
+                || string.Equals(Text(row, "certSubjectOu"), certFilter, StringComparison.OrdinalIgnoreCase)
                 || string.Equals(Text(row, "certSerial"), certFilter, StringComparison.OrdinalIgnoreCase)).ToList();
             if (matches.Count != 1)
                 throw new InvalidOperationException("tg-v5-api: " + matches.Count + " certificate(s) match \"" + certFilter + "\"; exactly one is required.");

@@ -423,7 +423,7 @@ namespace AutoBid.Tests
                 string id = JobDatabase.Enqueue(_dir, "gen_pdf_bid", WorkerGateTests.Payload("task_id", "85", "company_code", "C001", "source_type", "XSXEJY", "end_time", _end,
                     "out-dir", Path.Combine(_dir, "gen"), "sign-rule", new[] { "company:any", "legal:any" }, "bid_data", new Dictionary<string, object>
                     {
-                        { "company", new Dictionary<string, object> { { "company_name", key.Company }, { "unified_social_credit_code", key.OrgCode }, { "cert_serial", key.Serial } } },
+                        { "company", new Dictionary<string, object> { { "company_name", key.Company }, { "unified_social_credit_code", key.OrgCode } } }, // no cert_serial: signed by the credit code
                         { "project_info", new Dictionary<string, object> { { "source_project_id", "P001" },
                             { "template", new Dictionary<string, object> { { "bid_format_path", "http://127.0.0.1:" + port + "/投标函模板.docx" } } } } },
                         { "personnel", new Dictionary<string, object>
@@ -491,8 +491,8 @@ namespace AutoBid.Tests
             AutoBidTool.Brarelia.PmsRuntimePathConfigurator.Configure(_dir); // as the worker's Main
             ServiceContract.drarolia.Public.AppHelper.AppversionPath = Path.Combine(TestPaths.ProductDir, "version.ini"); // the worker's folder
             string id = JobDatabase.Enqueue(_dir, "gen_bid", WorkerGateTests.Payload("task_id", "84", "company_code", "C001", "source_type", "XSXEJY",
-                "zb-file", tender, "bid-pdf", pdf, "bidder", key.Company, "sign-engine", "tg-v5-api", "ca-pin", "123456", "sign-credit-code", key.OrgCode,
-                "sign-cert-serial", key.Serial, "sign-rule", new[] { "company:any", "legal:any" }, "signed-pdf-out", Path.Combine(_dir, "signed", "投标文件.pdf"),
+                "zb-file", tender, "bid-pdf", pdf, "bidder", key.Company, "sign-engine", "tg-v5-api", "ca-pin", "123456", "sign-cert-filter", key.OrgCode,
+                "sign-rule", new[] { "company:any", "legal:any" }, "signed-pdf-out", Path.Combine(_dir, "signed", "投标文件.pdf"),
                 "out-dir", Path.Combine(_dir, "bids"), "TB_Prj_Manager", "张三"));
 
             Assert.True(new JobWorker(_dir, 300, "XSXEJY", false, false).ProcessOne());

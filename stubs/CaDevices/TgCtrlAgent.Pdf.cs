@@ -20,17 +20,18 @@ namespace CaStandIn
             return new Dictionary<string, object> { { "sealName", name }, { "sealType", type }, { "sealData", Convert.ToBase64String(Encoding.UTF8.GetBytes(xml)) } };
         }
 
-        /// <summary>Signs the PDF with the key's sign certificate: a visible signature (the seal's name) on the first page of the range.</summary>
+        /// <summary>Signs the PDF with the key's sign certificate: a visible signature (the seal's name and type) on the first page of the range.</summary>
         private static void SignPdf(TestKey key, IDictionary<string, object> args)
         {
             Own(key, Text(args, "certSN"));
             string source = Text(args, "srcFilePath"), target = Text(args, "despFilePath");
             if (!File.Exists(source)) throw new AgentError(10060, "PDF文件不存在：" + source);
-            string sealName = "";
+            string sealName = "", sealType = "";
             try
             {
                 var seal = System.Xml.Linq.XElement.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(Text(args, "sealData"))));
                 foreach (var element in seal.Descendants("name")) sealName = element.Value;
+                foreach (var element in seal.Descendants("type")) sealType = element.Value;
             }
             catch (Exception) { throw new AgentError(10061, "印章数据无效"); }
             int page;
@@ -55,6 +56,7 @@ namespace CaStandIn
                     var appearance = stamper.SignatureAppearance;
                     appearance.SetCrypto(key.SignKey, new[] { key.SignCert }, null, iTextSharp.text.pdf.PdfSignatureAppearance.WincerSigned);
                     appearance.Reason = sealName;
+                    appearance.Location = sealType; // the seal's type ("1" company, "2" legal), as PlugInLib.PDFClass counts them
                     appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(x, y, x + 100, y + 100), page, null);
                     stamper.Close();
                 }

@@ -144,14 +144,18 @@ namespace AutoBid.Tests
         {
             string tender = Tender(_dir);
             string pdf = MakePdf();
-            var build = Run("--zb-file \"" + tender + "\" --bid-pdf \"" + pdf + "\" --bidder 测试投标单位有限公司 --out-dir bids");
+            ExeResult build;
+            using (CaStandIn.TgCtrlAgent.Acquire())
+                build = Run("--zb-file \"" + tender + "\" --bid-pdf \"" + pdf + "\" --bidder 测试投标单位有限公司 --out-dir bids --sign-pin 123456 --sign-rule company:any --sign-rule legal:any");
             Assert.True(build.ExitCode == 0, build.Output + build.Error);
             string bid = Directory.GetFiles(Path.Combine(_dir, "bids"))[0];
             Assert.Contains("测试投标单位有限公司(", Path.GetFileName(bid));
 
             var inspect = Run("--inspect-bid \"" + bid + "\" --inspect-out inspect");
             Assert.True(inspect.ExitCode == 0, inspect.Output + inspect.Error);
-            Assert.Contains("投标单位: 测试投标单位有限公司", File.ReadAllText(Path.Combine(_dir, "inspect", "inspection-report.txt")));
+            string report = File.ReadAllText(Path.Combine(_dir, "inspect", "inspection-report.txt"));
+            Assert.Contains("投标单位: 测试投标单位有限公司", report);
+            Assert.Contains("TotalSign=2 | 公章=1 | 法人章=1 | Error=", report);
         }
 
         [Fact]

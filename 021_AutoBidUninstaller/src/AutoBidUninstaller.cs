@@ -127,7 +127,9 @@ namespace AutoBidUninstaller
                 return defaultPath;
             }
 
-            string[] files = Directory.GetFiles(baseDir, "unins*.exe", SearchOption.TopDirectoryOnly);
+            string ownFile = Assembly.GetExecutingAssembly().GetName().Name + ".exe";
+            string[] files = Array.FindAll(Directory.GetFiles(baseDir, "unins*.exe", SearchOption.TopDirectoryOnly),
+                file => !string.Equals(Path.GetFileName(file), ownFile, StringComparison.OrdinalIgnoreCase));
             Array.Sort(files, StringComparer.OrdinalIgnoreCase);
             if (files.Length > 0)
             {

@@ -56,6 +56,7 @@ namespace AutoBid.Tests
         public void U1_without_an_installed_uninstaller_exits_2()
         {
             string emptyDir = TestPaths.NewTempDir("uninstall-empty");
+            File.Copy(Uninstaller, Path.Combine(emptyDir, "uninstall.exe")); // the program's own file is no uninstaller
             ExeResult result = TestPaths.RunExe(Uninstaller, "--run-from-temp --base-dir \"" + emptyDir + "\"", 30000);
             Assert.Equal(2, result.ExitCode);
             Assert.Contains(emptyDir, result.Error);

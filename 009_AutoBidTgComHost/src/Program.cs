@@ -25,6 +25,11 @@ namespace AutoBidTgComHost
         private const short CertSubject = 7;
         private const short CertSubjectCn = 0x31;
         private const short CertNotAfter = 0x36;
+        private static readonly Dictionary<string, string[]> RequiredOptions = new Dictionary<string, string[]>(StringComparer.Ordinal)
+        {
+            { "verify-pin", new[] { "sof-dll", "account", "pin-env" } }, { "public-crypto", new[] { "manifest" } },
+            { "cert-info", new[] { "manifest" } }, { "inventory", new[] { "sof-dll" } }
+        };
 
         [STAThread]
         private static int Main(string[] args)
@@ -80,7 +85,7 @@ namespace AutoBidTgComHost
         {
             if (args.Length == 0) throw new ArgumentException("missing command");
             command = args[0];
-            if (command != "verify-pin" && command != "public-crypto" && command != "cert-info" && command != "inventory")
+            if (!RequiredOptions.ContainsKey(command))
                 throw new ArgumentException("unknown command: " + command);
             var options = new Dictionary<string, string>(StringComparer.Ordinal);
             for (int index = 1; index < args.Length; index++)
@@ -89,6 +94,8 @@ namespace AutoBidTgComHost
                     throw new ArgumentException("expected --name value at: " + args[index]);
                 options[args[index].Substring(2)] = args[++index];
             }
+            foreach (string name in RequiredOptions[command])
+                Required(options, name);
             return options;
         }
 

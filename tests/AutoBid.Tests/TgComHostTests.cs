@@ -82,6 +82,7 @@ namespace AutoBid.Tests
         {
             Assert.Equal(2, Run("sign-everything", null).ExitCode);
             Assert.Equal(2, Run("inventory --sof-dll", null).ExitCode);
+            Assert.Equal(2, Run("verify-pin --sof-dll x.dll --account a", null).ExitCode); // no --pin-env
             Assert.Equal(1, Run("inventory --sof-dll /nonexistent/TGSOFSignApi.dll", null).ExitCode);
         }
 

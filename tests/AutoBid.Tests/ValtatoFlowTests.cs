@@ -221,6 +221,8 @@ namespace AutoBid.Tests
                     string job = JobDatabase.Enqueue(dir, "gen_pdf_bid", payload);
                     Assert.True(new JobWorker(dir, 300, "BJXEJY", false, false).ProcessOne(), "generate");
                     Assert.Equal("artifact_pending", WorkerGateTests.Row(dir, job).CurrentStepStatus);
+                    var result = (IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(WorkerGateTests.Row(dir, job).ResultJson);
+                    Assert.Equal(ValtatoValues.Sha256File(Path.Combine(dir, "tender.交易文件")), ((IDictionary<string, object>)result["data"])["tender_sha256"]); // the tender as served
                     var submit = JobDatabase.ReadAll(dir).Single(j => j.JobType == "submit_bid");
                     var next = (IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(submit.PayloadJson);
                     string bidFile = (string)next["bid-file"];

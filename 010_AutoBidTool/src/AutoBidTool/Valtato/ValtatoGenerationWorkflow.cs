@@ -55,6 +55,7 @@ namespace AutoBidTool.Valtato
             IValtatoPlatformClient client = _platform(_baseDir);
             client.BindIdentity(companyName, creditCode);
             string tender = client.DownloadTenderFile(projectCode, Path.Combine(work, Safe(projectCode) + ".交易文件"));
+            string tenderSha = ValtatoValues.Sha256File(tender); // as downloaded: the engine's open step rewrites the file's header
             var identity = client as IValtatoCertificateIdentitySource;
             if (identity == null || string.IsNullOrWhiteSpace(identity.LastLoginCertificateSerial))
                 throw new ValtatoException("login", "BJ_CERTIFICATE_UNKNOWN", "The CA login did not report the certificate it used.");
@@ -91,7 +92,7 @@ namespace AutoBidTool.Valtato
             return new ValtatoGenerationResult
             {
                 ProjectCode = projectCode, ProjectName = projectName, BidFile = bidFile, ArtifactSha256 = sha, GenerationId = generationId,
-                TenderSha256 = ValtatoValues.Sha256File(tender), PdfPath = pdf, ResponsePrice = responsePrice, Duration = duration
+                TenderSha256 = tenderSha, PdfPath = pdf, ResponsePrice = responsePrice, Duration = duration
             };
         }
 

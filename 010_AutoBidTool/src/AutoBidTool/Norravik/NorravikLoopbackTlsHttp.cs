@@ -7,7 +7,7 @@ using System.Text;
 
 namespace AutoBidTool.Norravik {
     internal static class NorravikLoopbackTlsHttp {
-        internal static string PostJson(string url, string json, int timeoutMilliseconds) {
+        internal static string PostJson(string url, string json, int timeoutMilliseconds, string origin = null) {
             Uri uri = new Uri(url);
             if (!string.Equals(uri.Scheme, "https", StringComparison.OrdinalIgnoreCase) ||
                 !string.Equals(uri.Host, "127.0.0.1", StringComparison.OrdinalIgnoreCase) || uri.Port != 7688) {
@@ -31,7 +31,7 @@ namespace AutoBidTool.Norravik {
                     Org.BouncyCastle.Tls.TlsClientProtocol protocol = new Org.BouncyCastle.Tls.TlsClientProtocol(raw);
                     try {
                         protocol.Connect(new LoopbackTlsClient());
-                        Send(protocol.Stream, uri, json ?? "");
+                        Send(protocol.Stream, uri, json ?? "", origin ?? NorravikTradingWorkflow.BaseUrl);
                         return Receive(protocol.Stream);
                     } finally {
                         try { protocol.Close(); } catch { }
@@ -40,15 +40,15 @@ namespace AutoBidTool.Norravik {
             }
         }
 
-        private static void Send(Stream stream, Uri uri, string json) {
+        private static void Send(Stream stream, Uri uri, string json, string origin) {
             byte[] body = new UTF8Encoding(false).GetBytes(json);
             string target = string.IsNullOrWhiteSpace(uri.PathAndQuery) ? "/" : uri.PathAndQuery;
             string head = "POST " + target + " HTTP/1.1\r\n" +
                 "Host: 127.0.0.1:7688\r\n" +
                 "Content-Type: application/json; charset=UTF-8\r\n" +
                 "Accept: application/json, text/javascript, */*; q=0.01\r\n" +
-                "Origin: " + NorravikTradingWorkflow.BaseUrl + "\r\n" +
-                "Referer: " + NorravikTradingWorkflow.BaseUrl + "/toplogin\r\n" +
+                "Origin: " + origin + "\r\n" +
+                "Referer: " + origin + "/toplogin\r\n" +
                 "Connection: close\r\n" +
                 "Content-Length: " + body.Length.ToString() + "\r\n\r\n";
             byte[] requestHead = Encoding.ASCII.GetBytes(head);

@@ -1,8 +1,8 @@
 using System;
 
-namespace AutoBidTool.Brarelia
+namespace AutoBidBrareliaCli
 {
-    // SignRule and its parser as 011 (AutoBidBrareliaCli) has them; the worker passes the rules as a list.
+    // SignRule and the parsing of one rule; 010's Brarelia flows (the worker) link this file and hand the rules in as a list.
     internal sealed class SignRule
     {
         public int SealType;
@@ -23,9 +23,9 @@ namespace AutoBidTool.Brarelia
         }
     }
 
-    internal static class SignRuleParser
+    internal static partial class SignRuleParser
     {
-        /// <summary>The request's sign-rule list (type:keyword[:x[:y]]), as 011 parses --sign-rule.</summary>
+        /// <summary>The request's sign-rule list (type:keyword[:x[:y]]), as --sign-rule is parsed.</summary>
         public static System.Collections.Generic.List<SignRule> ParseRules(System.Collections.Generic.List<string> rawRules)
         {
             System.Collections.Generic.List<SignRule> rules = new System.Collections.Generic.List<SignRule>();
@@ -72,6 +72,46 @@ namespace AutoBidTool.Brarelia
                 Keyword = parts[1],
                 ShiftX = shiftX,
                 ShiftY = shiftY
+            };
+        }
+
+        private static SignRule ParsePositionRule(string rawRule)
+        {
+            if (string.IsNullOrWhiteSpace(rawRule))
+            {
+                throw new ArgumentException("--sign-position cannot be empty.");
+            }
+
+            string[] parts = rawRule.Split(new char[] { ':' }, 4);
+            if (parts.Length != 4)
+            {
+                throw new ArgumentException("--sign-position must be type:page:x:y, for example company:1:420:680.");
+            }
+
+            int x;
+            if (!int.TryParse(parts[2], out x))
+            {
+                throw new ArgumentException("--sign-position x must be an integer: " + rawRule);
+            }
+            int y;
+            if (!int.TryParse(parts[3], out y))
+            {
+                throw new ArgumentException("--sign-position y must be an integer: " + rawRule);
+            }
+
+            int[] types = ParseSealTypes(parts[0]);
+            if (types.Length != 1)
+            {
+                throw new ArgumentException("--sign-position type must be one of company, legal, 1, 2: " + rawRule);
+            }
+
+            return new SignRule
+            {
+                SealType = types[0],
+                Page = parts[1],
+                ShiftX = x,
+                ShiftY = y,
+                UsePosition = true
             };
         }
 

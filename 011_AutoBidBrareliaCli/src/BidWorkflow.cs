@@ -68,7 +68,7 @@ namespace AutoBidBrareliaCli
                     SignPdf(options, pdf, signed);
                     pdf = signed;
                 }
-                PrepareSinglePdfBuild(dataContext, pdf);
+                AutoBidTool.Brarelia.BuildPreparer.PrepareSinglePdfBuild(dataContext, pdf);
             }
 
             string output = OutputNameResolver.Resolve(dataContext, options.Output, options.OutputDir, options.BidPdf ?? options.Project ?? options.ZbFile ?? options.ZbDir);
@@ -125,58 +125,6 @@ namespace AutoBidBrareliaCli
                 throw new InvalidOperationException("TB context creation returned null for: " + source);
             Logger.Info("TB context created. TemporaryPath=" + tb.TemporaryPath);
             return tb;
-        }
-
-        /// <summary>Puts the one bid PDF into a fresh build directory as the only attachment of every directory node.</summary>
-        private static void PrepareSinglePdfBuild(ITbDataContext dataContext, string bidPdf)
-        {
-            Logger.Info("Preparing build directory from PDF: " + bidPdf);
-            dataContext.Save();
-
-            string buildDir = Path.Combine(AppHelper.AppTemporaryDir, Guid.NewGuid().ToString());
-            Directory.CreateDirectory(buildDir);
-            dataContext.BuildPath = buildDir;
-            CopyIfExists(Path.Combine(dataContext.TemporaryPath, PmsConsts.SingXml), Path.Combine(buildDir, PmsConsts.SingXml));
-            CopyIfExists(Path.Combine(dataContext.TemporaryPath, PmsConsts.FileVersion), Path.Combine(buildDir, PmsConsts.FileVersion));
-            CopyIfExists(Path.Combine(dataContext.TemporaryPath, AppHelper.TbDbName), Path.Combine(buildDir, AppHelper.TbDbName));
-            dataContext.CopyConfiguration();
-
-            dataContext.BulidConfiguration.Attachments.AttachmentList = new List<Attachment>();
-            foreach (FileDirectory node in dataContext.BulidConfiguration.FileDirectorys.DirectoryList)
-            {
-                if (node.NodesList.Count == 0)
-                    node.NodesList.Add(new Nodes());
-                node.NodesList[0] = new Nodes();
-                node.NodesList[0].NodeList.Add(new Node
-                {
-                    Token = PmsConsts.TokenModulePdf,
-                    Text = node.Text,
-                    Hint = node.Token,
-                    Offset = 1,
-                    DisplayName = PmsConsts.TbNodeDisplayName
-                });
-            }
-
-            string fileName = Guid.NewGuid().ToString() + Path.GetExtension(bidPdf);
-            File.Copy(bidPdf, Path.Combine(buildDir, fileName), true);
-            dataContext.BulidConfiguration.Attachments.AttachmentList.Add(new Attachment
-            {
-                FileType = "",
-                Relation = "",
-                Token = PmsConsts.BusToken,
-                Value = fileName,
-                DisplayName = PmsConsts.TbAttachmentDisplayName
-            });
-            dataContext.Save();
-            Logger.Info("Build directory prepared: " + buildDir);
-        }
-
-        private static void CopyIfExists(string source, string destination)
-        {
-            if (File.Exists(source))
-                File.Copy(source, destination, true);
-            else
-                Logger.Warn("Config file missing, skipped: " + source);
         }
 
         private static void SignPdf(CliOptions options, string sourcePdf, string signedPdf)

@@ -130,18 +130,7 @@ namespace AutoBidBrareliaCli
             {
                 { "serverName", server }, { "funcName", function }, { "param", _json.Serialize(parameters) }
             });
-            var request = (HttpWebRequest)WebRequest.Create(Url);
-            request.Method = "POST";
-            request.ContentType = "application/json;charset=UTF-8";
-            request.Timeout = 120000;
-            request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None || request.RequestUri.IsLoopback;
-            byte[] body = Encoding.UTF8.GetBytes(envelope);
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            string text;
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                text = reader.ReadToEnd();
+            string text = Post(envelope, 120000);
             var reply = _json.DeserializeObject(text) as IDictionary<string, object>;
             string errorCode = Text(reply, "errorCode");
             if (reply == null || (errorCode != "0" && errorCode != "0.0"))
@@ -152,6 +141,22 @@ namespace AutoBidBrareliaCli
             if (resultText != null && (resultText.TrimStart().StartsWith("{") || resultText.TrimStart().StartsWith("[")))
                 return _json.DeserializeObject(resultText);
             return result;
+        }
+
+        /// <summary>POSTs one JSON envelope to the local CA agent and returns its reply text.</summary>
+        internal static string Post(string envelope, int timeoutMilliseconds)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(Url);
+            request.Method = "POST";
+            request.ContentType = "application/json;charset=UTF-8";
+            request.Timeout = timeoutMilliseconds;
+            request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None || request.RequestUri.IsLoopback;
+            byte[] body = Encoding.UTF8.GetBytes(envelope);
+            using (Stream stream = request.GetRequestStream())
+                stream.Write(body, 0, body.Length);
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                return reader.ReadToEnd();
         }
 
         private static string Text(IDictionary<string, object> values, string key)

@@ -1,20 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Net;
-using System.Text;
 using System.Web.Script.Serialization;
 
 namespace AutoBidTool.Brarelia
 {
     /// <summary>
     /// Mono mend for ComTgCertManagerInvokerFactory: off Windows the TG certificate manager control is
-    /// called through the local CA agent (https://127.0.0.1:7688/TGCtrlApi), which serves the same
+    /// called through the local CA agent (https://127.0.0.1:7688/TGCtrlApi, posted as 011's tg-v5-api signer does), which serves the same
     /// control's functions under its class id; the replies are the strings the COM methods return.
     /// </summary>
     internal sealed class AgentTgCertManagerInvoker : ITgCertManagerInvoker
     {
-        private const string Url = "https://127.0.0.1:7688/TGCtrlApi";
         private readonly string _server;
         private readonly JavaScriptSerializer _json = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
         private string _lastError = "";
@@ -50,18 +46,7 @@ namespace AutoBidTool.Brarelia
         private string Call(string function, string parameters)
         {
             string envelope = _json.Serialize(new Dictionary<string, object> { { "serverName", _server }, { "funcName", function }, { "param", parameters } });
-            var request = (HttpWebRequest)WebRequest.Create(Url);
-            request.Method = "POST";
-            request.ContentType = "application/json;charset=UTF-8";
-            request.Timeout = 60000;
-            request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None || request.RequestUri.IsLoopback;
-            byte[] body = Encoding.UTF8.GetBytes(envelope);
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            string text;
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                text = reader.ReadToEnd();
+            string text = TgV5ApiSigner.Post(envelope, 60000);
             var reply = _json.DeserializeObject(text) as IDictionary<string, object>;
             object code, result;
             string errorCode = reply != null && reply.TryGetValue("errorCode", out code) ? Convert.ToString(code) : "";

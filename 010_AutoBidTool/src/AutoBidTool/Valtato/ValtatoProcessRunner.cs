@@ -73,19 +73,10 @@ namespace AutoBidTool.Valtato
             return text.Length > 1000 ? text.Substring(text.Length - 1000) : text;
         }
 
+        /// <summary>One command-line argument quoted as the Selsarix folder's runner quotes it.</summary>
         internal static string Quote(string value)
         {
-            value = value ?? "";
-            if (value.Length > 0 && value.IndexOfAny(new[] { ' ', '\t', '\n', '\v', '"' }) < 0) return value;
-            var sb = new StringBuilder("\"");
-            int slashes = 0;
-            foreach (char ch in value)
-            {
-                if (ch == '\\') { slashes++; continue; }
-                if (ch == '"') { sb.Append('\\', slashes * 2 + 1).Append(ch); slashes = 0; continue; }
-                sb.Append('\\', slashes).Append(ch); slashes = 0;
-            }
-            return sb.Append('\\', slashes * 2).Append('"').ToString();
+            return AutoBidTool.Selsarix.SelsarixProcessRunner.Quote(value);
         }
     }
 }

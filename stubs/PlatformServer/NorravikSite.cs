@@ -272,39 +272,10 @@ namespace PlatformServer
             return session;
         }
 
-        /// <summary>Query, urlencoded or multipart form fields (a multipart file field as Latin-1 text of its bytes; a JSON body under "").</summary>
+        /// <summary>Query, urlencoded or multipart form fields (a JSON body under ""), read as the CA centre reads them.</summary>
         private static IDictionary<string, string> Form(HttpListenerRequest request)
         {
-            var values = new Dictionary<string, string>(StringComparer.Ordinal);
-            foreach (string key in request.QueryString.AllKeys.Where(key => key != null)) values[key] = request.QueryString[key];
-            if (!request.HasEntityBody) return values;
-            byte[] body;
-            using (var buffer = new MemoryStream()) { request.InputStream.CopyTo(buffer); body = buffer.ToArray(); }
-            string type = request.ContentType ?? "";
-            Encoding latin = Encoding.GetEncoding(28591);
-            if (type.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase))
-            {
-                string boundary = "--" + type.Substring(type.IndexOf("boundary=", StringComparison.Ordinal) + 9).Trim('"');
-                foreach (string part in latin.GetString(body).Split(new[] { boundary }, StringSplitOptions.None))
-                {
-                    int split = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                    Match name = Regex.Match(part, "name=\"([^\"]+)\"");
-                    if (split < 0 || !name.Success) continue;
-                    string content = part.Substring(split + 4);
-                    if (content.EndsWith("\r\n", StringComparison.Ordinal)) content = content.Substring(0, content.Length - 2);
-                    values[name.Groups[1].Value] = part.Substring(0, split).Contains("filename=") ? content : Encoding.UTF8.GetString(latin.GetBytes(content));
-                }
-            }
-            else if (type.StartsWith("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase))
-            {
-                foreach (string pair in Encoding.UTF8.GetString(body).Split('&').Where(item => item.Length > 0))
-                {
-                    int eq = pair.IndexOf('=');
-                    values[WebUtility.UrlDecode(eq < 0 ? pair : pair.Substring(0, eq))] = WebUtility.UrlDecode(eq < 0 ? "" : pair.Substring(eq + 1));
-                }
-            }
-            else values[""] = Encoding.UTF8.GetString(body);
-            return values;
+            return CaCenterSite.Form(request);
         }
 
         private static IEnumerable<IDictionary<string, object>> List(IDictionary<string, object> root, string key)

@@ -133,6 +133,16 @@ namespace TGCertMgrCtrl {
             }
         
         public void Dispose() {
+            lock (this) {
+                if ((this.m_ConnectionPoint != null)) {
+                    foreach (TGCertMgrCtrl._ITGCertMgrPluginEvents_SinkHelper sinkHelper in this.m_aEventSinkHelpers) {
+                        this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    }
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                    this.m_ConnectionPoint = null;
+                    this.m_aEventSinkHelpers = null;
+                }
+            }
             System.GC.SuppressFinalize(this);
         }
     }

@@ -178,6 +178,7 @@ namespace AutoBidValtatoCli
             }
             catch (WebException error)
             {
+                error.Response?.Dispose();
                 throw new InvalidOperationException("ESign service request failed without retrying a write.", error);
             }
         }

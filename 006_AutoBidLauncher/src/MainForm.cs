@@ -22,6 +22,7 @@ namespace AutoBidLauncher
         private SoftLockReminderForm _softLockReminderForm;
         private RegionalCaManagementControl _regionalCaPanel;
         private ToolStripMenuItem _caMenuItem;
+        private static readonly Font StatusCellFont = new Font("Microsoft YaHei UI", 9F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(134)));
 
         public MainForm(Func<IList<ProjectQueueItem>> projectProvider)
         {
@@ -654,7 +655,7 @@ namespace AutoBidLauncher
             string value = Convert.ToString(eventArgs.Value).ToLowerInvariant();
             if (property == "Status")
             {
-                eventArgs.CellStyle.Font = new Font("Microsoft YaHei UI", 9F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(134)));
+                eventArgs.CellStyle.Font = StatusCellFont;
                 if (value == "running") eventArgs.CellStyle.ForeColor = Color.FromArgb(37, 99, 235);
                 else if (value == "pending" || value == "scheduled") eventArgs.CellStyle.ForeColor = Color.FromArgb(217, 119, 6);
                 else if (value == "failed") eventArgs.CellStyle.ForeColor = Color.FromArgb(220, 38, 38);

@@ -406,7 +406,7 @@ namespace AutoBidService.Api
                 requestBody = Encoding.UTF8.GetBytes(_serializer.Serialize(body));
             }
 
-            Uri url = new Uri(_baseUri, path + query);
+            Uri url = new Uri(_baseUri.AbsoluteUri.TrimEnd('/') + path + query);
             AuthHttpRequest request = new AuthHttpRequest();
             request.Method = method;
             request.Uri = url;

@@ -682,7 +682,8 @@ namespace AutoBidService.Auth
                 state = _persistentState;
                 currentState = _status.State;
             }
-            if (state == null || state.Identity == null || !state.Identity.Bound)
+            if (state == null || state.Identity == null || !state.Identity.Bound
+                || (string.IsNullOrWhiteSpace(state.AccessToken) && string.IsNullOrWhiteSpace(state.RefreshToken)))
             {
                 return;
             }

@@ -895,12 +895,25 @@ namespace AutoBidService.Auth
             security.AddAccessRule(new PipeAccessRule(
                 new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null),
                 PipeAccessRights.FullControl, AccessControlType.Allow));
+            try
+            {
+                using (WindowsIdentity current = WindowsIdentity.GetCurrent())
+                {
+                    if (current.User != null)
+                    {
+                        security.AddAccessRule(new PipeAccessRule(current.User, PipeAccessRights.FullControl, AccessControlType.Allow));
+                    }
+                }
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no WindowsIdentity.User: the current user's entry is left out there.
+            }
             security.AddAccessRule(new PipeAccessRule(
                 new SecurityIdentifier(WellKnownSidType.WorldSid, null),
                 PipeAccessRights.ReadData | PipeAccessRights.WriteData |
                 PipeAccessRights.ReadAttributes | PipeAccessRights.WriteAttributes |
                 PipeAccessRights.ReadExtendedAttributes | PipeAccessRights.WriteExtendedAttributes |
-                PipeAccessRights.CreateNewInstance |
                 PipeAccessRights.ReadPermissions | PipeAccessRights.Synchronize,
                 AccessControlType.Allow));
             return security;

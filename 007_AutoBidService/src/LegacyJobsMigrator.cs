@@ -432,7 +432,16 @@ namespace AutoBidService
             {
                 string path = First(new JavaScriptSerializer().DeserializeObject(resultJson) as IDictionary<string, object>, "json_file")
                     .Replace('/', Path.DirectorySeparatorChar);
+                if (path.IndexOfAny(Path.GetInvalidPathChars()) >= 0) throw new IOException("Legacy result json_file path is invalid: " + path);
                 return File.Exists(path) ? File.ReadAllText(path, Encoding.UTF8) : "";
+            }
+            catch (IOException)
+            {
+                throw;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                throw;
             }
             catch
             {

@@ -385,7 +385,15 @@ namespace AutoBidService
             {
                 System.Net.WebSockets.ClientWebSocket ws = new System.Net.WebSockets.ClientWebSocket();
                 ws.Options.AddSubProtocol("mqtt");
-                ws.ConnectAsync(uri, System.Threading.CancellationToken.None).GetAwaiter().GetResult();
+                try
+                {
+                    ws.ConnectAsync(uri, System.Threading.CancellationToken.None).GetAwaiter().GetResult();
+                }
+                catch
+                {
+                    ws.Dispose();
+                    throw;
+                }
                 stream = new MqttWebSocketStream(ws);
             }
             else

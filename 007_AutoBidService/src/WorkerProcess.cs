@@ -238,7 +238,7 @@ namespace AutoBidService
             int timeoutSeconds = System.Math.Max(1, waitCurrentTaskSeconds);
             AutoBidShared.Logger.Info("Stopping worker for auto update. WaitCurrentTaskSeconds=" + timeoutSeconds);
 
-            return StopInternal(timeoutSeconds, true);
+            return StopInternal(timeoutSeconds, false);
         }
 
         private bool StopInternal(int timeoutSeconds, bool killOnTimeout)

@@ -21,9 +21,9 @@ namespace AutoBidShared {
             using (SQLiteConnection connection = Open(ProjectDatabase.GetDatabasePath(dataDirectory))) using (SQLiteTransaction transaction = connection.BeginTransaction()) {
                 EnsureValtatoSchema(connection, transaction);
                 var existing = ReadValtatoCheckpoint(connection, transaction, checkpoint.PlanRootId, checkpoint.GenerationId);
-                if (existing != null && (!string.Equals(existing.BidfinancingId, checkpoint.BidfinancingId, StringComparison.Ordinal)
-                        || !string.Equals(existing.ProjectCode, checkpoint.ProjectCode, StringComparison.Ordinal)
-                        || !string.Equals(existing.ArtifactSha256, checkpoint.ArtifactSha256, StringComparison.OrdinalIgnoreCase))) {
+                if (existing != null && (!string.Equals(existing.BidfinancingId, checkpoint.BidfinancingId.Trim(), StringComparison.Ordinal)
+                        || !string.Equals(existing.ProjectCode, checkpoint.ProjectCode.Trim(), StringComparison.Ordinal)
+                        || !string.Equals(existing.ArtifactSha256, checkpoint.ArtifactSha256.Trim(), StringComparison.OrdinalIgnoreCase))) {
                     throw new InvalidOperationException("Valtato submission checkpoint conflicts with the verified platform record.");
                 }
                 using (SQLiteCommand command = connection.CreateCommand()) {
@@ -61,7 +61,7 @@ namespace AutoBidShared {
             using (SQLiteTransaction transaction = connection.BeginTransaction(IsolationLevel.Serializable)) {
                 EnsureValtatoSchema(connection, transaction);
                 var checkpoint = ReadValtatoCheckpoint(connection, transaction, request.PlanRootId, request.GenerationId);
-                if (checkpoint == null || checkpoint.State != 1 || !string.Equals(checkpoint.BidfinancingId, request.BidfinancingId, StringComparison.Ordinal)) {
+                if (checkpoint == null || checkpoint.State != 1 || !string.Equals(checkpoint.BidfinancingId, request.BidfinancingId.Trim(), StringComparison.Ordinal)) {
                     throw new InvalidOperationException("Verified Valtato platform state 1 checkpoint is required before scheduling follow-ups.");
                 }
                 string clarificationKey = ValtatoDedupe(request, "clarification_check");
@@ -676,7 +676,7 @@ namespace AutoBidShared {
             payload["queue_deadline_conflict"] = deadlineConflict;
             if (queueEarliestAt == DateTime.MinValue) payload.Remove("queue_earliest_at");
             else payload["queue_earliest_at"] = DateText(queueEarliestAt);
-            return new JavaScriptSerializer().Serialize(payload);
+            return new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.Serialize(payload);
         }
 
         private static IDictionary<string, object> DeserializePayload(string payloadJson) {
@@ -1711,7 +1711,7 @@ namespace AutoBidShared {
         private static string GetJsonString(string json, string key) {
             if (string.IsNullOrWhiteSpace(json)) return "";
             try {
-                IDictionary<string, object> values = new JavaScriptSerializer().DeserializeObject(json) as IDictionary<string, object>;
+                IDictionary<string, object> values = new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.DeserializeObject(json) as IDictionary<string, object>;
                 if (values == null) return "";
                 foreach (var pair in values) if (string.Equals(pair.Key, key, StringComparison.OrdinalIgnoreCase) && pair.Value != null) return Convert.ToString(pair.Value);
             } catch { }

@@ -82,7 +82,7 @@ namespace AutoBidShared
             {
                 try
                 {
-                    updatedAt = File.GetLastWriteTime(file);
+                    updatedAt = File.Exists(file) ? File.GetLastWriteTime(file) : DateTime.MinValue;
                 }
                 catch
                 {

@@ -186,5 +186,30 @@ namespace AutoBid.Tests
                 Assert.DoesNotContain("{{", text);
             }
         }
+
+        [Fact]
+        public void GenPdf_FillsAValueHoldingItsOwnPlaceholderOnceAndKeepsTheRestOfTheParagraph()
+        {
+            const string w = "xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"";
+            string template = Path.Combine(_work, "备注模板.docx");
+            using (var package = WordprocessingDocument.Create(template, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+            {
+                package.AddMainDocumentPart().FeedData(new MemoryStream(Encoding.UTF8.GetBytes("<w:document " + w + "><w:body>" +
+                    "<w:p><w:r><w:t>备注：{{备</w:t></w:r><w:r><w:t>注}}</w:t></w:r><w:r><w:t>，工期90天</w:t></w:r></w:p></w:body></w:document>")));
+            }
+            var request = new GenPdfRequest
+            {
+                TemplateFile = template,
+                OutputDir = Path.Combine(_work, "gen-note"),
+                Data = new Dictionary<string, object> { { "备注", "见{{备注}}附件" } }
+            };
+            request.Validate();
+            var generation = System.Threading.Tasks.Task.Run(() => new BrareliaPdfGenerator(_work).Generate(request));
+            Assert.True(generation.Wait(TimeSpan.FromMinutes(2)), "generation hangs");
+            using (var reader = new iTextSharp.text.pdf.PdfReader(generation.Result.PdfFile))
+            {
+                Assert.Contains("备注：见{{备注}}附件，工期90天", iTextSharp.text.pdf.parser.PdfTextExtractor.GetTextFromPage(reader, 1).Replace(" ", ""));
+            }
+        }
     }
 }

@@ -9,6 +9,7 @@ using System.IO.Packaging;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Xml.Linq;
 using System.Web.Script.Serialization;
 using AutoBidShared;
@@ -22,6 +23,7 @@ namespace AutoBidTool.Brarelia
         private const long DefaultPageWidthTwips = 11906L;
         private const long DefaultPageHeightTwips = 16838L;
         private const long DefaultMarginTwips = 1440L;
+        private static int _docPrIdSeed = (int)(DateTime.Now.Ticks & 0x7fffffff);
 
         private readonly string _baseDir;
         private readonly Action<string, string> _downloadFile;
@@ -232,7 +234,8 @@ namespace AutoBidTool.Brarelia
                 changed = true;
             }
 
-            while (ReplaceSplitPlaceholderOnce(package, ownerPart, paragraph, data, imageTempDir, w, imageBounds))
+            var remaining = int.MaxValue;
+            while (ReplaceSplitPlaceholderOnce(package, ownerPart, paragraph, data, imageTempDir, w, imageBounds, ref remaining))
             {
                 changed = true;
             }
@@ -247,7 +250,8 @@ namespace AutoBidTool.Brarelia
             IDictionary<string, object> data,
             string imageTempDir,
             XNamespace w,
-            ImageBounds imageBounds)
+            ImageBounds imageBounds,
+            ref int remaining)
         {
             string fullText;
             var segments = BuildTextSegments(paragraph, w, out fullText);
@@ -256,7 +260,7 @@ namespace AutoBidTool.Brarelia
                 return false;
             }
 
-            var placeholder = FindNextPlaceholder(fullText, 0, data);
+            var placeholder = FindNextPlaceholder(fullText, Math.Max(0, fullText.Length - remaining), data);
             if (placeholder == null)
             {
                 return false;
@@ -286,6 +290,7 @@ namespace AutoBidTool.Brarelia
             {
                 return false;
             }
+            remaining = fullText.Length - end;
 
             var prefix = startSegment.Text.Substring(0, Math.Max(0, start - startSegment.Start));
             var suffixIndex = Math.Max(0, end - endSegment.Start);
@@ -350,7 +355,7 @@ namespace AutoBidTool.Brarelia
             {
                 if (ReferenceEquals(segment, startSegment))
                 {
-                    afterStartSegment = true;
+                    afterStartSegment = !ReferenceEquals(startSegment, endSegment);
                     continue;
                 }
                 if (!afterStartSegment)
@@ -797,7 +802,7 @@ namespace AutoBidTool.Brarelia
             var a = (XNamespace)"http://schemas.openxmlformats.org/drawingml/2006/main";
             var pic = (XNamespace)"http://schemas.openxmlformats.org/drawingml/2006/picture";
             var r = (XNamespace)"http://schemas.openxmlformats.org/officeDocument/2006/relationships";
-            var docPrId = (uint)(DateTime.Now.Ticks & 0x7fffffff);
+            var docPrId = (uint)(Interlocked.Increment(ref _docPrIdSeed) & 0x7fffffff);
 
             var run = new XElement(w + "r");
             var props = styleSourceRun == null ? null : styleSourceRun.Element(w + "rPr");

@@ -16,6 +16,7 @@ namespace AutoBidTool.Brarelia
         private readonly string _baseDir;
         private readonly BrareliaCaAuthenticatedSession _session;
         private readonly JavaScriptSerializer _serializer = new JavaScriptSerializer();
+        private readonly HashSet<string> _visitedUrls = new HashSet<string>(StringComparer.Ordinal);
 
         public BrareliaTenderFileDownloader(string baseDir)
         {
@@ -34,6 +35,7 @@ namespace AutoBidTool.Brarelia
             outputDir = string.IsNullOrWhiteSpace(outputDir) ? RuntimePaths.GetDataPath(_baseDir, "downloads") : outputDir;
             System.IO.Directory.CreateDirectory(outputDir);
             if (string.IsNullOrWhiteSpace(caPin)) throw new InvalidOperationException("萧山签章锁 PIN 不能为空，无法下载交易文件。");
+            _visitedUrls.Clear();
             Login(caPin.Trim());
             string downloaded = TryDownloadDirectPackage(sourceProjectId, outputDir);
             if (!string.IsNullOrWhiteSpace(downloaded)) return downloaded;
@@ -358,7 +360,9 @@ namespace AutoBidTool.Brarelia
         private string TryDownloadCandidate(DownloadCandidate candidate, string referer, string outputDir, string sourceProjectId)
         {
             if (IsStaticAssetUrl(candidate.Url) && !LooksLikeTenderContext(candidate.Url)) return "";
+            if (_visitedUrls.Contains(candidate.Url)) return "";
             BrareliaHttpResponse response = _session.GetResponse(candidate.Url, BrareliaCaAuthenticatedSession.DownloadHeaders(referer));
+            _visitedUrls.Add(candidate.Url);
             string contentDisposition = response.ContentDisposition ?? "";
             string contentType = response.ContentType ?? "";
             bool isAttachment = contentDisposition.IndexOf("attachment", StringComparison.OrdinalIgnoreCase) >= 0;
@@ -614,7 +618,7 @@ namespace AutoBidTool.Brarelia
 
         private static string GetAttribute(string tag, string name)
         {
-            Match match = Regex.Match(tag, name + "\\s*=\\s*([\"'])(.*?)\\1", RegexOptions.IgnoreCase);
+            Match match = Regex.Match(tag, "(?<![\\w:-])" + name + "\\s*=\\s*([\"'])(.*?)\\1", RegexOptions.IgnoreCase);
             return match.Success ? match.Groups[2].Value : "";
         }
 

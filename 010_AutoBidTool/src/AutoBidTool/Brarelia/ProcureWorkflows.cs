@@ -495,7 +495,7 @@ namespace AutoBidTool.Brarelia
 
         private static string GetAttribute(string tag, string name)
         {
-            var match = Regex.Match(tag, name + "\\s*=\\s*([\"'])(.*?)\\1", RegexOptions.IgnoreCase);
+            var match = Regex.Match(tag, "(?<![\\w:-])" + name + "\\s*=\\s*([\"'])(.*?)\\1", RegexOptions.IgnoreCase);
             return match.Success ? match.Groups[2].Value : "";
         }
 
@@ -506,8 +506,10 @@ namespace AutoBidTool.Brarelia
             foreach (Match match in matches)
             {
                 var tag = match.Value;
-                var name = GetAttribute(tag, "id");
-                if (String.IsNullOrEmpty(name)) name = GetAttribute(tag, "name");
+                if (Regex.IsMatch(tag, "\\stype\\s*=\\s*[\"']?(checkbox|radio)\\b", RegexOptions.IgnoreCase) &&
+                    !Regex.IsMatch(tag, "\\schecked\\b", RegexOptions.IgnoreCase)) continue;
+                var name = GetAttribute(tag, "name");
+                if (String.IsNullOrEmpty(name)) name = GetAttribute(tag, "id");
                 if (String.IsNullOrEmpty(name)) continue;
                 result[name] = WebUtility.HtmlDecode(GetAttribute(tag, "value"));
             }

@@ -309,10 +309,14 @@ namespace AutoBidTool.Brarelia
             catch
             {
             }
-            return result.IndexOf("\"errorCode\":0", StringComparison.OrdinalIgnoreCase) < 0 &&
+            return (result.IndexOf("\"errorCode\":0", StringComparison.OrdinalIgnoreCase) < 0 &&
                 result.IndexOf("\"code\":0", StringComparison.OrdinalIgnoreCase) < 0 &&
                 result.IndexOf("success", StringComparison.OrdinalIgnoreCase) < 0 &&
-                result.IndexOf("成功", StringComparison.OrdinalIgnoreCase) < 0;
+                result.IndexOf("成功", StringComparison.OrdinalIgnoreCase) < 0) ||
+                result.IndexOf("unsuccess", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                result.IndexOf("not success", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                result.IndexOf("不成功", StringComparison.Ordinal) >= 0 ||
+                result.IndexOf("未成功", StringComparison.Ordinal) >= 0;
         }
 
         private static string ResultCodeSummary(string result)

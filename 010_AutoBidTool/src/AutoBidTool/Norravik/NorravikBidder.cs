@@ -404,7 +404,10 @@ namespace AutoBidTool.Norravik
         public static string GetPin(string baseDir)
         {
             try { return new AutoBidShared.RegionalCaCredentialStore(AutoBidShared.RuntimePaths.GetDataDirectory(baseDir)).LoadPin(CredentialName); }
-            catch { return string.Empty; }
+            catch (Exception ex)
+            {
+                throw new NorravikBidException("ca", "YH_CA_PIN_LOAD_FAILED", "读取yuhang_ca PIN失败：" + ex.Message, ex);
+            }
         }
     }
 

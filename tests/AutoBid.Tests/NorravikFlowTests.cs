@@ -99,7 +99,7 @@ namespace AutoBid.Tests
             var documents = new NorravikDocumentGenerator(Path.Combine(_work, "base")).Generate(Path.Combine(_work, "out"), "", tender, Company, new Dictionary<string, object>(), manager, personnel, new Dictionary<string, object>(), out rendered);
             string pdf = documents.Single().PdfPath;
             using (var reader = new iTextSharp.text.pdf.PdfReader(pdf))
-                Assert.Contains("壹拾贰万叁仟肆佰伍拾柒", iTextSharp.text.pdf.parser.PdfTextExtractor.GetTextFromPage(reader, 1).Replace(" ", ""));
+                Assert.Contains("壹拾贰万叁仟肆佰伍拾陆点柒捌", iTextSharp.text.pdf.parser.PdfTextExtractor.GetTextFromPage(reader, 1).Replace(" ", ""));
 
             new NorravikPdfSigner(Out).SignAll(documents.Select(item => item.PdfPath).ToList(), download.Certificate, Pin, "仅用于测试");
             Assert.Equal(2, Regex.Matches(Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(pdf)), "/ByteRange").Count);

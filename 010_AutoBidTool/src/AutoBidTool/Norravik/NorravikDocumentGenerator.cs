@@ -534,10 +534,14 @@ namespace AutoBidTool.Norravik
             }
             var digits = new[] {"零", "壹", "贰", "叁", "肆", "伍", "陆", "柒", "捌", "玖"};
             var units = new[] {"", "拾", "佰", "仟"};
-            long number = (long)Math.Round(Math.Abs(amount), 0, MidpointRounding.AwayFromZero);
+            decimal absolute = Math.Abs(amount);
+            long number = (long)Math.Truncate(absolute);
+            string fraction = absolute.ToString(CultureInfo.InvariantCulture);
+            fraction = fraction.Contains(".") ? fraction.Substring(fraction.IndexOf('.') + 1).TrimEnd('0') : "";
+            string decimals = fraction.Length == 0 ? "" : "点" + string.Concat(fraction.Select(c => digits[c - '0']));
             if (number == 0)
             {
-                return "零";
+                return "零" + decimals;
             }
             var groups = new List<string>();
             while (number > 0)
@@ -573,7 +577,7 @@ namespace AutoBidTool.Norravik
                     result += groups[index] + scales[index];
                 }
             }
-            return result;
+            return result + decimals;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace AutoBidTool.Norravik
         private static readonly object LockObject = new object();
         private static string _logDirectory;
         private static readonly Regex SecretAssignment = new Regex(
-            @"(?i)(pin|password|passwd|cookie|csrf(?:token)?|repeat(?:token)?|authorization|sign_cert|exchange_cert)\s*([:=])\s*([^\s,;|&]+)",
+            @"(?i)(pin|password|passwd|cookie|csrf(?:token)?|repeat(?:token)?|authorization|sign_cert|exchange_cert)\s*([:=])\s*((?<=authorization\s*[:=]\s*)[^\s,;|&]+(?:\s+[^\s,;|&]+)?|(?<=cookie\s*[:=]\s*)[^\s,;|&]+(?:\s*;\s*[^\s,;|&]+)*|[^\s,;|&]+)",
             RegexOptions.CultureInvariant);
 
         public static void Init(string baseDir)

@@ -221,11 +221,8 @@ namespace AutoBidTool.Norravik
 
         private static Run SplitRun(Document document, Run run, int position)
         {
-            var tail = new Run(document, (run.Text ?? string.Empty).Substring(position));
-            tail.Font.Name = run.Font.Name;
-            tail.Font.Size = run.Font.Size;
-            tail.Font.Bold = run.Font.Bold;
-            tail.Font.Italic = run.Font.Italic;
+            var tail = (Run)run.Clone(true);
+            tail.Text = (run.Text ?? string.Empty).Substring(position);
             run.Text = (run.Text ?? string.Empty).Substring(0, position);
             run.ParentNode.InsertAfter(tail, run);
             return tail;
@@ -311,7 +308,8 @@ namespace AutoBidTool.Norravik
         {
             foreach (Row row in document.GetChildNodes(NodeType.Row, true).Cast<Row>().ToList())
             {
-                if (row.ParentNode != null && IsEffectivelyEmpty(CleanNodeText(row.GetText()))) row.Remove();
+                if (row.ParentNode != null && IsEffectivelyEmpty(CleanNodeText(row.GetText()))
+                    && row.GetChildNodes(NodeType.Shape, true).Count == 0) row.Remove();
             }
         }
 
@@ -324,7 +322,8 @@ namespace AutoBidTool.Norravik
                     var previousEmpty = false;
                     foreach (Paragraph paragraph in body.Paragraphs.Cast<Paragraph>().ToList())
                     {
-                        var empty = IsEffectivelyEmpty(CleanNodeText(paragraph.GetText()));
+                        var empty = IsEffectivelyEmpty(CleanNodeText(paragraph.GetText()))
+                            && paragraph.GetChildNodes(NodeType.Shape, true).Count == 0;
                         if (empty && previousEmpty && paragraph.ParentNode != null) paragraph.Remove();
                         previousEmpty = empty;
                     }

@@ -28,22 +28,28 @@ namespace AutoBidTool.Norravik {
             SelectSeals(certificate.Serial, out company, out legal);
             foreach (string source in pdfFiles) {
                 NorravikPdfConverter.Validate(source);
-                AddWatermark(source, watermark ?? "");
-                int pages;
-                using (PdfReader reader = new PdfReader(source)) pages = reader.NumberOfPages;
-                string pageRange = pages > 1 ? "1-" + pages.ToString(CultureInfo.InvariantCulture) : "1";
+                string original = source + ".b1-original.pdf";
+                File.Copy(source, original, true);
                 string companyOutput = source + ".b1-company.pdf";
                 string legalOutput = source + ".b1-legal.pdf";
+                int pages;
                 try {
+                    AddWatermark(source, watermark ?? "");
+                    using (PdfReader reader = new PdfReader(source)) pages = reader.NumberOfPages;
+                    string pageRange = pages > 1 ? "1-" + pages.ToString(CultureInfo.InvariantCulture) : "1";
                     SignPdf(source, companyOutput, certificate.Serial, SealData(company), pageRange, 100, 100);
                     NorravikPdfConverter.Validate(companyOutput);
                     SignPdf(companyOutput, legalOutput, certificate.Serial, SealData(legal), pageRange, 300, 100);
                     NorravikPdfConverter.Validate(legalOutput);
                     VerifyPdfSerial(legalOutput, certificate.Serial, 2);
                     File.Copy(legalOutput, source, true);
+                } catch {
+                    File.Copy(original, source, true);
+                    throw;
                 } finally {
                     TryDelete(companyOutput);
                     TryDelete(legalOutput);
+                    TryDelete(original);
                 }
                 NorravikLogger.Info("B1 PDF signed. file=" + Path.GetFileName(source) + ", pages=" + pages +
                     ", signatures=2, cert=" + NorravikLogger.MaskIdentifier(certificate.Serial));
@@ -87,7 +93,7 @@ namespace AutoBidTool.Norravik {
             object result = _api.Invoke("GetPDFSignInfo", new Dictionary<string, object> {
                 { "filePath", Path.GetFullPath(path) }, { "password", "" }, { "xrefId", "0" }, { "iOnline", "0" }, { "fileType", "0" }
             }, "{7A289A3D-A2A4-439D-B021-DC9E0B65D4FE}");
-            string serialized = result as string ?? _serializer.Serialize(result);
+            string serialized = result as string ?? _serializer.Serialize(result).Replace("\\u003c", "<").Replace("\\u003e", ">");
             IList<string> found = Regex.Matches(serialized ?? "", "<certsn>(.*?)</certsn>", RegexOptions.IgnoreCase | RegexOptions.Singleline)
                 .Cast<Match>().Select(match => match.Groups[1].Value.Trim()).ToList();
             if (found.Count < expectedCount || found.Any(item => !CertificateSerialsEqual(item, expected))) {

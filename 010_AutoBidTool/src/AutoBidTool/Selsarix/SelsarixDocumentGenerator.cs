@@ -191,7 +191,7 @@ namespace AutoBidTool.Selsarix
                     continue;
                 var fallback = dictionary == null ? label : SelsarixValues.First(new[] { SelsarixValues.String(dictionary, "name"), SelsarixValues.String(dictionary, "cert_name"), label });
                 var asset = _downloader.Download(url, fallback, order++, directory, false, false);
-                asset.Placeholder = fallback;
+                asset.Placeholder = label;
                 target.Add(asset);
             }
         }
@@ -225,7 +225,7 @@ namespace AutoBidTool.Selsarix
                         emptyPlaceholderSections.Add(section);
                 }
             }
-            foreach (Match match in Placeholder.Matches(originalText).Cast<Match>().Reverse())
+            foreach (Match match in Placeholder.Matches(originalText).Cast<Match>().Reverse().GroupBy(item => item.Value).Select(group => group.First()))
             {
                 var key = match.Groups[1].Value.Trim();
                 string value;
@@ -236,7 +236,7 @@ namespace AutoBidTool.Selsarix
                 }
                 var matched = (materials ?? new List<SelsarixAsset>()).Where(item => string.Equals(item.Placeholder, key, StringComparison.Ordinal)).OrderBy(item => item.Order).ToList();
                 var images = matched.Where(item => item.Kind == SelsarixAssetKind.Image).ToList();
-                imageAssets.AddRange(matched.Where(item => item.Kind == SelsarixAssetKind.Pdf));
+                imageAssets.AddRange(matched.Where(item => item.Kind == SelsarixAssetKind.Pdf && !imageAssets.Contains(item)));
                 if (images.Count == 0)
                 {
                     document.Range.Replace(match.Value, "", new FindReplaceOptions());
@@ -271,7 +271,7 @@ namespace AutoBidTool.Selsarix
                     if (imageIndex < pair.Value.Count - 1)
                         builder.Writeln();
                 }
-                anchorRun.Text = (anchorRun.Text ?? "").Replace(pair.Key, "");
+                document.Range.Replace(pair.Key, "", new FindReplaceOptions());
             }
             foreach (var container in emptyPlaceholderContainers.ToList())
             {

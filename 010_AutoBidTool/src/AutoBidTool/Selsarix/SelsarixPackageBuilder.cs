@@ -310,13 +310,21 @@ namespace AutoBidTool.Selsarix
             Directory.SetLastWriteTime(target, snapshotTime);
         }
 
+        private static int ReadFully(Stream stream, byte[] buffer)
+        {
+            var total = 0;
+            int read;
+            while (total < buffer.Length && (read = stream.Read(buffer, total, buffer.Length - total)) > 0) total += read;
+            return total;
+        }
+
         private static bool StreamsEqual(Stream left, Stream right)
         {
             var first = new byte[81920];
             var second = new byte[81920];
             while (true)
             {
-                int firstRead = left.Read(first, 0, first.Length), secondRead = right.Read(second, 0, second.Length);
+                int firstRead = ReadFully(left, first), secondRead = ReadFully(right, second);
                 if (firstRead != secondRead) return false;
                 if (firstRead == 0) return true;
                 for (var index = 0; index < firstRead; index++)

@@ -430,7 +430,8 @@ namespace AutoBidTool.Valtato
                 .Cast<Row>().ToList())
             {
                 if (row.ParentNode == null) continue;
-                if (IsEffectivelyEmpty(CleanNodeText(row.GetText())))
+                if (IsEffectivelyEmpty(CleanNodeText(row.GetText())) &&
+                    row.GetChildNodes(NodeType.Shape, true).Count == 0)
                 {
                     row.Remove();
                 }
@@ -447,7 +448,8 @@ namespace AutoBidTool.Valtato
                     bool previousEmpty = false;
                     foreach (Paragraph paragraph in body.Paragraphs.Cast<Paragraph>().ToList())
                     {
-                        bool empty = IsEffectivelyEmpty(CleanNodeText(paragraph.GetText()));
+                        bool empty = IsEffectivelyEmpty(CleanNodeText(paragraph.GetText())) &&
+                            paragraph.GetChildNodes(NodeType.Shape, true).Count == 0;
                         if (empty && previousEmpty && paragraph.ParentNode != null)
                         {
                             paragraph.Remove();

@@ -1203,12 +1203,13 @@ namespace AutoBidWorker.Api
             }
 
             long epoch;
-            if (long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out epoch) && epoch > 946684800L && epoch < 4102444800L)
+            if (long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out epoch)
+                && ((epoch > 946684800L && epoch < 4102444800L) || (epoch > 946684800000L && epoch < 4102444800000L)))
             {
                 try
                 {
                     DateTime utcBase = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                    DateTime localTime = utcBase.AddSeconds(epoch);
+                    DateTime localTime = epoch > 946684800000L ? utcBase.AddMilliseconds(epoch) : utcBase.AddSeconds(epoch);
                     localTime = localTime.ToLocalTime();
                     return localTime.ToString("yyyy-MM-dd HH:mm:ss");
                 }

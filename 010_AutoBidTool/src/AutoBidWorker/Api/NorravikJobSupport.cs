@@ -109,7 +109,7 @@ namespace AutoBidWorker.Api
         internal static DateTime NormalizeScheduleTime(DateTime requested, DateTime deadline, string step)
         {
             DateTime now = DateTime.Now;
-            if (now >= deadline)
+            if (now >= deadline || requested > deadline)
             {
                 throw new NorravikBidException(
                     "schedule",

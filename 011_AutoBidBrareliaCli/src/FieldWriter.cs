@@ -20,7 +20,7 @@ namespace AutoBidBrareliaCli
 
             if (title != null && title.SummaryItemList.Count > 0)
             {
-                var item = title.SummaryItemList[0].SummaryItemList
+                var item = title.SummaryItemList.SelectMany(s => s.SummaryItemList)
                     .FirstOrDefault(i => i.Token.Equals(itemToken));
 
                 if (item != null)

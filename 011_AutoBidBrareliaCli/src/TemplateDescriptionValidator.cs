@@ -318,6 +318,10 @@ namespace AutoBidBrareliaCli
                 }
                 foreach (TemplateCellDescription cell in row.Cells)
                 {
+                    if (cell == null)
+                    {
+                        throw new InvalidDataException(location + " contains a null cell.");
+                    }
                     ValidatePreferredWidth(cell.PreferredWidth, location + ".table.cell.preferredWidth");
                     RequireNonNegative(cell.Width, location + ".table.cell.width");
                     RequireNonNegative(cell.LeftPadding, location + ".table.cell.leftPadding");

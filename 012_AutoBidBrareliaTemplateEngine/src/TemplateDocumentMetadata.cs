@@ -112,7 +112,7 @@ namespace AutoBidBrareliaTemplateEngine
                     ForbiddenApplicationProperties);
 
                 Uri customUri = new Uri("/docProps/custom.xml", UriKind.Relative);
-                if (package.PartExists(customUri)) package.DeletePart(customUri);
+                if (package.PartExists(customUri)) DeletePartAndRelationships(package, customUri);
 
                 foreach (PackagePart thumbnail in package.GetParts()
                     .Where(part => part.Uri.OriginalString.StartsWith(
@@ -120,7 +120,7 @@ namespace AutoBidBrareliaTemplateEngine
                         StringComparison.OrdinalIgnoreCase))
                     .ToList())
                 {
-                    package.DeletePart(thumbnail.Uri);
+                    DeletePartAndRelationships(package, thumbnail.Uri);
                 }
             }
         }
@@ -162,6 +162,20 @@ namespace AutoBidBrareliaTemplateEngine
             {
                 document.Save(output, SaveOptions.DisableFormatting);
             }
+        }
+
+        private static void DeletePartAndRelationships(Package package, Uri uri)
+        {
+            foreach (PackageRelationship relationship in package.GetRelationships()
+                .Where(rel => rel.TargetMode == TargetMode.Internal &&
+                    PackUriHelper.ComparePartUri(
+                        PackUriHelper.ResolvePartUri(rel.SourceUri, rel.TargetUri),
+                        uri) == 0)
+                .ToList())
+            {
+                package.DeleteRelationship(relationship.Id);
+            }
+            package.DeletePart(uri);
         }
 
         private static XDocument ReadXml(PackagePart part)

@@ -129,7 +129,7 @@ namespace PMSCAService.DORTAZO
                 if (string.Empty != encryptStr)
                     return true;
 
-                Log.Error("EncryptString.error.aSourceStr=" + aSourceStr + ",error = " + Ca.GetErrorInfo());
+                Log.Error("EncryptString.error = " + Ca.GetErrorInfo());
                 return false;
             }
             else
@@ -175,7 +175,7 @@ namespace PMSCAService.DORTAZO
                 if (string.Empty != signStr)
                     return true;
 
-                Log.Error("SignString.error.aSourceStr=" + aSourceStr + ",error = " + Ca.GetErrorInfo());
+                Log.Error("SignString.error = " + Ca.GetErrorInfo());
                 return false;
             }
             else
@@ -184,7 +184,7 @@ namespace PMSCAService.DORTAZO
                 if (string.Empty != signStr)
                     return true;
 
-                Log.Error("SignString.error.aSourceStr=" + aSourceStr + ",error = " + Ca.GetErrorInfo());
+                Log.Error("SignString.error = mobile CA source string is empty");
                 return false;
             }
 
@@ -238,7 +238,7 @@ namespace PMSCAService.DORTAZO
                 validPeriodTo = mobileca.PublicMobileCAHelper.MobileCaHelper.GetEndTime();
                 if (string.Empty != validPeriodTo)
                     return true;
-                Log.Error("SignString.error = " + Ca.GetErrorInfo());
+                Log.Error("SignString.error = mobile CA end time is empty");
                 return false;
             }
 

@@ -59,10 +59,12 @@ namespace AutoBid.Tests
             {
                 ICaService esign = StartBundle().CreateCaService("ESignCA");
                 Assert.True(esign.Init());
+                string validTo, encrypted, decrypted, signature;
+                Assert.False(esign.SignString("0123456789ABCDEF", out signature));
+                Assert.Equal("", signature);
                 Assert.True(esign.SelectCaCert());
                 Assert.NotEqual("", esign.GetCertificateName());
                 Assert.NotEqual("", esign.GetCertSerialNumber());
-                string validTo, encrypted, decrypted, signature;
                 Assert.True(esign.GetValidPeriodTo(out validTo));
                 string key = "投标文件会话密钥-" + Guid.NewGuid().ToString("N");
                 Assert.True(esign.EncryptString(key, out encrypted, ""));

@@ -124,7 +124,7 @@ namespace PMSCAService.ESignCA
             //获取加密证书
             GetRequestEncryptData getRequestEncryptData = new GetRequestEncryptData
             {
-                certB64 = encryptCertBase64,
+                certB64 = string.IsNullOrEmpty(encCert) ? encryptCertBase64 : encCert,
                 plainTextB64 = shujubase64Str
             };
             String getRequestEncryptDataJson = JsonConvert.SerializeObject(getRequestEncryptData);
@@ -205,6 +205,11 @@ namespace PMSCAService.ESignCA
             string jSonString = JsonConvert.SerializeObject(getRequestString);
             string postResult = eSignHttpHelper.getPostUrl(postURL, jSonString);
             GetResponseData resultSignInfo = JsonConvert.DeserializeObject<GetResponseData>(postResult);
+            if (resultSignInfo == null || resultSignInfo.errorCode != 0 || string.IsNullOrEmpty(resultSignInfo.result))
+            {
+                signStr = "";
+                return false;
+            }
             GetReponSignInfoData getResultSignInfoDataResult = JsonConvert.DeserializeObject<GetReponSignInfoData>(resultSignInfo.result);
             string strResultMacByBase64String = getResultSignInfoDataResult.signValueB64;
             signStr = strResultMacByBase64String;
@@ -235,6 +240,10 @@ namespace PMSCAService.ESignCA
             string verifyJSonString = JsonConvert.SerializeObject(getRequestString);
             string verifyPostResult = eSignHttpHelper.getPostUrl(postURL, verifyJSonString);
             GetResponseData verifyResult = JsonConvert.DeserializeObject<GetResponseData>(verifyPostResult);
+            if (verifyResult == null || verifyResult.errorCode != 0 || string.IsNullOrEmpty(verifyResult.result))
+            {
+                return false;
+            }
             GetResponVerifySignDataInfo verifySignDataInfoResult = JsonConvert.DeserializeObject<GetResponVerifySignDataInfo>(verifyResult.result);
             string strReturnCode = verifySignDataInfoResult.errorCode;
             if (strReturnCode.Equals("0"))

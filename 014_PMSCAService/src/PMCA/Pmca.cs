@@ -157,7 +157,7 @@ namespace PMSCAService.PMCA
             var keyBytes = Encoding.Default.GetBytes(key);
             var iv = new Byte[8];
             var buffer = Encoding.UTF8.GetBytes(encryptString);
-            var provider = new DESCryptoServiceProvider { Mode = CipherMode.ECB, Padding = PaddingMode.None };
+            var provider = new DESCryptoServiceProvider { Mode = CipherMode.ECB, Padding = PaddingMode.Zeros };
             using (var stream = new MemoryStream())
             {
                 using (var cStream = new CryptoStream(stream, provider.CreateEncryptor(keyBytes, iv), CryptoStreamMode.Write))
@@ -187,7 +187,7 @@ namespace PMSCAService.PMCA
                 {
                     cStream.Write(buffer, 0, buffer.Length);
                     cStream.FlushFinalBlock();
-                    var ar2 = Encoding.UTF8.GetString(stream.ToArray());
+                    var ar2 = Encoding.UTF8.GetString(stream.ToArray()).TrimEnd('\0');
                     return ar2;
                 }
             }

@@ -92,7 +92,7 @@ namespace PMSCAService.TIMEVALEZJMobileCA
             EnReqData responseData = JsonConvert.DeserializeObject<EnReqData>(jsonActionData);
 
             encryptStr = responseData.digitalEnvelopeB64;
-            return encryptStr.Length > 0;
+            return !string.IsNullOrEmpty(encryptStr);
         }
 
         public bool DecryptString(string aSourceStr, out string decryptStr)

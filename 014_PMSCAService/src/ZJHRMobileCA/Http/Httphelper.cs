@@ -15,18 +15,24 @@ namespace PMSCAService.ZJHRMobileCA.Http
                 r.Method = "POST";
                 r.ContentType = "application/json;charset=utf-8";
                 r.ContentLength = postDataStr.Length;
-                StreamWriter writer = new StreamWriter(r.GetRequestStream(), Encoding.ASCII);
-                writer.Write(postDataStr);
-                writer.Flush();
-                HttpWebResponse resp = r.GetResponse() as HttpWebResponse;
-                String encoding = resp.ContentEncoding;
-                if (encoding == null || encoding.Length < 1)
+                using (StreamWriter writer = new StreamWriter(r.GetRequestStream(), Encoding.ASCII))
                 {
-                    encoding = "UTF-8"; //默认编码  
+                    writer.Write(postDataStr);
+                    writer.Flush();
                 }
-                StreamReader sr = new StreamReader(resp.GetResponseStream(), Encoding.GetEncoding(encoding));
-                string Results = sr.ReadToEnd();
-                return Results;
+                using (HttpWebResponse resp = r.GetResponse() as HttpWebResponse)
+                {
+                    String encoding = resp.ContentEncoding;
+                    if (encoding == null || encoding.Length < 1)
+                    {
+                        encoding = "UTF-8"; //默认编码  
+                    }
+                    using (StreamReader sr = new StreamReader(resp.GetResponseStream(), Encoding.GetEncoding(encoding)))
+                    {
+                        string Results = sr.ReadToEnd();
+                        return Results;
+                    }
+                }
             }
             catch (Exception)
             {

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PMSCAService.ZJHRMobileCA.ViewModel;
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
@@ -13,6 +14,8 @@ namespace PMSCAService.ZJHRMobileCA.View
     public partial class QrCodeView : Window
     {
         private Thread _thread; 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
         private QrCodeViewModel qrCodeViewModel { get; set; }
         public Boolean Result { get; set; } = false;
         public string QrCodeRespone { get; set; }
@@ -52,6 +55,8 @@ namespace PMSCAService.ZJHRMobileCA.View
                 System.Windows.Media.ImageSource wpfBitmap = Imaging.CreateBitmapSourceFromHBitmap(
                     hBitmap, IntPtr.Zero, Int32Rect.Empty,
                     BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(hBitmap);
+                bitmap.Dispose();
                 QrCode.Source = wpfBitmap;
             }
         }
@@ -63,9 +68,9 @@ namespace PMSCAService.ZJHRMobileCA.View
             {
                 this.Closed += MainWindow_OnClosed;
                 string ret = qrCodeViewModel.QueryQRResult();
-                JObject userInfo = (JObject)JsonConvert.DeserializeObject(ret);
-                string qrstatus = userInfo["custom"]["qrstatus"].ToString();
-                if (qrstatus.Equals("02"))
+                JObject userInfo = string.IsNullOrEmpty(ret) ? null : (JObject)JsonConvert.DeserializeObject(ret);
+                string qrstatus = userInfo?["custom"]?["qrstatus"]?.ToString();
+                if ("02".Equals(qrstatus))
                 {
                     QrCodeRespone = ret;
                     this.Dispatcher?.BeginInvoke(new Action(() =>

@@ -23,7 +23,7 @@ namespace PMSCAService.ZJHRMobileCA.ViewModel
             set
             {
                 _QrCodeViewText = value;
-                this.RaisePropertyChanged("SelectItem");
+                this.RaisePropertyChanged("QrCodeViewText");
             }
         }
         /// <summary>

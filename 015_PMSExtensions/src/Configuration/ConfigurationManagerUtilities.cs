@@ -54,13 +54,13 @@ public static class ConfigurationManagerUtilities
     public static double DictionarySectionValueAsDouble(string sectionPath, string key)
     {
         var getResult = GetDictionarySectionValueAsIConvertible(sectionPath, key, out var convertible);
-        return getResult ? convertible.ToDouble(CultureInfo.CurrentCulture) : 0;
+        return getResult ? convertible.ToDouble(CultureInfo.InvariantCulture) : 0;
     }
 
     public static DateTime DictionarySectionValueAsDateTime(string sectionPath, string key)
     {
         var getResult = GetDictionarySectionValueAsIConvertible(sectionPath, key, out var convertible);
-        return !getResult ? default : convertible.ToDateTime(CultureInfo.CurrentCulture);
+        return !getResult ? default : convertible.ToDateTime(CultureInfo.InvariantCulture);
     }
 
     #endregion hashtable section

@@ -27,7 +27,7 @@ public class AesEncryptDecrypt
         if (string.IsNullOrEmpty(key)) throw new ArgumentNullException(key);
         if (!GenerateKeyAndIv(key, out var keyBytes, out var ivBytes)) return string.Empty;
 
-        var plainTextWithHeader = PmsAesHeader + planText.Trim();
+        var plainTextWithHeader = PmsAesHeader + planText;
         var plainBytes = Encoding.UTF8.GetBytes(plainTextWithHeader);
         var encryptedBytes = AesHelper.AesEncrypt
             (keyBytes, plainBytes, CipherMode.CBC, PaddingMode.PKCS7, ivBytes);
@@ -41,8 +41,16 @@ public class AesEncryptDecrypt
         if (string.IsNullOrEmpty(key)) throw new ArgumentNullException(key);
         if (!GenerateKeyAndIv(key, out var keyBytes, out var ivBytes)) return string.Empty;
         var acceptBytes = Convert.FromBase64String(cipherText);
-        var decryptedBytes =
-            AesHelper.AesDecrypt(keyBytes, acceptBytes, CipherMode.CBC, PaddingMode.PKCS7, ivBytes);
+        byte[] decryptedBytes;
+        try
+        {
+            decryptedBytes =
+                AesHelper.AesDecrypt(keyBytes, acceptBytes, CipherMode.CBC, PaddingMode.PKCS7, ivBytes);
+        }
+        catch (CryptographicException)
+        {
+            return string.Empty;
+        }
         var decryptedString = Encoding.UTF8.GetString(decryptedBytes);
         if (!decryptedString.StartsWith(PmsAesHeader)) return string.Empty;
 

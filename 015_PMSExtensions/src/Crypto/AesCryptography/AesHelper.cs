@@ -65,11 +65,11 @@ internal static class AesHelper
         byte[] iv = null!)
     {
         // 获取加密算法对象
-        Aes? aes = CreateAes(key, iv, mode, padding);
+        using Aes? aes = CreateAes(key, iv, mode, padding);
         if (aes == null) return new byte[0];
 
         // 获取加密转换对象
-        ICryptoTransform transform = aes.CreateEncryptor();
+        using ICryptoTransform transform = aes.CreateEncryptor();
 
         return transform.TransformFinalBlock(planBytes, 0, planBytes.Length);
     }
@@ -89,11 +89,11 @@ internal static class AesHelper
         byte[] iv = null!)
     {
         // 获取加密算法对象
-        Aes? aes = CreateAes(key, iv, mode, padding);
+        using Aes? aes = CreateAes(key, iv, mode, padding);
         if (aes == null) return new byte[0];
 
         // 获取加密转换对象
-        ICryptoTransform transform = aes.CreateDecryptor();
+        using ICryptoTransform transform = aes.CreateDecryptor();
 
         return transform.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
     }

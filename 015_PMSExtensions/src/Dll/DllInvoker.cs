@@ -11,7 +11,9 @@ public class DllInvoker : IDisposable
     public bool Init(string dllPath)
     {
         if (string.IsNullOrEmpty(dllPath)) return false;
-        _dllHandlePtr = Kernel32Methods.LoadLibrary(dllPath);
+        var handle = Kernel32Methods.LoadLibrary(dllPath);
+        ReleaseUnmanagedResources();
+        _dllHandlePtr = handle;
         return _dllHandlePtr != IntPtr.Zero;
     }
 
@@ -31,7 +33,9 @@ public class DllInvoker : IDisposable
 
     private void ReleaseUnmanagedResources()
     {
-        if (_dllHandlePtr != IntPtr.Zero) Kernel32Methods.FreeLibrary(_dllHandlePtr);
+        if (_dllHandlePtr == IntPtr.Zero) return;
+        Kernel32Methods.FreeLibrary(_dllHandlePtr);
+        _dllHandlePtr = IntPtr.Zero;
     }
 
     public void Dispose()

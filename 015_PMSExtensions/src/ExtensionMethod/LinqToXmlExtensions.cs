@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml.Linq;
 
 namespace PMSExtensions.ExtensionMethod;
@@ -7,7 +8,7 @@ public static class LinqToXmlExtensions
 {
     public static double AttrAsDouble(this XElement element, XName name, double def = 0)
     {
-        return double.TryParse(element?.Attribute(name)?.Value, out var result) ? result : def;
+        return double.TryParse(element?.Attribute(name)?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result) ? result : def;
     }
 
     public static long AttrAsInt64(this XElement element, XName name, long def = 0)

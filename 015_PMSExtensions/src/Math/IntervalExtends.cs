@@ -10,7 +10,7 @@ public static class IntervalExtends
     {
         leftEndPoint = rightEndPoint = string.Empty;
         if (string.IsNullOrEmpty(expression) || string.IsNullOrEmpty(delimiter)) return false;
-        var endPoints = Regex.Split(expression, delimiter);
+        var endPoints = Regex.Split(expression, Regex.Escape(delimiter));
         if (endPoints.Length != 2) return false;
         leftEndPoint = endPoints[0];
         rightEndPoint = endPoints[1];
@@ -66,8 +66,15 @@ public static class IntervalExtends
         if (converter == null) return null;
         if (!SplitEndPoint(expression, delimiter, out var leftEndPoint, out var rightEndPoint)) return null;
         var left = ParseToEndPoint(leftEndPoint, converter);
+        if (left == null && !IsUnboundedEndPoint(leftEndPoint)) return null;
         var right = ParseToEndPoint(rightEndPoint, converter);
+        if (right == null && !IsUnboundedEndPoint(rightEndPoint)) return null;
         return new Interval<T> { LeftEndPoint = left, RightEndPoint = right };
+    }
+
+    private static bool IsUnboundedEndPoint(string expression)
+    {
+        return IsEndPointExpression(expression, out _) && expression.Trim(' ', '(', ')', '[', ']').Length == 0;
     }
 
     private static bool InLeftEndPoint<T>(EndPoint<T> leftEndPoint, T value) where T : IComparable<T>

@@ -33,12 +33,15 @@ public static class TypeOrInstanceReflectionHelper
 
     public static bool IsInheritFromGeneric(object instance, Type genericType)
     {
-        if (!instance.GetType().IsGenericType || !genericType.IsGenericType)
+        if (!genericType.IsGenericType)
         {
             return false;
         }
 
-        var type1 = instance.GetType().GetGenericTypeDefinition();
-        return type1 == genericType;
+        for (var type1 = instance.GetType(); type1 != null; type1 = type1.BaseType)
+        {
+            if (type1.IsGenericType && type1.GetGenericTypeDefinition() == genericType) return true;
+        }
+        return false;
     }
 }

@@ -67,12 +67,11 @@ namespace PMSPlatFrameWork.ui
                     toolBar[i].ButtonGroups = toolBar[i].ButtonGroups.OrderBy(a => a.CommandIndex).ToList();
                     foreach (var buttonInfo in toolBar[i].ButtonGroups)
                     {
-                        // This is break, not continue, so the first unregistered token ends the
-                        // group. For tokens A, X and B where X has no action, only A is shown, and
-                        // the group is still added. A null Token makes ContainsKey throw
+                        // An unregistered token is skipped, so later buttons in the group are
+                        // still shown. A null Token makes ContainsKey throw
                         // ArgumentNullException.
                         if (!buttoncommandActions.ButtonActions.ContainsKey(buttonInfo.Token))
-                            break;
+                            continue;
 
                         if (!buttonInfo.Visible)
                             continue;

@@ -216,8 +216,14 @@ namespace PMSPlatFrameWork.ui.viewmodel
         public void RemoveWizardView(string refer)
         {
             // The label is rebuilt from the remaining pages because the removed text could sit
-            // anywhere in the chain.
+            // anywhere in the chain. The index follows the shown page, or is clamped if it was removed.
+            var active = Composite.GetActiveViewPart();
             Composite.RemoveViewPart(refer);
+            for (int i = 0; i < Composite.GetViewPartCount(); i++)
+                if (ReferenceEquals(Composite.GetViewPart(i), active))
+                    FCurrent = i;
+            if (FCurrent > Composite.GetViewPartCount() - 1)
+                FCurrent = Composite.GetViewPartCount() - 1;
             UpdateWizardLabel();
             UpdateWizard();
         }

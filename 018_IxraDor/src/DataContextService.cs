@@ -44,6 +44,8 @@ namespace IxraDor
             this.Tip?.SetProgress(0,"");
             var task = new Task<ITbDataContext>(() =>
             {
+              try
+              {
                 File.SetAttributes(filename, FileAttributes.Normal);
                 using (var fileDoc = new FileDoc())
                 {
@@ -136,6 +138,13 @@ namespace IxraDor
                     this.Tip?.Close();
                     return dataContext;
                 }
+              }
+              catch (Exception ex)
+              {
+                  BundleActivator.Log.Error(string.Format("打开文件失败!{0}", ex));
+                  this.Tip?.Close();
+                  return null;
+              }
             });
             task.Start();
             this.Tip?.ShowDialog("正在打开文件...");

@@ -324,14 +324,14 @@ namespace IxraDor
                 {
                     //项目文件
                     var fileVersion = Path.Combine(zbDataContext.TemporaryPath, item.DbPath);
-                    if (File.Exists(fileVersion))
+                    if (File.Exists(fileVersion) && IsInsideFolder(zbDataContext.TemporaryPath, fileVersion))
                     {
                         var fileName = Path.GetFileName(item.DbPath);
                         File.Copy(fileVersion, Path.Combine(TemporaryPath, fileName));
                     }
                     //提取值
                     var fileVersion1 = Path.Combine(zbDataContext.TemporaryPath, item.QdPath);
-                    if (File.Exists(fileVersion1))
+                    if (File.Exists(fileVersion1) && IsInsideFolder(zbDataContext.TemporaryPath, fileVersion1))
                     {
                         var fileName = Path.GetFileName(item.QdPath);
                         File.Copy(fileVersion1, Path.Combine(TemporaryPath, fileName));
@@ -738,7 +738,7 @@ namespace IxraDor
             UpdateAddToken(PmsConsts.BusMergeOrderToken, mergeOrder, "");
             //读取评审办法中的技术评审方法,判断是否是认可性初审
             var revireConfigPath = Path.Combine(zbDataContext.TemporaryPath, "ReviewConfiguration.xml");
-            var revireConfigXml = XElement.Load(revireConfigPath);
+            var revireConfigXml = File.Exists(revireConfigPath) ? XElement.Load(revireConfigPath) : new XElement("configuration");
             var tecreviewtypes = revireConfigXml.Descendants("add").Select(add => new { add, key = add.Attribute("key")?.Value ?? string.Empty, }).Select(a => new { k = a, value = a.add.Attribute("value")?.Value ?? string.Empty, }).Select(a => new { v = a, Value = a.k.add.Attribute("Value")?.Value ?? string.Empty, }).Where(a => PmsConsts.TecsealedToken.Equals(a.v.k.key, StringComparison.InvariantCultureIgnoreCase)).Select(a => string.IsNullOrEmpty(a.v.value) ? a.Value : a.v.value).ToList();
 
             if (tecreviewtypes.Any())
@@ -928,6 +928,7 @@ namespace IxraDor
             }
             set
             {
+                _bulidConfiguration = value;
                 if (string.IsNullOrEmpty(this.BuildPath))
                 {
                     InitBuildConfiguration(this.TemporaryPath);
@@ -936,7 +937,6 @@ namespace IxraDor
                 {
                     InitBuildConfiguration(this.BuildPath);
                 }
-                _bulidConfiguration = value;
             }
         }
 

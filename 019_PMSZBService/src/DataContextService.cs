@@ -105,6 +105,7 @@ namespace PMSZBService
                     return null;
                 }
             });
+            task.ContinueWith(t => { if (t.IsFaulted) Tip?.Close(); });
             task.Start();
             Tip?.ShowDialog("正在打开文件...");
             return task.Result;
@@ -293,7 +294,7 @@ namespace PMSZBService
             var newhint = hint;
             foreach (var item in zbaddcategorys.AddCategoryList)
             {
-                newhint = ReplaceTextHint(hint, item.Adds);
+                newhint = ReplaceTextHint(newhint, item.Adds);
             }
 
             return newhint;

@@ -405,6 +405,10 @@ namespace PMSZBService
 
         private bool UpdateAttach()
         {
+            if (Configuration == null)
+            {
+                return true;
+            }
             
             var find = Configuration.Attachments.AttachmentList.FirstOrDefault(p =>
                 p.Token.Equals(PmsConsts.TokenAttachmentTemplateGrademethod, StringComparison.OrdinalIgnoreCase));

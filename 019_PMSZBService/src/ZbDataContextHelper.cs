@@ -96,6 +96,7 @@ namespace PMSZBService
                 Tip?.Close();
                 return true;
             });
+            task.ContinueWith(t => { if (t.IsFaulted) Tip?.Close(); });
             task.Start();
             Tip?.ShowDialog("正在保存文件,请稍候...");
             return task.Result;
@@ -208,6 +209,7 @@ namespace PMSZBService
                 Tip?.Close();
                 return true;
             });
+            task.ContinueWith(t => { if (t.IsFaulted) Tip?.Close(); });
             task.Start();
             Tip?.ShowDialog("正在保存文件,请稍候...");
             return task.Result;
@@ -269,6 +271,7 @@ namespace PMSZBService
                 Tip?.Close();
                 return true;
             });
+            task.ContinueWith(t => { if (t.IsFaulted) Tip?.Close(); });
             task.Start();
             Tip?.ShowDialog("正在保存文件,请稍候...");
             return task.Result;
@@ -305,7 +308,8 @@ namespace PMSZBService
                     }
                     else if (class1.Equals(PmsConsts.ZbJmClass2))
                     {
-                        pass = AesHelper.AesDecrypt(AppHelper.PwdCode.Substring(1, 24), Key);
+                        passwd = AppHelper.PwdCode.Substring(1, 24);
+                        pass = AesHelper.AesDecrypt(passwd, Key);
                     }
 
                     var un7Z = PmZipUtils.Un7Z(zbDataContext.FileName, zbDataContext.TemporaryPath, pass);
@@ -321,6 +325,11 @@ namespace PMSZBService
                         Log.Error("pack file error..");
                         return false;
                     }
+                }
+                else
+                {
+                    Log.Error("verify file crc error..");
+                    return false;
                 }
             }
             return true;

@@ -368,7 +368,7 @@ namespace ServiceContract.drarolia.Consts
         //招标文件包括招标文件和招标补充文件
         public static readonly string FilterZbfile = "招标标书(*.招标文件;*.补充文件;*.资格预审文件;" +
                                                      "*.资格预审补充文件;*.交易文件;*.采购文件;.采购补充文件)|*.招标文件;*.补充文件;" +
-                                                     "*.资格预审文件;*.资格预审补充文件;*.交易文件;*.采购文件;.采购补充文件";
+                                                     "*.资格预审文件;*.资格预审补充文件;*.交易文件;*.采购文件;*.采购补充文件";
 
         public static readonly string FilterWord = "Word(*.doc)|*.doc";
         public static readonly string FilterPdf = "PDF(*.pdf)|*.pdf";

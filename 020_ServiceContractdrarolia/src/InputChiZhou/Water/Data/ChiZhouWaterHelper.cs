@@ -24,9 +24,10 @@ namespace ServiceContract.drarolia.InputChiZhou.Water.Data
         public static void SaveChiZhouWater(ZaoJiaWenJian js, string filePath)
         {
             var xmlSerialize = new XmlSerializer(typeof(ZaoJiaWenJian));
-            var fs = new FileStream(filePath, FileMode.Create);
-            xmlSerialize.Serialize(fs, js);
-            fs.Close();
+            using (var fs = new FileStream(filePath, FileMode.Create))
+            {
+                xmlSerialize.Serialize(fs, js);
+            }
         }
     }
 }

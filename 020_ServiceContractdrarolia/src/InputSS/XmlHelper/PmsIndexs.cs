@@ -77,6 +77,12 @@ namespace ServiceContract.drarolia.InputSS.XmlHelper
 
         public ZtVarConfig()
         {
+            Head = new List<Index>();
+            Projectfee = new List<Index>();
+            Zb = new List<Index>();
+            Zbdl = new List<Index>();
+            Zjzx = new List<Index>();
+            Tb = new List<Index>();
             Info = new List<Index>();
             StdFee = new List<Index>();
             Fee = new List<Index>();

@@ -38,9 +38,10 @@ namespace ServiceContract.drarolia.InputSSWC.Data
         public static void SaveRateIncludedConfig(string path, RateIncludedConfig cf)
         {
             var xs = new XmlSerializer(typeof(RateIncludedConfig));
-            FileStream fs1 = new FileStream(path, FileMode.Create);
-            xs.Serialize(fs1, cf);
-            fs1.Close();
+            using (FileStream fs1 = new FileStream(path, FileMode.Create))
+            {
+                xs.Serialize(fs1, cf);
+            }
         }
     }
 }

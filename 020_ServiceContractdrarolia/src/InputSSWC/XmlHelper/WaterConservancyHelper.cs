@@ -30,9 +30,10 @@ namespace ServiceContract.drarolia.InputSSWC.XmlHelper
         public static void SaveWaterConservancy(浙江省水利工程建设项目 js, string filePath)
         {
             var xs = new XmlSerializer(typeof(浙江省水利工程建设项目));
-            FileStream fs1 = new FileStream(filePath, FileMode.Create);
-            xs.Serialize(fs1, js);
-            fs1.Close();
+            using (FileStream fs1 = new FileStream(filePath, FileMode.Create))
+            {
+                xs.Serialize(fs1, js);
+            }
         }
     }
 

@@ -32,9 +32,10 @@ namespace ServiceContract.drarolia.InputXiangShan.Build.Data
         public static void SaveXiangShanBuild(浙江省建设工程计价成果文件数据标准 js, string filePath)
         {
             XmlSerializer ser = new XmlSerializer(typeof(浙江省建设工程计价成果文件数据标准));
-            FileStream fs = new FileStream(filePath, FileMode.Create);
-            ser.Serialize(fs, js);
-            fs.Close();
+            using (FileStream fs = new FileStream(filePath, FileMode.Create))
+            {
+                ser.Serialize(fs, js);
+            }
         }
     }
 }

@@ -32,9 +32,10 @@ namespace ServiceContract.drarolia.InputZheJiang.Build.Data
         public static void SaveZheJiangBuild(浙江省建设工程计价成果文件数据标准 js, string filePath)
         {
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(浙江省建设工程计价成果文件数据标准));
-            System.IO.FileStream stream = new System.IO.FileStream(filePath, System.IO.FileMode.Create);
-            xmlSerializer.Serialize(stream, js);
-            stream.Close();
+            using (System.IO.FileStream stream = new System.IO.FileStream(filePath, System.IO.FileMode.Create))
+            {
+                xmlSerializer.Serialize(stream, js);
+            }
         }
         
     }

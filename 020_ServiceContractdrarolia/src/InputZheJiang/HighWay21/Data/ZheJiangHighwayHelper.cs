@@ -23,9 +23,10 @@ namespace ServiceContract.drarolia.InputZheJiang.HighWay21.Data {
         {
             var xmlFormat = new XmlSerializer(typeof(浙江公路工程));
 
-            var writer = new System.IO.FileStream(filePath, System.IO.FileMode.Create);
-            xmlFormat.Serialize(writer, js);
-            writer.Close();
+            using (var writer = new System.IO.FileStream(filePath, System.IO.FileMode.Create))
+            {
+                xmlFormat.Serialize(writer, js);
+            }
 
         }
 

@@ -58,23 +58,26 @@ namespace ServiceContract.drarolia.Public
 
         private static string DecryptPmAesEcbKey128NoPadding(string key, string cryptoGraph)
         {
-            var aes = Aes.Create("AES");
-            if (aes == null)
+            using (var aes = Aes.Create("AES"))
             {
-                return string.Empty;
+                if (aes == null)
+                {
+                    return string.Empty;
+                }
+
+                aes.Mode = CipherMode.ECB;
+                aes.Padding = PaddingMode.None;
+                aes.Key = FillKey128(key);
+
+                using (var decryptor = aes.CreateDecryptor())
+                {
+                    var pureCryptoGraphBytes = GetPureCryptoGraphDataBytes(cryptoGraph);
+                    var binaryData = decryptor.TransformFinalBlock(pureCryptoGraphBytes, 0, pureCryptoGraphBytes.Length);
+
+                    var pureBase64 = Encoding.ASCII.GetString(binaryData);
+                    return pureBase64;
+                }
             }
-
-            aes.Mode = CipherMode.ECB;
-            aes.Padding = PaddingMode.None;
-            aes.Key = FillKey128(key);
-
-            var decryptor = aes.CreateDecryptor();
-
-            var pureCryptoGraphBytes = GetPureCryptoGraphDataBytes(cryptoGraph);
-            var binaryData = decryptor.TransformFinalBlock(pureCryptoGraphBytes, 0, pureCryptoGraphBytes.Length);
-
-            var pureBase64 = Encoding.ASCII.GetString(binaryData);
-            return pureBase64;
         }
 
         private static byte[] FillKey128(string key)

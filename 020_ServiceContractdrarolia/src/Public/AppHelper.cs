@@ -432,6 +432,10 @@ namespace ServiceContract.drarolia.Public
                 {
                     wordDoc.Close();
                 }
+                if (wordapp != null)
+                {
+                    wordapp.Quit();
+                }
             }
             return isConvert;
         }
@@ -721,6 +725,8 @@ namespace ServiceContract.drarolia.Public
                 HttpWebResponse _WebResponse = (HttpWebResponse)request.GetResponse();
                 System.IO.StreamReader _StreamReader = new System.IO.StreamReader(_WebResponse.GetResponseStream(), System.Text.Encoding.UTF8);
                 tempip = _StreamReader.ReadToEnd();
+                _StreamReader.Close();
+                _WebResponse.Close();
                 if (!string.IsNullOrEmpty(tempip))
                 {
                     if (IsValidIpV4Address(tempip))
@@ -760,9 +766,11 @@ namespace ServiceContract.drarolia.Public
 
                 System.IO.StreamReader _StreamReader = new System.IO.StreamReader(_WebResponse.GetResponseStream(), System.Text.Encoding.UTF8);
                 tempip = _StreamReader.ReadToEnd();
+                _StreamReader.Close();
+                _WebResponse.Close();
                 if (!string.IsNullOrEmpty(tempip))
                 {
-                    if (IsValidIpV4Address(tempip))
+                    if (IsValidIpV4Address(tempip.Split(':')[0]))
                     {
                         return tempip;
                     }
@@ -818,6 +826,8 @@ namespace ServiceContract.drarolia.Public
                 HttpWebResponse _WebResponse = (HttpWebResponse)request.GetResponse();
                 System.IO.StreamReader _StreamReader = new System.IO.StreamReader(_WebResponse.GetResponseStream(), System.Text.Encoding.UTF8);
                 tempip = _StreamReader.ReadToEnd();
+                _StreamReader.Close();
+                _WebResponse.Close();
                 if (!string.IsNullOrEmpty(tempip))
                 {
                     return tempip;
@@ -969,7 +979,7 @@ namespace ServiceContract.drarolia.Public
                             if (regRkKey != null)
                             {
                                 object path1 = regRkKey.GetValue("path");
-                                if (path1.Equals(path))
+                                if (path1 != null && path1.Equals(path))
                                 {
                                     regRkKey.Close();
                                     numberid = idstr;

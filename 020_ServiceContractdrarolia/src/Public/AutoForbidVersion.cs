@@ -354,6 +354,8 @@ namespace ServiceContract.drarolia.Public
                         NullValueHandling = NullValueHandling.Include
                     };
                     ResponseMessage<Errorinfo> responseResult = JsonConvert.DeserializeObject<ResponseMessage<Errorinfo>>(result, setting);
+                    readStream.Close();
+                    webResponse.Close();
                     if (responseResult.returnCode == ReturnCodeByLog.ReturncodeError1001)
                     {
                         return false;

@@ -214,12 +214,14 @@ namespace ServiceContract.drarolia.Public
             byte[] rgbKey = Encoding.UTF8.GetBytes(key.Substring(0, 8));
             byte[] rgbIV = rgbKey;
             byte[] inputByteArray = Encoding.UTF8.GetBytes(encryptString);
-            DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
-            MemoryStream mStream = new MemoryStream();
-            CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateEncryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
-            cStream.Write(inputByteArray, 0, inputByteArray.Length);
-            cStream.FlushFinalBlock();
-            return Convert.ToBase64String(mStream.ToArray());
+            using (DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider())
+            using (MemoryStream mStream = new MemoryStream())
+            using (CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateEncryptor(rgbKey, rgbIV), CryptoStreamMode.Write))
+            {
+                cStream.Write(inputByteArray, 0, inputByteArray.Length);
+                cStream.FlushFinalBlock();
+                return Convert.ToBase64String(mStream.ToArray());
+            }
         }
 
         #endregion
@@ -326,7 +328,7 @@ namespace ServiceContract.drarolia.Public
             cStream.Write(inputByteArray, 0, inputByteArray.Length);
             cStream.FlushFinalBlock();
 
-            return System.Text.Encoding.UTF8.GetString(mStream.ToArray()).Trim();
+            return System.Text.Encoding.UTF8.GetString(mStream.ToArray()).TrimEnd('\0').Trim();
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace ServiceContract.drarolia.Public
         {
             if (IsNum(fieldInfo.PropertyType))
             {
-                return -1;
+                return fieldInfo.PropertyType == typeof(byte) ? (object)unchecked((byte)-1) : -1;
             }
             else if (IsBool(fieldInfo.PropertyType))
             {

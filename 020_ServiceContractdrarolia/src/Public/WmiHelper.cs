@@ -41,8 +41,9 @@ namespace ServiceContract.drarolia.Public
             string diskDriverId = "unknown";
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql);
-                foreach (ManagementObject obj in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql))
+                using (ManagementObjectCollection results = searcher.Get())
+                foreach (ManagementObject obj in results)
                 {
                     // Only the first match is used; a null SerialNumber makes ToString throw,
                     // which lands in the catch and leaves "unknown".
@@ -73,8 +74,9 @@ namespace ServiceContract.drarolia.Public
             string cpuId = "unknown";
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql);
-                foreach (ManagementObject obj in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql))
+                using (ManagementObjectCollection results = searcher.Get())
+                foreach (ManagementObject obj in results)
                 {
                     cpuId = obj.Properties["ProcessorId"].Value.ToString().Trim();
                     break;
@@ -100,8 +102,9 @@ namespace ServiceContract.drarolia.Public
             {
                 // Only adapters that have a MAC and are IP-enabled are returned, so other adapters
                 // never take up an index.
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * From Win32_NetWorkAdapterConfiguration Where (MACAddress Is Not NULL and IPEnabled=True)");
-                foreach (ManagementObject obj in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * From Win32_NetWorkAdapterConfiguration Where (MACAddress Is Not NULL and IPEnabled=True)"))
+                using (ManagementObjectCollection results = searcher.Get())
+                foreach (ManagementObject obj in results)
                 {
                     // Counts down through the matches: with netWorkAdapterIndex 2 the first two
                     // adapters are skipped and the third one's MAC is returned. If fewer adapters
@@ -140,8 +143,9 @@ namespace ServiceContract.drarolia.Public
             string cpuId = "unknown";
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql);
-                foreach (ManagementObject obj in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql))
+                using (ManagementObjectCollection results = searcher.Get())
+                foreach (ManagementObject obj in results)
                 {
                     cpuId = obj.Properties["ProcessorId"].Value.ToString().Trim();
                     break;
@@ -170,8 +174,9 @@ namespace ServiceContract.drarolia.Public
             string diskDriverId = "unknown";
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql);
-                foreach (ManagementObject obj in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql))
+                using (ManagementObjectCollection results = searcher.Get())
+                foreach (ManagementObject obj in results)
                 {
                     diskDriverId = obj.Properties["SerialNumber"].Value.ToString().Trim();
                     break;
@@ -197,8 +202,9 @@ namespace ServiceContract.drarolia.Public
             {
                 // Unlike GetMacAddress, this query has no IPEnabled filter, so every adapter with
                 // a MAC is listed, in the order WMI returns them.
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * From Win32_NetWorkAdapterConfiguration Where (MACAddress Is Not NULL)");
-                foreach (ManagementObject obj in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * From Win32_NetWorkAdapterConfiguration Where (MACAddress Is Not NULL)"))
+                using (ManagementObjectCollection results = searcher.Get())
+                foreach (ManagementObject obj in results)
                 {
                     var macAddress = obj.Properties["MACAddress"].Value.ToString().Trim();
                     lstRet.Add(macAddress);
@@ -222,8 +228,9 @@ namespace ServiceContract.drarolia.Public
             List<string> lstRet = new List<string>();
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * From Win32_NetWorkAdapterConfiguration Where ( IPEnabled = True)");
-                foreach (ManagementObject obj in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * From Win32_NetWorkAdapterConfiguration Where ( IPEnabled = True)"))
+                using (ManagementObjectCollection results = searcher.Get())
+                foreach (ManagementObject obj in results)
                 {
                     // Only the first entry of each adapter's IPAddress array is taken, so an
                     // adapter with several addresses contributes one item.
@@ -249,8 +256,9 @@ namespace ServiceContract.drarolia.Public
             var boardSn = "unknown";
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql);
-                foreach (ManagementObject obj in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql))
+                using (ManagementObjectCollection results = searcher.Get())
+                foreach (ManagementObject obj in results)
                 {
                    boardSn= obj.Properties["SerialNumber"].Value.ToString().Trim();
                    break;

@@ -17,10 +17,10 @@ namespace ServiceContract.drarolia.tb
         public static void SaveBusConf(string path, BusConf cf)
         {
             XmlSerializer xs = new XmlSerializer(typeof(BusConf));
-            FileStream fs = new FileStream(path, FileMode.Create);
-
-            xs.Serialize(fs, cf);
-            fs.Close();
+            using (FileStream fs = new FileStream(path, FileMode.Create))
+            {
+                xs.Serialize(fs, cf);
+            }
         }
     }
 

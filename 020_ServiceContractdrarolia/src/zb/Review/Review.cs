@@ -387,7 +387,7 @@ namespace ServiceContract.drarolia.zb.Review
             }
             set
             {
-                Des = value.Value;
+                Des = value?.Value;
             }
         }
 
@@ -491,7 +491,7 @@ namespace ServiceContract.drarolia.zb.Review
             }
             set
             {
-                Des = value.Value;
+                Des = value?.Value;
             }
         }
 

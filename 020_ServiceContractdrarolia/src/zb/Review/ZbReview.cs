@@ -411,7 +411,7 @@ namespace ServiceContract.drarolia.zb.Review
                 _des = value;
                 RaisePropertiesChanged("Des");
                 //遍历章节所有内容，替换para
-                if (Adds == null) return;
+                if (Adds == null || _des == null) return;
 
                 foreach (Add add in Adds.AddList)
                 {
@@ -433,7 +433,7 @@ namespace ServiceContract.drarolia.zb.Review
                 var xmlDoc = new XmlDocument();
                 return xmlDoc.CreateCDataSection(Des);
             }
-            set { Des = value.Value; }
+            set { Des = value?.Value; }
         }
 
 
@@ -658,7 +658,7 @@ namespace ServiceContract.drarolia.zb.Review
                 var xmlDoc = new XmlDocument();
                 return xmlDoc.CreateCDataSection(Des);
             }
-            set { Des = value.Value; }
+            set { Des = value?.Value; }
         }
         [XmlElement("ReviewRegion")]
         public ReviewRegion ReviewRegion
@@ -771,7 +771,7 @@ namespace ServiceContract.drarolia.zb.Review
                 var xmlDoc = new XmlDocument();
                 return xmlDoc.CreateCDataSection(Des);
             }
-            set { Des = value.Value; }
+            set { Des = value?.Value; }
         }
         /// <summary>
         /// 替换的组合
@@ -1214,7 +1214,7 @@ namespace ServiceContract.drarolia.zb.Review
         /// <param name="needchanged"></param>
         private void OnNeedDescriptionChangMessage(NeedDescriptionBH needchanged)
         {
-            if (needchanged.IsChange == 1)
+            if (needchanged.IsChange == 1 && _des != null)
             {
                 foreach (var addCategory in AddCategorys.AddCategoryList)
                 {
@@ -1374,6 +1374,7 @@ namespace ServiceContract.drarolia.zb.Review
                 _des = value;
                 RaisePropertyChanged("Des");
                 OutDes = _des;
+                if (_des == null) return;
                 foreach (var add in Adds.AddList)
                 {
                     OutDes = OutDes.Replace("{" + add.Key + "}", add.Value);
@@ -1389,7 +1390,7 @@ namespace ServiceContract.drarolia.zb.Review
                 var xmlDoc = new XmlDocument();
                 return xmlDoc.CreateCDataSection(Des);
             }
-            set { Des = value.Value; }
+            set { Des = value?.Value; }
         }
         /// <summary>
         /// 引用的常量集合
@@ -1398,7 +1399,12 @@ namespace ServiceContract.drarolia.zb.Review
         public ZbAdds Adds
         {
             get { return _zbAdds; }
-            set { _zbAdds = value; RaisePropertyChanged("Adds"); }
+            set
+            {
+                _zbAdds = value;
+                RaisePropertyChanged("Adds");
+                if (_des != null && value != null) Des = _des;
+            }
         }
         #endregion
 
@@ -1469,7 +1475,7 @@ namespace ServiceContract.drarolia.zb.Review
             {
                 _des = value;
                 RaisePropertyChanged("Des");
-                if (Adds == null) return;
+                if (Adds == null || _des == null) return;
                 foreach (var add in Adds.AddList)
                 {
                     _des = _des.Replace("{" + add.Key + "}", add.Value);
@@ -1487,7 +1493,7 @@ namespace ServiceContract.drarolia.zb.Review
                 var xmlDoc = new XmlDocument();
                 return xmlDoc.CreateCDataSection(Des);
             }
-            set { Des = value.Value; }
+            set { Des = value?.Value; }
         }
         /// <summary>
         /// 替换的组合

@@ -1110,7 +1110,11 @@ namespace AutoBidValtatoCli
                 if (response.ContainsKey("code")) return GetInt(response, "code", -1) != 0;
             }
             catch { }
-            return result.IndexOf("success", StringComparison.OrdinalIgnoreCase) < 0 && result.IndexOf("成功", StringComparison.OrdinalIgnoreCase) < 0;
+            return (result.IndexOf("success", StringComparison.OrdinalIgnoreCase) < 0 && result.IndexOf("成功", StringComparison.OrdinalIgnoreCase) < 0) ||
+                result.IndexOf("unsuccess", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                result.IndexOf("not success", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                result.IndexOf("不成功", StringComparison.Ordinal) >= 0 ||
+                result.IndexOf("未成功", StringComparison.Ordinal) >= 0;
         }
 
         private static IDictionary<string, object> AsDictionary(object value)

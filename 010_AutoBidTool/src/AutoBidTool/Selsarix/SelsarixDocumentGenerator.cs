@@ -332,7 +332,7 @@ namespace AutoBidTool.Selsarix
                 if (row.ParentNode == null)
                     continue;
                 var rowText = CleanNodeText(row.GetText());
-                if (IsEffectivelyEmpty(rowText))
+                if (IsEffectivelyEmpty(rowText) && row.GetChildNodes(NodeType.Shape, true).Count == 0)
                     row.Remove();
             }
         }
@@ -347,7 +347,7 @@ namespace AutoBidTool.Selsarix
                     foreach (Paragraph paragraph in body.Paragraphs.Cast<Paragraph>().ToList())
                     {
                         var text = CleanNodeText(paragraph.GetText());
-                        var isEmpty = IsEffectivelyEmpty(text);
+                        var isEmpty = IsEffectivelyEmpty(text) && paragraph.GetChildNodes(NodeType.Shape, true).Count == 0;
                         if (isEmpty && previousWasEmpty && paragraph.ParentNode != null)
                             paragraph.Remove();
                         previousWasEmpty = isEmpty;

@@ -11,7 +11,7 @@ namespace AutoBidTool.Selsarix
         private static readonly object LockObject = new object();
         private static string _logDirectory;
         private static readonly Regex SecretAssignment = new Regex(
-            @"(?i)(pin|password|passwd|capassword|cookie|csrf(?:token)?|repeat(?:token)?|authorization|sign_cert|exchange_cert|certB64|plainTextB64|sealData)\s*([:=])\s*([^\s,;|&]+)",
+            @"(?i)(pin|password|passwd|capassword|cookie|csrf(?:token)?|repeat(?:token)?|authorization|sign_cert|exchange_cert|certB64|plainTextB64|sealData)\s*([:=])\s*((?<=authorization\s*[:=]\s*)[^\s,;|&]+(?:\s+[^\s,;|&]+)?|(?<=cookie\s*[:=]\s*)[^\s,;|&]+(?:\s*;\s*[^\s,;|&]+)*|[^\s,;|&]+)",
             RegexOptions.CultureInvariant);
 
         internal static void Init(string baseDir)

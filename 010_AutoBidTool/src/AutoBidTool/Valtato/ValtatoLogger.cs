@@ -11,7 +11,7 @@ namespace AutoBidTool.Valtato
     internal static class ValtatoLogger
     {
         static readonly object LockObject = new object();
-        static readonly Regex SecretAssignment = new Regex(@"(?i)(pin|password|passwd|cookie|csrf(?:token)?|repeat(?:token)?|authorization|sign_cert|exchange_cert|decodeKey)\s*([:=])\s*([^\s,;|&]+)", RegexOptions.CultureInvariant);
+        static readonly Regex SecretAssignment = new Regex(@"(?i)(pin|password|passwd|cookie|csrf(?:token)?|repeat(?:token)?|authorization|sign_cert|exchange_cert|decodeKey)\s*([:=])\s*((?<=authorization\s*[:=]\s*)[^\s,;|&]+(?:\s+[^\s,;|&]+)?|(?<=cookie\s*[:=]\s*)[^\s,;|&]+(?:\s*;\s*[^\s,;|&]+)*|[^\s,;|&]+)", RegexOptions.CultureInvariant);
 
         static string _logDirectory;
 

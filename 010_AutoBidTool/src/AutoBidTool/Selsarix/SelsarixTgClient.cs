@@ -37,15 +37,17 @@ namespace AutoBidTool.Selsarix
             var timestamp = UnixSeconds();
             foreach (var item in files)
             {
-                AddWatermark(item.PdfPath, timestamp, item.TypeCode);
-                int pages;
-                using (var reader = new iTextSharp.text.pdf.PdfReader(item.PdfPath)) pages = reader.NumberOfPages;
-                var pageSelection = pages <= 1 ? "1" : "1-" + pages;
+                var original = item.PdfPath + ".original.pdf";
+                File.Copy(item.PdfPath, original, true);
                 var twoSignatures = string.Equals(item.TypeCode, "0", StringComparison.Ordinal);
                 var afterCompany = item.PdfPath + ".company.pdf";
                 var afterLegal = item.PdfPath + ".legal.pdf";
+                int pages;
                 try
                 {
+                    AddWatermark(item.PdfPath, timestamp, item.TypeCode);
+                    using (var reader = new iTextSharp.text.pdf.PdfReader(item.PdfPath)) pages = reader.NumberOfPages;
+                    var pageSelection = pages <= 1 ? "1" : "1-" + pages;
                     SignPdf(item.PdfPath, afterCompany, selection.Certificate.Serial, SealData(selection.CompanySeal), pageSelection, 100, 100);
                     SelsarixPdfConverter.ValidatePdf(afterCompany);
                     var source = afterCompany;
@@ -60,7 +62,12 @@ namespace AutoBidTool.Selsarix
                     VerifyPdfSerial(source, selection.Certificate.Serial, expected);
                     File.Copy(source, item.PdfPath, true);
                 }
-                finally { TryDelete(afterCompany); TryDelete(afterLegal); }
+                catch
+                {
+                    File.Copy(original, item.PdfPath, true);
+                    throw;
+                }
+                finally { TryDelete(afterCompany); TryDelete(afterLegal); TryDelete(original); }
                 SelsarixLogger.Info("临平 PDF 签章完成。document=" + item.DisplayName + ", type=" + item.TypeCode + ", signatures=" + (twoSignatures ? "2" : "1") + ", pages=" + pages + ", cert=" + SelsarixLogger.Mask(selection.Certificate.Serial));
             }
         }

@@ -111,14 +111,14 @@ namespace AutoBidBrareliaCli
                     ForbiddenApplicationProperties);
                 Uri customUri = new Uri("/docProps/custom.xml", UriKind.Relative);
                 if (package.PartExists(customUri))
-                    package.DeletePart(customUri);
+                    DeletePartAndRelationships(package, customUri);
                 foreach (PackagePart thumbnail in package.GetParts()
                     .Where(part => part.Uri.OriginalString.StartsWith(
                         "/docProps/thumbnail.",
                         StringComparison.OrdinalIgnoreCase))
                     .ToList())
                 {
-                    package.DeletePart(thumbnail.Uri);
+                    DeletePartAndRelationships(package, thumbnail.Uri);
                 }
             }
         }
@@ -158,6 +158,20 @@ namespace AutoBidBrareliaCli
             {
                 document.Save(output, SaveOptions.DisableFormatting);
             }
+        }
+
+        private static void DeletePartAndRelationships(Package package, Uri uri)
+        {
+            foreach (PackageRelationship relationship in package.GetRelationships()
+                .Where(rel => rel.TargetMode == TargetMode.Internal &&
+                    PackUriHelper.ComparePartUri(
+                        PackUriHelper.ResolvePartUri(rel.SourceUri, rel.TargetUri),
+                        uri) == 0)
+                .ToList())
+            {
+                package.DeleteRelationship(relationship.Id);
+            }
+            package.DeletePart(uri);
         }
 
         private static XDocument ReadXml(PackagePart part)

@@ -139,7 +139,7 @@ namespace PMSCAService.GDHRCA
                 signStr = Ca.Ralviren_EncryptData(aSourceStr, Ca.Ralviren_GetEnrcCert());
                 if (String.Empty == signStr)
                 {
-                    Log.Error("SignString.error.aSourceStr=" + aSourceStr + ",error = " + Ca.Ralviren_GetErrorMsg(Ca.Ralviren_GetErrorCode()));
+                    Log.Error("SignString.error = " + Ca.Ralviren_GetErrorMsg(Ca.Ralviren_GetErrorCode()));
                     return false;
                 }
             }

@@ -109,7 +109,7 @@ namespace PMSCAService.NORVITEC
             BundleActivator.log.Info(string.Format("字符串签名结束时间：{0}", DateTime.Now.ToString()));
             if (string.Empty != signStr)
                 return true;
-            Log.Error("SignString.error.aSourceStr=" + aSourceStr + ",error = " + Ca.GetErrorInfo());
+            Log.Error("SignString.error = " + Ca.GetErrorInfo());
             return false;
         }
 

@@ -96,7 +96,7 @@ namespace PMSCAService.ZJHRCAIWebPort
             if (string.Empty != encryptStr)
                 return true;
 
-            Log.Error("EncryptString.error.aSourceStr=" + aSourceStr + ",error = " + req);
+            Log.Error("EncryptString.error = " + req);
             return false;
         }
 
@@ -342,7 +342,7 @@ namespace PMSCAService.ZJHRCAIWebPort
             if (string.Empty != signStr)
                 return true;
 
-            Log.Error("SignString.error.aSourceStr=" + aSourceStr + ",error = " + req);
+            Log.Error("SignString.error = " + req);
             return false;
         }
 

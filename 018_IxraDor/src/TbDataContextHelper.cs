@@ -79,6 +79,7 @@ namespace IxraDor
 					}
 					return true;
 				});
+				task.ContinueWith(t => { if (t.IsFaulted) TbDataContextHelper.Tip?.Close(); });
 				task.Start();
 				LoadingPage dialogTip = TbDataContextHelper.Tip;
 				if (dialogTip != null)
@@ -190,6 +191,7 @@ namespace IxraDor
 					}
 					return true;
 				});
+				task.ContinueWith(t => { if (t.IsFaulted) TbDataContextHelper.Tip?.Close(); });
 				task.Start();
 				LoadingPage dialogTip = TbDataContextHelper.Tip;
 				if (dialogTip != null)
@@ -261,6 +263,7 @@ namespace IxraDor
 						TbDataContextHelper.Tip.Close();
 						return true;
 					});
+					task.ContinueWith(t => { if (t.IsFaulted) TbDataContextHelper.Tip?.Close(); });
 					task.Start();
 					LoadingPage dialogTip = TbDataContextHelper.Tip;
 					if (dialogTip != null)

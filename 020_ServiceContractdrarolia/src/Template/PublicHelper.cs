@@ -36,9 +36,10 @@ namespace ServiceContract.drarolia.Template
         public static void SaveTemplateConfiguration(string path, TemplateConfiguration cf)
         {
             var serializer = new XmlSerializer(typeof(TemplateConfiguration));
-            var stream = new FileStream(path, FileMode.Create);
-            serializer.Serialize(stream, cf);
-            stream.Close();
+            using (var stream = new FileStream(path, FileMode.Create))
+            {
+                serializer.Serialize(stream, cf);
+            }
         }
     }
 

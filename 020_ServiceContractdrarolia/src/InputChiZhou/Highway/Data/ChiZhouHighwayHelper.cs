@@ -31,9 +31,9 @@ namespace ServiceContract.drarolia.InputChiZhou.Highway.Data {
         /// <param name="filePath"></param>
         public static void SaveChiZhouHighway(池州公路工程 js, string filePath) {
             XmlSerializer formatter = new XmlSerializer(typeof(池州公路工程));
-            FileStream fs = new FileStream(filePath, FileMode.Create);
-            formatter.Serialize(fs, js);
-            fs.Close();
+            using (FileStream fs = new FileStream(filePath, FileMode.Create)) {
+                formatter.Serialize(fs, js);
+            }
         }
     }
 }

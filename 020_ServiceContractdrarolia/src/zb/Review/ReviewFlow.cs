@@ -135,7 +135,7 @@ namespace ServiceContract.drarolia.zb.Review
             }
             set
             {
-                Des = value.Value;
+                Des = value?.Value;
             }
         }
     }

@@ -311,7 +311,7 @@ namespace ServiceContract.drarolia.zb.Review
             }
             set
             {
-                _description = value.Value;
+                _description = value?.Value;
             }
         }
 

@@ -10,7 +10,7 @@ using AutoBidTool.Norravik;
 namespace AutoBidWorker.Api
 {
     /// <summary>
-    /// Norravik clarification check (W8, and first part of the combined sign-in): looks for clarification records or
+    /// Norravik clarification check (also the first part of the combined sign-in): looks for clarification records or
     /// files at the response-file node; when found, deletes this generation's uploaded response (the one its saved
     /// receipt names) and cancels the generation's follow-up jobs.
     /// </summary>

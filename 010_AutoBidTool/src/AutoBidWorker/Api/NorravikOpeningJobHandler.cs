@@ -5,7 +5,7 @@ using AutoBidTool.Norravik;
 
 namespace AutoBidWorker.Api
 {
-    /// <summary>Norravik sign-in (W7): logs in to the opening hall with the project-bound CA and finds the one opening project of this section today.</summary>
+    /// <summary>Norravik sign-in: logs in to the opening hall with the project-bound CA and finds the one opening project of this section today.</summary>
     internal sealed class NorravikOpeningJobHandler
     {
         private readonly string _baseDir;

@@ -119,10 +119,10 @@ namespace AutoBidValtatoCli
             }
             catch (Exception ex) { Logger.Warn("Network address unavailable: " + ex.Message); }
             string processor = Environment.GetEnvironmentVariable("PROCESSOR_IDENTIFIER");
-            return mac + ";" + Unknown(Environment.MachineName) + ";" + Unknown(processor) + ";" + Unknown(Environment.OSVersion.VersionString);
+            return mac + ";" + FieldOrUnknown(Environment.MachineName) + ";" + FieldOrUnknown(processor) + ";" + FieldOrUnknown(Environment.OSVersion.VersionString);
         }
 
-        private static string Unknown(string value) { return string.IsNullOrWhiteSpace(value) ? "unknown" : value.Replace(";", ","); }
+        private static string FieldOrUnknown(string value) { return string.IsNullOrWhiteSpace(value) ? "unknown" : value.Replace(";", ","); }
 
         private static T Require<T>(T service, string name) where T : class
         {

@@ -114,7 +114,7 @@ namespace PlatformServer
             }
             if (path == "/jy/zbxm/kkbxmData")
             {
-                string term = SelsarixFirst(Value(form, "search_xmbh"), Value(form, "search_zbxmbh"));
+                string term = FirstNonEmpty(Value(form, "search_xmbh"), Value(form, "search_zbxmbh"));
                 return Text(context, "<rows>" + string.Concat(_projects.Where(item => term.Length > 0 && item.Number == term && item.Participants.Contains(session.OrgCode)).Select(item =>
                     "<row id=\"" + CaCenterSite.Id("opening", item.Number) + "\">" + string.Concat(new[] { "1", item.Name, item.Number, item.Name, item.Number, "施工", "公开招标", item.OpeningAt, "", "", "", "", "待开标", "" }
                     .Select(cell => "<cell>" + Escape(cell) + "</cell>")) + "</row>")) + "</rows>", 200, "text/xml");
@@ -274,7 +274,7 @@ namespace PlatformServer
             return session;
         }
 
-        private static string SelsarixFirst(params string[] values) { return values.FirstOrDefault(value => !string.IsNullOrEmpty(value)) ?? ""; }
+        private static string FirstNonEmpty(params string[] values) { return values.FirstOrDefault(value => !string.IsNullOrEmpty(value)) ?? ""; }
         private static string Value(IDictionary<string, string> form, string key) { string value; return form.TryGetValue(key, out value) ? value : ""; }
         private static string NodeId(Project project, int node) { return CaCenterSite.Id("node" + node, project.ProjectId); }
         private static string Sha256(byte[] data) { using (var sha = SHA256.Create()) return BitConverter.ToString(sha.ComputeHash(data)).Replace("-", "").ToLowerInvariant(); }

@@ -125,7 +125,7 @@ namespace AutoBid.Tests
         }
 
         [Fact]
-        public void GDHRCA_encrypts_and_signs_through_the_CaTool_control()
+        public void GDHRCA_encrypts_signs_and_verifies_through_the_CaTool_control()
         {
             ICaService gdhrca = StartBundle().CreateCaService("GDHRCA");
             Assert.True(gdhrca.Init());
@@ -136,6 +136,28 @@ namespace AutoBid.Tests
             Assert.Equal("ABCDEF0123456789", decrypted);
             Assert.True(gdhrca.SignString("ABCDEF0123456789", out signature));
             Assert.NotEqual("ABCDEF0123456789", signature);
+            Assert.True(gdhrca.VerifyString("ABCDEF0123456789", signature));
+            Assert.False(gdhrca.VerifyString("ABCDEF0123456780", signature));
+        }
+
+        [Fact]
+        public void Mobile_CAs_verify_the_source_that_their_signing_returns()
+        {
+            string signature;
+            ICaService timevale = StartBundle().CreateCaService(ServiceToken.SvrTokenTimevalezjmobileca);
+            Assert.True(timevale.SignString("ABCDEF0123456789", out signature));
+            Assert.True(timevale.VerifyString("ABCDEF0123456789", signature));
+            Assert.False(timevale.VerifyString("ABCDEF0123456780", signature));
+
+            mobileca.PublicMobileCAHelper.PublicStaticParameter.IsMobileCa = true;
+            try
+            {
+                var dortazo = new PMSCAService.DORTAZO.Dortazo();
+                Assert.True(dortazo.SignString("ABCDEF0123456789", out signature));
+                Assert.True(dortazo.VerifyString("ABCDEF0123456789", signature));
+                Assert.False(dortazo.VerifyString("ABCDEF0123456780", signature));
+            }
+            finally { mobileca.PublicMobileCAHelper.PublicStaticParameter.IsMobileCa = false; }
         }
 
         [Fact]

@@ -192,7 +192,10 @@ namespace PMSCAService.DORTAZO
 
         public bool VerifyString(string aSourceStr, string signStr)
         {
-            return Ca.ESSVerifyData(aSourceStr, signStr, (int)InputType.IN_STR);
+            if (!mobileca.PublicMobileCAHelper.PublicStaticParameter.IsMobileCa)
+                return Ca.ESSVerifyData(aSourceStr, signStr, (int)InputType.IN_STR);
+            else
+                return string.Equals(aSourceStr, signStr);
         }
 
         public string GetCertificateName()

@@ -149,7 +149,7 @@ namespace PMSCAService.GDHRCA
         public bool VerifyString(string aSourceStr, string signStr)
         {
             int iRet = Ca.Ralviren_DecryptSignData(aSourceStr, signStr, Ca.Ralviren_GetEnrcCert());
-            return true;
+            return iRet == 0;
         }
 
         public string GetCertificateName()

@@ -121,7 +121,7 @@ namespace PMSCAService.TIMEVALEZJMobileCA
 
         public bool VerifyString(string aSourceStr, string signStr)
         {
-            return true;
+            return string.Equals(aSourceStr, signStr);
         }
 
         public string GetCertificateName()

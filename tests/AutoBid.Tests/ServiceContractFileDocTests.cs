@@ -76,8 +76,7 @@ namespace AutoBid.Tests
                 string plain = Path.Combine(_dir, "plain.bin");
                 Assert.True(FileDoc.DescryptFile(info.FileName, key, plain));
                 byte[] original = File.ReadAllBytes(payload), back = File.ReadAllBytes(plain);
-                Assert.Equal(original, back.Take(original.Length).ToArray());
-                Assert.All(back.Skip(original.Length), b => Assert.Equal(0, b));
+                Assert.Equal(original, back);
             }
         }
 
@@ -108,6 +107,7 @@ namespace AutoBid.Tests
                 Assert.False(doc.LoadFromFile(file, out info));
                 Assert.Null(info);
             }
+            Assert.False(FileDoc.UnPackFile(file, "", FileType.ZbV3Save));
             Assert.Equal(FileType.FtUnknow, FileDoc.GetFileFileType(file));
         }
     }

@@ -371,7 +371,10 @@ namespace ServiceContract.drarolia.Public
                 using (var outputStream = new FileStream(aOutFileName, FileMode.Create, FileAccess.ReadWrite))
                 {
 
-                    inputStream.Position = 8;
+                    //读取文件长度
+                    var aFileLenBytes = new byte[8];
+                    inputStream.Read(aFileLenBytes, 0, aFileLenBytes.Length);
+                    long aFileSize = BitConverter.ToInt64(aFileLenBytes, 0);
                     //设置密钥
                     byte[] cdata = Encoding.Default.GetBytes(aKey);
                     byte[] keydata = new byte[16];
@@ -398,6 +401,8 @@ namespace ServiceContract.drarolia.Public
                         byte[] aResult = decryptor.TransformFinalBlock(aReadOutBytes, 0, aReadOutBytes.Length);
                         outputStream.Write(aResult, 0, aResult.Length);
                     }
+                    //去掉加密时补齐的0
+                    outputStream.SetLength(Math.Min(aFileSize, outputStream.Length));
                 }
             }
 
@@ -645,7 +650,8 @@ namespace ServiceContract.drarolia.Public
             using (var gzbs = new FileDoc())
             {
                 BidFileInfor info;
-                gzbs.LoadFromFile(file, out info);
+                if (!gzbs.LoadFromFile(file, out info))
+                    return false;
                 File.Copy(info.FileName, file, true);
             }
             return true;

@@ -177,7 +177,7 @@ namespace IxraDor
 
                 Ini ini = new Ini(temPath + "\\version.ini");
                 string inifileformat = ini.ReadValue("version", "tfileformat");
-                string dllfileformat = ini.ReadValue("version", "tfileformat");
+                string dllfileformat = new Ini(AppHelper.AppversionPath).ReadValue("version", "tfileformat");
                 if (!dllfileformat.Equals(inifileformat))
                 {
                     BundleActivator.Log.Error("文件版本"+inifileformat+"与软件版本"+ dllfileformat + "不一致!");

@@ -166,6 +166,18 @@ namespace AutoBid.Tests
         }
 
         [Fact]
+        public void X1_refuses_a_bid_file_whose_format_is_not_the_software_s()
+        {
+            string released = Release(out _), software = Path.Combine(BundleHost.AppDir, "version.ini");
+            File.WriteAllText(software, BundleHost.VersionIni + "[tfileformat]\r\nversion=2\r\n");
+            try
+            {
+                Assert.Null(Builder.CreateDataContext("", released));
+            }
+            finally { File.WriteAllText(software, BundleHost.VersionIni); }
+        }
+
+        [Fact]
         public void X1_refuses_files_that_are_no_bid_file()
         {
             string notAnArchive = Path.Combine(TestPaths.NewTempDir("tb-wrong"), "x.投标项目");

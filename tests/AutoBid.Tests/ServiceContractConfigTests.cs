@@ -67,5 +67,24 @@ namespace AutoBid.Tests
             Assert.Equal("综合评分法", again.GetFirstReviewFlow().Text);
             Assert.Equal("zdj", again.GetReviewFlowRepository().Reviewflows.RflowList[1].Tokenref);
         }
+
+        [Fact]
+        public void Selection_config_keeps_its_choices_and_preview_items_through_its_manager()
+        {
+            string path = Path.Combine(_dir, "TjConfig.xml");
+            File.WriteAllText(path,
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<TjConfig>" +
+                "<TjDataFile TjInfoItem=\"资格\" TjMethodSelected=\"1\"><TbzcSelectedItems ScoreItemText=\"业绩\" ScoreItemToken=\"yj\" /></TjDataFile>" +
+                "<PreViewPdf><PreViewPdfItem Token=\"tbh\" ViewItem=\"2\" /></PreViewPdf></TjConfig>", new UTF8Encoding(false));
+
+            var manager = new ServiceContract.drarolia.BidTbzc.TbzcChoseDataManager(path);
+            var data = manager.GetCreatSignChoseData();
+            Assert.Equal("yj", data.TjDataFile.Single().TbzcSelectedItems.Single().ScoreItemToken);
+            Assert.True(manager.SaveTjInfoFile(data));
+
+            var again = new ServiceContract.drarolia.BidTbzc.TbzcChoseDataManager(path).GetCreatSignChoseData();
+            Assert.Equal("资格", again.TjDataFile.Single().TjInfoItem);
+            Assert.Equal(2, again.PreViewPdf.Single().PreViewItem.Single().ViewItem);
+        }
     }
 }

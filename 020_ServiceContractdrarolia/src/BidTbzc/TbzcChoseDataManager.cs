@@ -10,25 +10,25 @@ namespace ServiceContract.drarolia.BidTbzc
     public class TbzcChoseDataManager
     {
         private readonly string _filename;
-        private readonly GetSignXml.TjDataFileData _signChoseData;
+        private readonly TbzcChoseData.TjDataFileData _signChoseData;
         public TbzcChoseDataManager(string filename)
         {
             _filename = filename;
             _signChoseData = CreatTj();
         }
 
-        public GetSignXml.TjDataFileData CreatTj()
+        public TbzcChoseData.TjDataFileData CreatTj()
         {
-            var signChoseData = XmlSerializerHelper.XmlDeserializeFromFile<GetSignXml.TjDataFileData>(_filename, Encoding.UTF8, true);
+            var signChoseData = XmlSerializerHelper.XmlDeserializeFromFile<TbzcChoseData.TjDataFileData>(_filename, Encoding.UTF8, true);
             return signChoseData;
         }
 
-        public GetSignXml.TjDataFileData GetCreatSignChoseData()
+        public TbzcChoseData.TjDataFileData GetCreatSignChoseData()
         {
             return _signChoseData;
         }
 
-        public bool SaveTjInfoFile(GetSignXml.TjDataFileData a)
+        public bool SaveTjInfoFile(TbzcChoseData.TjDataFileData a)
         {
 
             try

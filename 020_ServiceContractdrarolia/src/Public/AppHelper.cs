@@ -857,8 +857,8 @@ namespace ServiceContract.drarolia.Public
             DirectorySecurity dSecurity = dInfo.GetAccessControl(AccessControlSections.All);
 
             InheritanceFlags sd = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
-            FileSystemAccessRule fsar = new FileSystemAccessRule("Everyone", FileSystemRights.FullControl, sd, PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow);
-            FileSystemAccessRule fsaru = new FileSystemAccessRule("Users", FileSystemRights.FullControl, sd, PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow);
+            FileSystemAccessRule fsar = new FileSystemAccessRule(System.Security.Principal.WindowsIdentity.GetCurrent().User, FileSystemRights.FullControl, sd, PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow);
+            FileSystemAccessRule fsaru = new FileSystemAccessRule("Users", FileSystemRights.ReadAndExecute, sd, PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow);
             bool isModified = false;
             dSecurity.ModifyAccessRule(AccessControlModification.Add, fsar, out isModified);
             dSecurity.ModifyAccessRule(AccessControlModification.Add, fsaru, out isModified);
